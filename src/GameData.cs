@@ -1080,7 +1080,7 @@ public class GameData : MyJsonObject
         garbages.Clear();
     }
 
-    public void resetGenerateGarbageTime(int seconds)
+    public void resetGenerateGarbageTime(int seconds = -1)
     {
         if (seconds >= 0)
         {
@@ -1128,11 +1128,11 @@ public class GameData : MyJsonObject
         }
         else
         {
-            lastGenerateQuestTime = MyUtils.getNowDate();
+            lastGenerateGarbageTime = MyUtils.getNowDate();
         }
     }
 
-    public void resetRefreshTavernTime(int seconds)
+    public void resetRefreshTavernTime(int seconds = -1)
     {
         if (seconds >= 0)
         {
@@ -1145,7 +1145,7 @@ public class GameData : MyJsonObject
         }
     }
 
-    public void resetRefreshHrCenterTime(int seconds)
+    public void resetRefreshHrCenterTime(int seconds = -1)
     {
         if (seconds >= 0)
         {
@@ -2251,7 +2251,7 @@ public class GameData : MyJsonObject
         return items;
     }
 
-    public List<Item> getAllShopItems(bool bSkipDisappear, Item refItem = null, bool bSkipPotion = false)
+    public List<Item> getAllShopItems(bool bSkipDisappear = false, Item refItem = null, bool bSkipPotion = false)
     {
         List<Item> allItems = new List<Item>();
 
@@ -2928,7 +2928,7 @@ public class GameData : MyJsonObject
         return 0;
     }
 
-    public void increaseMaterial(ItemMaterial.Type type, int amount)
+    public void increaseMaterial(ItemMaterial.Type type, int amount = 1)
     {
         if (materials.ContainsKey(type))
         {

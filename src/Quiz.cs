@@ -74,7 +74,7 @@ public class Quiz
         if (this.type == Quiz.Type.MonsterDreamWeapon ||
             this.type == Quiz.Type.MonsterTalent) {
             
-            this.targetMonster = Monster.getInstance(Monster.Type.Unknown, 1, bIgnoreParty: true);
+            this.targetMonster = Monster.getInstance(Monster.Type.Unknown, 1, true);
             this.answerType = Quiz.AnswerType.Text;
             
         } else if (this.type == Quiz.Type.ItemMaterial) {
@@ -85,18 +85,18 @@ public class Quiz
             if (p < 33) {
                 
                 int itemLevel = MyUtils.randomInt(playerLevel/10)+1;
-                this.targetItem = Weapon.getInstance(Weapon.Type.Unknown, itemLevel, Item.Quality.Unknown, bMaterial: true);
+                this.targetItem = Weapon.getInstance(Weapon.Type.Unknown, itemLevel, Item.Quality.Unknown, true);
                 
             } else if (p < 66) {
                 
                 int itemLevel = MyUtils.randomInt(playerLevel/10)+1;
-                this.targetItem = Armor.getInstance(Armor.Type.Unknown, itemLevel, Item.Quality.Unknown, bMaterial: true);
+                this.targetItem = Armor.getInstance(Armor.Type.Unknown, itemLevel, Item.Quality.Unknown, true);
                 
             } else {
                 
                 int itemLevel = MyUtils.randomInt(playerLevel/20)+1;
                 Potion.Type potionType = (Potion.Type)( 9 + MyUtils.randomInt(10) );
-                this.targetItem = Potion.getInstance(potionType, itemLevel, Item.Quality.Unknown, bMaterial: true);
+                this.targetItem = Potion.getInstance(potionType, itemLevel, Item.Quality.Unknown, true);
             }
             this.answerType = Quiz.AnswerType.Image;
         }

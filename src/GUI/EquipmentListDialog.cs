@@ -141,7 +141,7 @@ public class EquipmentListDialog : MyDialog
 			int categoryCount = 15;
 			for (int i = 0; i < categoryCount; i ++)
 			{
-				Equipment.Type type = (Equipment.Type) (Equipment.Type.Jukebox + i);
+				Equipment.Type type = (Equipment.Type) (Equipment.Type.Decomposer + i);
 				if (Equipment.isRack(type))
 				{
 					equipmentList.Add(Rack.getInstance(type));
@@ -166,7 +166,7 @@ public class EquipmentListDialog : MyDialog
 			int categoryCount = 5;
 			for (int i = 0; i < categoryCount; i ++)
 			{
-				Equipment.Type type = (Equipment.Type) (Equipment.Type.Decoration_Candle + i);
+				Equipment.Type type = (Equipment.Type) (Equipment.Type.Decoration_Vase + i);
 				int maxLevel = Equipment.getMaxLevelByType(type);
 				for (int j = 0; j < maxLevel; j ++)
 				{

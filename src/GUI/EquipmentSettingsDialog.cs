@@ -26,7 +26,7 @@ public class EquipmentSettingsDialog : MonsterListDialog
 	public bool show(Equipment aEquipment)
 	{
 		relatedEq = aEquipment;
-		func = aEquipment.isChest() ? MonsterListDialog.Function.EquipmentChest : MonsterListDialog.Function.EquipmentRack;
+		func = aEquipment.isChest() ? MonsterListDialog.Function.ForChest : MonsterListDialog.Function.PickBlacklist;
 		if (base.show())
 		{
 			Sprite sprite = relatedEq.getSprite();

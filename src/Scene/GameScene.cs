@@ -215,7 +215,7 @@ public partial class GameScene : MyScene
 			updateSwitchDecorationEffectButton(this.bShowDecorationEffect);
 
 			showStashEquipmentList(true);
-			initOccupiedGrids(applyLandCache:false);
+			initOccupiedGrids(false);
 
 			for (int i = 0; i < this.equipments.Count; ++i) {
 				var obj = this.equipments[i];
@@ -696,7 +696,7 @@ public partial class GameScene : MyScene
 			if (GameData.instance.decreaseMoney(cost)) {
 				GameData.instance.unlockShopLand(this.selectedLandIndex);
 				initShopDisplay();
-				initOccupiedGrids(applyLandCache:true);
+				initOccupiedGrids(true);
 
 				GameObject wildLandPanel = getWildLandPanel(this.selectedLandIndex);
 				wildLandPanel.SetActive(false);

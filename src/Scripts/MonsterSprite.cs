@@ -525,7 +525,7 @@ public partial class MonsterSprite : MyObject
 
     public void updateDisplayByEnemyType()
     {
-        if (adventureScene != null && dataobj != null && dataobj.enemyType != Monster.EnemyType.None)
+        if (adventureScene != null && dataobj != null && dataobj.enemyType != Monster.EnemyType.Normal)
         {
             if (dataobj.enemyType == Monster.EnemyType.Charger)
             {

@@ -524,7 +524,7 @@ public partial class MonsterSprite: MyObject
 
     public bool isPassingBy()
     {
-        return ( dataobj.status == Monster.Status.None || dataobj.status == Monster.Status.Leaving);
+        return ( dataobj.status == Monster.Status.Unknown || dataobj.status == Monster.Status.Leaving);
     }
 
     public bool isWaitingResponse()
@@ -686,7 +686,7 @@ public partial class MonsterSprite: MyObject
         transform.position = current_pos;
     }
 
-    public Vector2 getTalkingPos( bool bFromLeft)
+    public Vector2 getTalkingPos( bool bFromLeft = false)
     {
         Vector2 pos = Vector2.zero;
 		if( isValid)

@@ -447,7 +447,7 @@ public partial class GameScene : MyScene {
     MyUtils.delayProcess(delay, delegate() {
       CollectableItem cit = createCollectableItem(item);
       cit.transform.position = pos;
-      cit.jumpRandomly(offset, jumpHeight:1);
+      cit.jumpRandomly(offset, 1);
       SoundManager.playJump();
     });
   }
@@ -575,7 +575,7 @@ public partial class GameScene : MyScene {
     }
     for (int i = 0; i < n; ++i) {
       Garbage data = generateGarbage();
-      if (!GameData.instance.addGarbage(data, bNotify:false)) {
+      if (!GameData.instance.addGarbage(data, false)) {
         GameData.instance.resetGenerateGarbageTime();
         MyUtils.log("reset garabage time as now!!!!!!!!!!!!");
         break;

@@ -159,7 +159,7 @@ public class Job : MyJsonObject {
                 float lvFactor = 1.0f + (playerLv * 0.08f);
                 float price = (float)baseReward * lvFactor;
                 money = Mathf.RoundToInt(price * targetNumber);
-                gems = (targetEnemyType >= Monster.Type.Human6) ? 2 : 1;
+                gems = (targetEnemyType >= Monster.Type.Wizard) ? 2 : 1;
             }
             break;
         }

@@ -132,7 +132,7 @@ public partial class GameScene : MyScene {
 		return targetMS;
 	}
 
-	public bool confirmedUpgradeMaker(ItemMaker maker, ItemMaker.Attribute attr) {
+	public bool confirmedUpgradeMaker(ItemMaker maker, ItemMaker.Attribute attr = ItemMaker.Attribute.Unknown) {
 		itemMakerDlg.hide(MyDialog.AnimationMode.Unknown, true);
 		upgradeMakerDlg.hide(MyDialog.AnimationMode.Unknown, true);
 		bool ret = false;
@@ -326,7 +326,7 @@ public partial class GameScene : MyScene {
 		Item.Kind kind = rack.acceptableItemKind;
 		List<Item> appearedItems = rack.getAppearedItems();
 		string title = rack.getName();
-		ItemInfoDialog.Mode mode = rack.isChest() ? ItemInfoDialog.Mode.OpenChest : ItemInfoDialog.Mode.PickItemFromRack;
+		ItemInfoDialog.Mode mode = rack.isChest() ? ItemInfoDialog.Mode.Depository : ItemInfoDialog.Mode.Rack;
 		itemListDlg.show(title, appearedItems, mode, rack);
 
 		if (bTutorialEnabled) {

@@ -756,7 +756,7 @@ public class MapScene : MyScene {
 
 	private void showBossByLandIndex(int landIdx) {
 		Monster.Type bossType = GameManager.getBossTypeByIndex(landIdx);
-		if (bossType != Monster.Type.None) {
+		if (bossType != Monster.Type.Unknown) {
 			List<LandSprite> list = getLandSpritesByIndex(landIdx);
 			if (list.Count > 0) {
 				Monster boss = Monster.getInstance(bossType);

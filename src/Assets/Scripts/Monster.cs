@@ -79,6 +79,9 @@ public class Monster : MyJsonObject {
         // Unique character
         , Player = 8000
         , Employee = 8001
+        // Undead soldiers (a fallen hero rises again)
+        , GhostSoldier = 9001
+        , SkeletonSoldier = 9002
     };
 
     public enum Status {
@@ -88,6 +91,8 @@ public class Monster : MyJsonObject {
         , CheckOut
         , Leaving
         , Finished
+        , Waiting           // going outside
+        , Slept
     };
 
     public enum CustomerType {

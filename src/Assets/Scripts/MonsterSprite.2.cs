@@ -185,7 +185,7 @@ public partial class MonsterSprite : MyObject
         });
 	}
 
-	public virtual void hurt(int physicalDmg, int magicalDmg, MonsterSprite attacker, bool bCritical = false, bool bReflection = false)
+	public virtual void hurt(int physicalDmg, int magicalDmg = 0, MonsterSprite attacker = null, bool bCritical = false, bool bReflection = false)
 	{
 		if (isAttackable)
 		{			

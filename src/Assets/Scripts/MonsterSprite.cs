@@ -996,7 +996,7 @@ public partial class MonsterSprite : MyObject {
 		if (gameScene != null && isAbleToRepair()) {
 			if (worker.isPlayer()) {
 				// 用戶可以自行去選擇要修復的物件
-				ItemInfoDialog.Mode mode = (bAdvance ? ItemInfoDialog.Mode.AdvanceRepair : ItemInfoDialog.Mode.BasicRepair);
+				ItemInfoDialog.Mode mode = (bAdvance ? ItemInfoDialog.Mode.AdvanceRepair : ItemInfoDialog.Mode.GeneralRepair);
 
 				gameScene.showMonsterInfo(dataobj, mode);
 			} else if (worker.employee != null) {

@@ -26,7 +26,7 @@ public abstract class ResourceObject : MyObject
 
     protected AdventureScene scene;
 
-    public static ResourceObject getInstance(string prefabName, AdventureScene aScene)
+    public static ResourceObject getInstance(string prefabName, AdventureScene aScene = null)
     {
         GameObject prefab = Resources.Load("Prefabs/" + prefabName, typeof(GameObject)) as GameObject;
         if (prefab != null) {

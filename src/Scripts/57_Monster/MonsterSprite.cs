@@ -22,7 +22,7 @@ public partial class MonsterSprite : MyObject
         gameScene.notifyReviewDataChanged();
 
         Player player = getPlayer();
-        if (player != null && player.isAbleToEnchant() && review.score >= Review.Score.Ok)
+        if (player != null && player.isAbleToEnchant() && review.score >= Review.Score.Normal)
         {
             int randomPercent = MyUtils.randomInt(100);
             int percent = MonsterSprite.RETRY_MOVE_TO_COUNT;
@@ -1265,27 +1265,6 @@ public partial class MonsterSprite : MyObject
         StartCoroutine(processDrinkRoutine(pt));
 
         return true;
-    }
-
-    IEnumerator processDrinkRoutine(Potion pt)
-    {
-        pt.onStart();
-
-        if (pt.effectTime > 0)
-        {
-            dataobj.setWorkingPotion(pt);
-        }
-
-        if (pt.effectTime >= 0)
-        {
-            float delay = 1.0f;
-            yield return new WaitForSeconds(delay);
-        }
-
-        if (pt.effectTime <= 0)
-        {
-            pt.onEnd();
-        }
     }
 
     #endregion

@@ -131,7 +131,7 @@ public class LandInfoDialog : MyDialog
             MyUtils.removeAllChildren(newMonsterPanel);
 
             Monster.Type type = GameData.instance.getLandAssociatedMonster(land.index);
-            if (type != Monster.Type.None)
+            if (type != Monster.Type.Unknown)
             {
                 createMonsterIcon(type, 0, newMonsterPanel);
                 newMonsterPanel.SetActive(true);

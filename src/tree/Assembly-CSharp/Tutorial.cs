@@ -37,6 +37,14 @@ public class Tutorial : MonoBehaviour {
 	public const int OP_RUNE_STONE_TUTORIAL_STATE = 90200;
 	public const int OP_TUTORIAL_STATE_END = 92000;
 
+	// the states that the scenes wait for
+	public enum DisplaceTutorialState { ShowingItemList = 36 }
+	public enum ItemInitialStateEnum { WaitForShowingItemInfo = 37, ShowingPriceAndEquipt = 38 }
+	public enum MarketTutorialState { GoMarket = 41 }
+	public enum DecomposerTutorialState { PausedGame = DECOMPOSER_TUTORIAL_STATE + 4, ShowingItemList }
+	public enum TransformerTutorialState { PausedGame = TRANSFORMER_TUTORIAL_STATE + 4, ShowingItemList }
+	public enum OperatingTableTutorialState { ShowOperatingTableDlg = OPERATING_TABLE_TUTORIAL_STATE + 4 }
+
 	public MyScene scene;
 	public GameObject teacher;
 	public GameObject student;

@@ -71,7 +71,7 @@ public class Skill {
 		
 	}
 	
-	public static Skill getInstance(Type aType, Monster aOwner) {
+	public static Skill getInstance(Type aType, Monster aOwner = null) {
 		Skill a = new Skill ();
 		
 		if (aType == Skill.Type.Unknown) {

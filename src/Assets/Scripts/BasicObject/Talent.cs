@@ -116,7 +116,7 @@ public class Talent {
 		return ("[Talent: "+type+"] name: "+getName()+", base effect: "+baseEffect);
 	}
 	
-	public static string getNameByType(Talent.Type type, int level) {
+	public static string getNameByType(Talent.Type type, int level = 0) {
 		if (type != Talent.Type.Unknown) {
 			string key = "S_TALENT_" + (int)type; 
 			string ret = MyUtils.getString(key);

@@ -1635,13 +1635,13 @@ public class MonsterInfoDialog : MyDialog {
 
         if (bNext) {
             tmpMonster.dreamWeapon++;
-            if ((int)tmpMonster.dreamWeapon > (int)Weapon.Type.Rifle) {
+            if ((int)tmpMonster.dreamWeapon > (int)Weapon.Type.Crossbow) {
                 tmpMonster.dreamWeapon = Weapon.Type.Sword;
             }
         }
         else {
             tmpMonster.dreamWeapon--;
-            if ((int)tmpMonster.dreamWeapon == (int)Weapon.Type.Null) {
+            if ((int)tmpMonster.dreamWeapon == (int)Weapon.Type.Unknown) {
                 tmpMonster.dreamWeapon = Weapon.Type.Crossbow;
             }
         }
@@ -1661,13 +1661,13 @@ public class MonsterInfoDialog : MyDialog {
         Talent.Type newType = tmpMonster.talentType;
         if (bNext) {
             newType++;
-            if ((int)newType > (int)Talent.Type.FinalGuard) {
+            if ((int)newType > (int)Talent.Type.MagicalShield) {
                 newType = Talent.Type.Constitution;
             }
         }
         else {
             newType--;
-            if ((int)newType == (int)Talent.Type.Null) {
+            if ((int)newType == (int)Talent.Type.Unknown) {
                 newType = Talent.Type.MagicalShield;
             }
         }
@@ -1696,7 +1696,7 @@ public class MonsterInfoDialog : MyDialog {
         }
         else {
             newType--;
-            if (newType == Skill.Type.Null) {
+            if (newType == Skill.Type.Unknown) {
                 newType = Skill.Type.Bloodlust;
             }
             else if (newType == Skill.Type.Passive_Begin) {

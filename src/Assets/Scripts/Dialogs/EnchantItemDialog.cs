@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
+using static MyUtils;
 
 public class EnchantItemDialog : MyDialog {
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using static MyUtils;
 
 public class EquipmentInfoDialog : MyDialog {
 

@@ -95,9 +95,9 @@ public partial class MonsterSprite : MyObject {
 		if(adventureScene != null) {
 			Vector2 fPos = getFootPos();
 			Tornado tornado = adventureScene.createTornado(fPos);
-			tornado.triggerType = bEnemy ? 
-				TriggerableObject.TriggerType.Enemy : 
-					TriggerableObject.TriggerType.Friendly;
+			tornado.triggerType = bEnemy ? // triggered by the caster's opponents
+				TriggerableObject.TriggerType.Monster : 
+					TriggerableObject.TriggerType.Human;
 			
 			tornado.bShouldMoveRandom = false;
 			tornado.lifeTime = duration;

@@ -689,7 +689,7 @@ public partial class MonsterSprite : MyObject {
 	}
 	
 	public bool attemptCastMagic(Magic.Type type, MonsterSprite target = null, bool bSkipCheckCoolDown = false) {
-		if(type != Magic.Type.None && !dataobj.isSummonedCreature()) {
+		if(type != Magic.Type.Unknown && !dataobj.isSummonedCreature()) {
 			if(bSkipCheckCoolDown || isAbleToCastMagic(type)) {
 				int magicLv = dataobj.getMagicLevel(type);
 				if(magicLv > 0) {

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
-using MyUtils = My.Utils;
-using MyConfirmDialog = My.ConfirmDialog;
 
 public class EmployeeSprite : MonoBehaviour
 {

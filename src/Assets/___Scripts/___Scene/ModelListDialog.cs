@@ -276,7 +276,7 @@ public class ModelListDialog : MyDialog {
 		float picSize = MyUtils.getBoundarySize(custImgObj).x;
 		
 		int aStyle = (monsterStyle == 0) ? 1 : monsterStyle;
-		GameObject picObj = Monster.createImageObjByType((Monster.Type)monsterType, aStyle, Color.white, picSize, hasSpecialNumAnimation:false);
+		GameObject picObj = Monster.createImageObjByType((Monster.Type)monsterType, aStyle, Color.white, picSize);
 		picObj.name = "MonsterImage";
 		picObj.transform.SetParent(picPanel.transform);
 		picObj.transform.localPosition = new Vector2(panelSize/2, -panelSize/2);
@@ -556,7 +556,7 @@ public class ModelListDialog : MyDialog {
 				GameObject.Destroy(monsterImgTrans.gameObject);
 			}
 			if (monsterStyle > 0) {
-				GameObject monsterImg = Monster.createImageObjByType((Monster.Type)monsterType, monsterStyle,Color.white, panelSize, hasSpecialNumAnimation:false);
+				GameObject monsterImg = Monster.createImageObjByType((Monster.Type)monsterType, monsterStyle,Color.white, panelSize);
 				monsterImg.name = "MonsterImage";
 				monsterImg.transform.SetParent(rootTrans.transform);
 				monsterImg.transform.localPosition = new Vector2(panelSize/2, -panelSize/2);

@@ -80,7 +80,7 @@ public class HeroSummonDialog : MyDialog
 
 		for (int i = 0; i < total; i++) {
 			float delay = i * interval;
-			Monster.Type heroType = Monster.Type.Hero_fighter + i;
+			Monster.Type heroType = Monster.Type.Assassin + i;
 			this.createBlock (heroType, delay, i);
 		}
 

@@ -1589,7 +1589,7 @@ public class MainScene : MyScene {
         dataDlg.hide (MyDialog.AnimationMode.Unknown, true);
     }
 
-    public void showRecordDialog(List<GameRecord> aRecordList) {
+    public void showRecordDialog(List<GameRecord> aRecordList = null) {
         if (aRecordList != null) {
             recordDlg.show (aRecordList);
         } else {

@@ -105,7 +105,7 @@ public partial class MonsterSprite : MyObject {
                                                                 Magic.Type.Resurrect
                                                             };
                             Magic.Type magicType = dataobj.getARandomPostiveMagic(exceptList);
-                            if (magicType != Magic.Type.None) {
+                            if (magicType != Magic.Type.Unknown) {
                                 // rejection condition
                                 if (magicType == Magic.Type.Rejuvenation
                                     && ms.dataobj.hasEffect(Effect.Type.RestoreHp)) {
@@ -584,7 +584,7 @@ public partial class MonsterSprite : MyObject {
 
                     if (dataobj.bRush && randNum < chanceNum) {
                         Review.Score score
-                            = randNum < chanceNum / 2 ? Review.Score.F : Review.Score.D;
+                            = randNum < chanceNum / 2 ? Review.Score.Poor : Review.Score.Bad;
                         string msg = Review.generateMessageByNoPurchaseScore(score);
                         addReview(score, msg);
 
@@ -731,7 +731,7 @@ public partial class MonsterSprite : MyObject {
         willThinkCoroutine = null;
     }
 
-    public Effect affectEffect(Effect.Type eType, int remainTime, int aWorkingPoints, bool bPlaySoundEffect = true, float range = 0) {
+    public Effect affectEffect(Effect.Type eType, int remainTime, int aWorkingPoints = 0, bool bPlaySoundEffect = true, float range = 0) {
         // check whether monster is able to be animated
         if (!Effect.isAbleToAffect(eType, dataobj)) {
             return null;

@@ -82,7 +82,7 @@ public class Bomb : MyObject
 		this.remainTime = DEFAULT_REMAIN_TIME;
 		this.startPeriodCall(PERIOD_CALL_INTERVAL);
 
-		SoundManager.play("bomb_trigger", loop:true);
+		SoundManager.play("bomb_trigger");
 	}
 
 	private Vector2 getSparkPosition(float percent) {

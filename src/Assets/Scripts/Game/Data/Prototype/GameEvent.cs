@@ -205,13 +205,13 @@ public class GameEvent : MyJsonObject {
         int typeIdx = MyUtils.randomInt(3); // 3 types
         if(typeIdx == 0) {
             // 100
-            iType = (ItemMaterial.Type)((int)(ItemMaterial.Type.MaterialWeaponLvOne + mLevel -1));
+            iType = (ItemMaterial.Type)((int)(ItemMaterial.Type.Wood_1 + mLevel -1));
         } else if(typeIdx == 1) {
             // 200
-            iType = (ItemMaterial.Type)((int)(ItemMaterial.Type.MaterialArmorLvOne + mLevel -1));
+            iType = (ItemMaterial.Type)((int)(ItemMaterial.Type.Ore_1 + mLevel -1));
         } else if(typeIdx == 2) {
             // 300
-            iType = (ItemMaterial.Type)((int)(ItemMaterial.Type.MaterialPotionLvOne + mLevel -1));
+            iType = (ItemMaterial.Type)((int)(ItemMaterial.Type.Herb_1 + mLevel -1));
         }
 
         ItemMaterial instance = ItemMaterial.getInstance(iType);
