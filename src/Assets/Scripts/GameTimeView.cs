@@ -26,7 +26,7 @@ public class GameTimeView : MonoBehaviour {
         int sec = GameData.instance.gameElapsedSeconds;
         int day = GameData.instance.gameElapsedDays;
         string s = MyUtils.getClockTimeString(sec, false, true);
-        string type = s.Substring(s.Length - 3, 2);
+        string type = s.Substring(s.Length - 2, 2);
         string str = s.Substring(0, s.Length - 3);
         str = "<color='#0ff'>" + str + "</color>";
         if (type == "AM") {

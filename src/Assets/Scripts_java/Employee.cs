@@ -50,6 +50,11 @@ public class Employee : MyJsonObject {
 		Solicit   	= 1 << 3,
 	}
 
+	// the abilities in the order the info dialog lists them
+	public enum Ability {
+		Stamina, MoveSpeed, Cashier, Craft, Repair, Solicit, Count
+	}
+
 	public Employee() {}
 
 	public static Employee getInstance() {

@@ -140,7 +140,7 @@ public class QuizView : MonoBehaviour
         }
         GameObject imageObj = null;
         float characterSize = getCharacterSize();
-        imageObj = Monster.createImageObjByType(Monster.Type.Rakshasa, Monster.ImageType.PORTRAIT, Color.white, characterSize);
+        imageObj = Monster.createImageObjByType(Monster.Type.Rakshasa, 1, Color.white, characterSize);
         imageObj.name = "Image Panel";
         imageObj.transform.SetParent(character.transform);
         RectTransform rpIO = imageObj.GetComponent<RectTransform>();

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
+using LitJson;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
@@ -13,8 +15,8 @@ using UnityEngine.UI;
 public static class MyUtils {
 	public delegate void MyCallback();
 
-	public const string TIMESTAMP_FORMAT = "yyyy-MM-dd HH:mm:ss";
-	public const string DATE_FORMAT = "yyyy-MM-dd";
+	private const string TIMESTAMP_FORMAT = "yyyy-MM-dd HH:mm:ss";
+	private const string DATE_FORMAT = "yyyy-MM-dd";
 	private const string SPRITE_DIR = "Sprites/";
 	private const string DEFAULT_SPRITE_SHEET = "main_atlas";
 	private const string PREFAB_DIR = "Prefabs/";
@@ -49,14 +51,25 @@ public static class MyUtils {
 	#endregion
 
 	#region i18n
-	// the locale the player chose (null: the system language), a downloaded language file is used when there is one
+	private static string customLocale;
+	private static Dictionary<string, string> customTexts;
+
+	// the locale the player chose (null: the system language); a language downloaded into Language.getDirPath()
+	// is read from its file (a JSON object key -> text)
 	public static void initLocale(string langCode) {
 		if (string.IsNullOrEmpty(langCode)) {
 			langCode = getSystemLocale();
 		}
-		string filePath = Language.getFilePath(langCode);
-		if (!Language.isDefault(langCode) && File.Exists(filePath)) {
-			Mgl.I18n.LoadLocaleFile(langCode, readFile(filePath));
+		customLocale = null;
+		customTexts = null;
+		string content = Language.isDefault(langCode) ? null : readFile(Language.getFilePath(langCode));
+		if (content != null) {
+			JsonData json = JsonMapper.ToObject(content);
+			customTexts = new Dictionary<string, string>();
+			foreach (string key in json.Keys) {
+				customTexts[key] = (string)json[key];
+			}
+			customLocale = langCode;
 		} else if (!Language.isDefault(langCode)) {
 			langCode = Mgl.I18n.GetLocaleArray()[0];
 		}
@@ -77,7 +90,10 @@ public static class MyUtils {
 
 	// the text of the key in the current locale, {0}, {1}... filled with args
 	public static string getString(string key, params object[] args) {
-		string text = Mgl.I18n.Instance.__(key);
+		string text;
+		if (customTexts == null || customLocale != Mgl.I18n.GetLocale() || key == null || !customTexts.TryGetValue(key, out text)) {
+			text = Mgl.I18n.Instance.__(key);
+		}
 		if (args != null && args.Length > 0) {
 			text = string.Format(text, args);
 		}
@@ -447,6 +463,7 @@ public static class MyUtils {
 	public static GameObject createTextMeshGameObject(string text, Vector2 pos, Color color, int fontSize, float characterSize = 0.1f) {
 		GameObject go = new GameObject("TextMesh");
 		go.transform.position = pos;
+		go.AddComponent<MeshRenderer>();
 		TextMesh tm = go.AddComponent<TextMesh>();
 		tm.text = text;
 		tm.color = color;
@@ -482,9 +499,9 @@ public static class MyUtils {
 		return go;
 	}
 
-	// a full panel of rc's size under the canvas (a coloured cover for fades)
+	// a panel of rc's size (bottom-left pivot) under the canvas: a coloured cover for fades
 	public static GameObject createUIColorfulPanel(Rect rc, GameObject canvas) {
-		GameObject go = createUIPanel(Color.white);
+		GameObject go = createUIPanel(Color.white, canvas.transform);
 		RectTransform rt = go.GetComponent<RectTransform>();
 		rt.pivot = Vector2.zero;
 		rt.sizeDelta = rc.size;
@@ -553,15 +570,16 @@ public static class MyUtils {
 	#endregion
 
 	#region text and sprite
+	// the text of its TextMesh, else of its (UI) Text
 	public static void changeText(GameObject go, string text) {
+		TextMesh tm;
+		if (go.TryGetComponent(out tm)) {
+			tm.text = text;
+			return;
+		}
 		Text txt = go.GetComponent<Text>();
 		if (txt != null) {
 			txt.text = text;
-			return;
-		}
-		TextMesh tm = go.GetComponent<TextMesh>();
-		if (tm != null) {
-			tm.text = text;
 		}
 	}
 
@@ -573,6 +591,10 @@ public static class MyUtils {
 		changeText(go, getString(key));
 	}
 
+	public static void changeTextWithKey(Component c, string key) {
+		changeText(c.gameObject, getString(key));
+	}
+
 	public static void changeChildText(GameObject go, string text, string childName) {
 		Transform child = go.transform.Find(childName);
 		if (child != null) {
@@ -581,23 +603,23 @@ public static class MyUtils {
 	}
 
 	public static string getTextFromComponent(Component c) {
-		Text txt = c.GetComponent<Text>();
-		if (txt != null) {
-			return txt.text;
+		TextMesh tm;
+		if (c.TryGetComponent(out tm)) {
+			return tm.text;
 		}
-		TextMesh tm = c.GetComponent<TextMesh>();
-		return (tm != null) ? tm.text : null;
+		Text txt = c.GetComponent<Text>();
+		return (txt != null) ? txt.text : null;
 	}
 
 	public static void setTextColor(GameObject go, Color color) {
+		TextMesh tm;
+		if (go.TryGetComponent(out tm)) {
+			tm.color = color;
+			return;
+		}
 		Text txt = go.GetComponent<Text>();
 		if (txt != null) {
 			txt.color = color;
-			return;
-		}
-		TextMesh tm = go.GetComponent<TextMesh>();
-		if (tm != null) {
-			tm.color = color;
 		}
 	}
 
@@ -607,7 +629,7 @@ public static class MyUtils {
 	}
 
 	private static IEnumerator scaleRoutine(Transform t, float scale, float duration) {
-		Vector3 org = Vector3.one;
+		Vector3 org = t.localScale;
 		float time = 0f;
 		while (time < duration && t != null) {
 			float f = 1f + (scale - 1f) * Mathf.Sin(time / duration * Mathf.PI);
@@ -620,15 +642,16 @@ public static class MyUtils {
 		}
 	}
 
+	// the sprite of its SpriteRenderer, else of its (UI) Image
 	public static void changeSprite(GameObject go, Sprite sprite) {
+		SpriteRenderer sr;
+		if (go.TryGetComponent(out sr)) {
+			sr.sprite = sprite;
+			return;
+		}
 		Image img = go.GetComponent<Image>();
 		if (img != null) {
 			img.sprite = sprite;
-			return;
-		}
-		SpriteRenderer sr = go.GetComponent<SpriteRenderer>();
-		if (sr != null) {
-			sr.sprite = sprite;
 		}
 	}
 
@@ -657,43 +680,62 @@ public static class MyUtils {
 	#endregion
 
 	#region colour and material
+	// the colour of its SpriteRenderer, TextMesh or UI Graphic (Image, Text)
 	public static Color getColor(GameObject go) {
-		Graphic g = go.GetComponent<Graphic>();
-		if (g != null) {
+		SpriteRenderer sr;
+		TextMesh tm;
+		Graphic g;
+		if (go.TryGetComponent(out sr)) {
+			return sr.color;
+		} else if (go.TryGetComponent(out tm)) {
+			return tm.color;
+		} else if (go.TryGetComponent(out g)) {
 			return g.color;
 		}
-		SpriteRenderer sr = go.GetComponent<SpriteRenderer>();
-		if (sr != null) {
-			return sr.color;
-		}
-		TextMesh tm = go.GetComponent<TextMesh>();
-		return (tm != null) ? tm.color : Color.white;
+		return Color.white;
 	}
 
 	public static void setColor(GameObject go, Color color) {
-		Graphic g = go.GetComponent<Graphic>();
-		if (g != null) {
-			g.color = color;
-			return;
-		}
-		SpriteRenderer sr = go.GetComponent<SpriteRenderer>();
-		if (sr != null) {
-			sr.color = color;
-			return;
-		}
-		TextMesh tm = go.GetComponent<TextMesh>();
-		if (tm != null) {
-			tm.color = color;
+		if (!trySetColor(go, color)) {
+			Image img = go.GetComponent<Image>();
+			if (img != null) {
+				img.color = color;
+			}
 		}
 	}
 
-	// alpha 0..1 of the object and all its children
+	private static bool trySetColor(GameObject go, Color color) {
+		SpriteRenderer sr;
+		TextMesh tm;
+		Graphic g;
+		if (go.TryGetComponent(out sr)) {
+			sr.color = color;
+		} else if (go.TryGetComponent(out tm)) {
+			tm.color = color;
+		} else if (go.TryGetComponent(out g)) {
+			g.color = color;
+		} else {
+			return false;
+		}
+		return true;
+	}
+
+	// alpha 0..1 of the object and of all its children
 	public static void setOpacity(GameObject go, float opacity) {
 		Color c = getColor(go);
 		c.a = opacity;
 		setColor(go, c);
 		foreach (Transform child in go.transform) {
-			setOpacity(child.gameObject, opacity);
+			setChildrenOpacity(child.gameObject, opacity);
+		}
+	}
+
+	private static void setChildrenOpacity(GameObject go, float opacity) {
+		Color c = getColor(go);
+		c.a = opacity;
+		trySetColor(go, c);
+		foreach (Transform child in go.transform) {
+			setChildrenOpacity(child.gameObject, opacity);
 		}
 	}
 
@@ -754,14 +796,12 @@ public static class MyUtils {
 
 	public static void changeMaterial(GameObject go, string materialName = null) {
 		Material mat = (materialName != null) ? Resources.Load<Material>(MATERIAL_DIR + materialName) : null;
-		Graphic g = go.GetComponent<Graphic>();
-		if (g != null) {
-			g.material = mat;
-			return;
-		}
-		Renderer r = go.GetComponent<Renderer>();
-		if (r != null) {
+		Renderer r;
+		Graphic g;
+		if (go.TryGetComponent(out r)) {
 			r.material = mat;
+		} else if (go.TryGetComponent(out g)) {
+			g.material = mat;
 		}
 	}
 
@@ -800,23 +840,28 @@ public static class MyUtils {
 	#endregion
 
 	#region sorting order
+	// the sorting order of its renderer (sprite, text mesh) or canvas
 	public static int getSortingOrder(GameObject go) {
-		Renderer r = go.GetComponent<Renderer>();
-		if (r != null) {
+		Renderer r;
+		Canvas cv;
+		if (go.TryGetComponent(out r)) {
 			return r.sortingOrder;
+		} else if (go.TryGetComponent(out cv)) {
+			return cv.sortingOrder;
 		}
-		Canvas cv = go.GetComponent<Canvas>();
-		return (cv != null) ? cv.sortingOrder : 0;
+		return 0;
+	}
+
+	public static int getSortingOrder(Component c) {
+		return getSortingOrder(c.gameObject);
 	}
 
 	public static void setSortingOrder(GameObject go, int order) {
-		Renderer r = go.GetComponent<Renderer>();
-		if (r != null) {
+		Renderer r;
+		Canvas cv;
+		if (go.TryGetComponent(out r)) {
 			r.sortingOrder = order;
-			return;
-		}
-		Canvas cv = go.GetComponent<Canvas>();
-		if (cv != null) {
+		} else if (go.TryGetComponent(out cv)) {
 			cv.sortingOrder = order;
 		}
 	}
@@ -882,15 +927,22 @@ public static class MyUtils {
 	#region layout (UI)
 	// size of a UI object (its rect), else of its sprite
 	public static Vector2 getBoundarySize(GameObject go) {
-		RectTransform rt = go.transform as RectTransform;
-		if (rt != null) {
-			return rt.rect.size;
+		SpriteRenderer sr;
+		TextMesh tm;
+		if (go.TryGetComponent(out sr)) {
+			return (sr.sprite != null) ? sr.sprite.rect.size / sr.sprite.pixelsPerUnit : Vector2.zero;
+		} else if (go.TryGetComponent(out tm)) {
+			// a character is about fontSize * characterSize / 10 high and half as wide
+			string[] lines = Regex.Replace(tm.text ?? string.Empty, "<[^>]*>", string.Empty).Split('\n');
+			int maxLen = 0;
+			foreach (string line in lines) {
+				maxLen = Mathf.Max(maxLen, line.Length);
+			}
+			float h = tm.fontSize * tm.characterSize / 10f;
+			return new Vector2(maxLen * h / 2f, lines.Length * h);
 		}
-		SpriteRenderer sr = go.GetComponent<SpriteRenderer>();
-		if (sr != null && sr.sprite != null) {
-			return sr.sprite.rect.size / sr.sprite.pixelsPerUnit;
-		}
-		return Vector2.zero;
+		RectTransform rt = go.GetComponent<RectTransform>();
+		return (rt != null) ? rt.rect.size : Vector2.zero;
 	}
 
 	public static Vector2 getBoundarySize(Component c) {
@@ -904,22 +956,26 @@ public static class MyUtils {
 		return new Vector2(size.x * scale.x, size.y * scale.y);
 	}
 
+	public static Vector2 getActualBoundarySize(Component c) {
+		return getActualBoundarySize(c.gameObject);
+	}
+
 	// width of the text a label shows (its rect's width for other objects), with its scale
 	public static float getActualWidth(GameObject go) {
-		Text txt = go.GetComponent<Text>();
-		float w = (txt != null) ? txt.preferredWidth : getBoundarySize(go).x;
+		Text txt;
+		float w = go.TryGetComponent(out txt) ? txt.preferredWidth : getBoundarySize(go).x;
 		return w * go.transform.localScale.x;
 	}
 
 	public static float getActualHeight(GameObject go) {
-		Text txt = go.GetComponent<Text>();
-		float h = (txt != null) ? txt.preferredHeight : getBoundarySize(go).y;
+		Text txt;
+		float h = go.TryGetComponent(out txt) ? txt.preferredHeight : getBoundarySize(go).y;
 		return h * go.transform.localScale.y;
 	}
 
 	// the area of a UI object on the screen
 	public static Rect getRectArea(GameObject go) {
-		RectTransform rt = (RectTransform)go.transform;
+		RectTransform rt = go.GetComponent<RectTransform>();
 		Vector3 scale = rt.lossyScale;
 		Vector2 size = new Vector2(rt.rect.width * scale.x, rt.rect.height * scale.y);
 		Vector2 pos = (Vector2)rt.position - new Vector2(rt.pivot.x * size.x, rt.pivot.y * size.y);
@@ -927,31 +983,31 @@ public static class MyUtils {
 	}
 
 	public static bool isStretch(Component c) {
-		RectTransform rt = c.transform as RectTransform;
-		return rt != null && rt.anchorMin != rt.anchorMax;
+		RectTransform rt = c.GetComponent<RectTransform>();
+		return rt.anchorMin != rt.anchorMax;
 	}
 
 	public static float getRTLeft(GameObject go) {
-		return ((RectTransform)go.transform).offsetMin.x;
+		return (go.GetComponent<RectTransform>()).offsetMin.x;
 	}
 
 	public static float getRTBottom(GameObject go) {
-		return ((RectTransform)go.transform).offsetMin.y;
+		return (go.GetComponent<RectTransform>()).offsetMin.y;
 	}
 
 	public static float getRTTop(GameObject go) {
-		return -((RectTransform)go.transform).offsetMax.y;
+		return -(go.GetComponent<RectTransform>()).offsetMax.y;
 	}
 
 	// margins from the parent's edges of a stretched UI object
 	public static void setRTLeftRight(GameObject go, float left, float right) {
-		RectTransform rt = (RectTransform)go.transform;
+		RectTransform rt = go.GetComponent<RectTransform>();
 		rt.offsetMin = new Vector2(left, rt.offsetMin.y);
 		rt.offsetMax = new Vector2(-right, rt.offsetMax.y);
 	}
 
 	public static void setRTLeftRightBottomTop(GameObject go, float left, float right, float bottom, float top) {
-		RectTransform rt = (RectTransform)go.transform;
+		RectTransform rt = go.GetComponent<RectTransform>();
 		rt.offsetMin = new Vector2(left, bottom);
 		rt.offsetMax = new Vector2(-right, -top);
 	}
@@ -1028,8 +1084,8 @@ public static class MyUtils {
 
 	// size of the sprite in the world (with the object's scale)
 	public static Vector2 getSpriteActualSize(GameObject go) {
-		SpriteRenderer sr = go.GetComponent<SpriteRenderer>();
-		if (sr == null || sr.sprite == null) {
+		SpriteRenderer sr;
+		if (!go.TryGetComponent(out sr) || sr.sprite == null) {
 			return Vector2.zero;
 		}
 		Vector2 size = sr.sprite.rect.size / sr.sprite.pixelsPerUnit;
@@ -1071,8 +1127,8 @@ public static class MyUtils {
 
 	// the world area an object covers: its collider, else its sprite
 	private static Rect getWorldArea(GameObject area) {
-		Collider2D col = area.GetComponent<Collider2D>();
-		if (col != null) {
+		Collider2D col;
+		if (area.TryGetComponent(out col)) {
 			return bounds2Rect(col.bounds);
 		}
 		Vector2 size = getSpriteActualSize(area);
@@ -1081,8 +1137,8 @@ public static class MyUtils {
 	}
 
 	public static bool isPosInsideArea(Vector2 pos, GameObject area) {
-		Collider2D col = area.GetComponent<Collider2D>();
-		if (col != null) {
+		Collider2D col;
+		if (area.TryGetComponent(out col)) {
 			return col.OverlapPoint(pos);
 		}
 		return getWorldArea(area).Contains(pos);
@@ -1224,10 +1280,6 @@ public static class MyUtilsExtensions {
 
 	public static void setOpacity(this GameObject go, float opacity) {
 		MyUtils.setOpacity(go, opacity);
-	}
-
-	public static void setOpacity(this Component c, float opacity) {
-		MyUtils.setOpacity(c.gameObject, opacity);
 	}
 
 	public static void setSortingOrder(this GameObject go, int order) {

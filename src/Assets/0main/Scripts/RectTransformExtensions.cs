@@ -34,7 +34,7 @@ public static class RectTransformExtensions {
 	}
 
 	private static RectTransform rectOf(Component c) {
-		return (RectTransform)c.transform;
+		return c.GetComponent<RectTransform>();
 	}
 
 	public static Vector2 GetSize(this Component c) {

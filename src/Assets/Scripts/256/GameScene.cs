@@ -554,7 +554,7 @@ public partial class GameScene : MyScene
         eventArea.SetActive(false);
         funcArea.SetActive(false);
         gameTimeView.gameObject.SetActive(false);
-        tutorial.start(-1,worldScale:1);
+        tutorial.start(-1,1);
     }
 
     public void finishBasicTutorial()

@@ -55,7 +55,7 @@ public class AchievementDialog : MyDialog {
 		string key = "S_ACHIEVEMENT_" + ach.key.ToUpper();
 		MyUtils.changeText(block.transform.Find("Title"), MyUtils.getString(key) + " (" + cond + "/" + GOAL_TOTAL + ")");
 
-		string desc = ach.isWon() ? MyUtils.getString("S_ACHIEVEMENT_COMPLETED") : MyUtils.getString(key + "_DESC", ach.goalArray[cond]);
+		string desc = ach.isWon() ? MyUtils.getString("S_ACHIEVEMENT_COMPLETED") : MyUtils.getString(key + "_DESC", ach.goalArray[cond]) + " (" + ach.getValue() + "/" + ach.goalArray[cond] + ")";
 		MyUtils.changeText(block.transform.Find("Desc"), desc);
 
 		// claim the gems of the reached goal

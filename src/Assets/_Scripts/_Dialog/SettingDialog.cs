@@ -29,7 +29,7 @@ public class SettingDialog : MyDialog {
 			tglTip.isOn = UserPref.isTipOn();
 			bInitingValues = false;
 			// the resolution only matters where the window can change
-			btnResolution.SetActive(GameManager.isResolutionForPC());
+			btnResolution.SetActive(!GameManager.isPlatformMobile());
 			return true;
 		}
 		return false;

@@ -200,7 +200,7 @@ public class ConnManager : Singleton<ConnManager>
     /// </summary>
     private string getConnURL(string uri = "")
     {
-        string hostname = "https://gameserver.example/goblinxshop";
+        string hostname = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "https://gameserver.example/goblinxshop";
 
         //串成proto + hostname + uri的格式
         string targetUrl = hostname + uri;

@@ -1,0 +1,113 @@
+// Stands in for the Unity player: plays the game's first scene, LoadingScene, through the Unity stand-in's frame
+// loop, and takes a user's commands, one a line, from standard input or from the file named as its argument:
+//   wait SECONDS | click NAME | call TYPE METHOD [ARGS] | key KEYCODE | show | quit
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+	static readonly Assembly game = typeof(MyScene).Assembly;
+
+	public static int Main(string[] args)
+	{
+		TextReader input = args.Length > 0 ? File.OpenText(args[0]) : Console.In;
+		SceneManager.LoadScene("LoadingScene");
+		Engine.Step();
+		string line;
+		while ((line = input.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) continue;
+			Console.WriteLine("> " + line);
+			try
+			{
+				if (!Run(line) || Application.isQuitting) break;
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("error: " + (e.InnerException ?? e).Message);
+			}
+		}
+		return 0;
+	}
+
+	// Runs one command; false ends the session.
+	static bool Run(string line)
+	{
+		string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		switch (w[0])
+		{
+			case "wait":
+				Engine.Run(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture));
+				break;
+			case "click":
+				GameObject go = Engine.FindActive(line.Substring(6).Trim());
+				if (go == null) Console.WriteLine("no active object named " + line.Substring(6).Trim());
+				else { Engine.Click(go); Engine.Step(); }
+				break;
+			case "call":
+				Call(w[1], w[2], w.Skip(3).ToArray());
+				Engine.Step();
+				break;
+			case "key":
+				Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
+				Engine.Step();
+				break;
+			case "show":
+				Show();
+				break;
+			case "quit":
+				return false;
+			default:
+				Console.WriteLine("unknown command: " + w[0]);
+				break;
+		}
+		return true;
+	}
+
+	// What a button wired in a scene does: the public method of the live component of that class.
+	static void Call(string typeName, string methodName, string[] args)
+	{
+		Type type = game.GetType(typeName) ?? throw new Exception("no class " + typeName);
+		Component target = Live(type).FirstOrDefault() ?? throw new Exception("no live " + typeName);
+		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+			.Where(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+			.OrderBy(m => m.GetParameters().Length).FirstOrDefault() ?? throw new Exception("no method " + typeName + "." + methodName);
+		ParameterInfo[] ps = method.GetParameters();
+		object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+		object result = method.Invoke(method.IsStatic ? null : target, values);
+		if (method.ReturnType != typeof(void) && !(result is System.Collections.IEnumerator)) Console.WriteLine("= " + result);
+	}
+
+	static object Convert(string s, Type t)
+	{
+		if (t.IsEnum) return Enum.Parse(t, s, true);
+		return System.Convert.ChangeType(s, t, System.Globalization.CultureInfo.InvariantCulture);
+	}
+
+	static IEnumerable<Component> Live(Type type)
+	{
+		return Engine.ActiveObjects().SelectMany(go => go.GetComponents<Component>()).Where(c => type.IsInstanceOfType(c));
+	}
+
+	// What the screen shows: the active scene, the open dialogs and the text of each active Text.
+	static void Show()
+	{
+		Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+		foreach (MyDialog dlg in Live(typeof(MyDialog)).Cast<MyDialog>().Where(d => d.isVisible()))
+			Console.WriteLine("dialog: " + dlg.name + " (" + dlg.GetType().Name + ")");
+		foreach (Text text in Live(typeof(Text)).Cast<Text>().Where(t => !string.IsNullOrEmpty(t.text)))
+			Console.WriteLine("text: " + Path(text.transform) + ": " + text.text.Replace("\n", " / "));
+	}
+
+	static string Path(Transform t)
+	{
+		return t.parent == null ? t.name : t.parent.name + "/" + t.name;
+	}
+}
