@@ -53,6 +53,15 @@ public partial class GameScene : MyScene
 	}
 
 	public void doArena() {
+		if (isShowingTutorial()) {
+			showDisableUIMsg();
+			return;
+		}
+		if (!bLeaving) {
+			bLeaving = true;
+			SoundManager.play("beep", 0);
+			Singleton<GameManager>.Instance.changeScene("ArenaScene", false);
+		}
 	}
 
 	public void showDailyReportDialog() {

@@ -33,12 +33,22 @@ public static class Program
 		public JsonObject f = new JsonObject();
 		public string arg, baseUrl, fileName;
 		public byte[] file, raw;                // raw: a response that is not the envelope (an image)
-		public string str(string k) { JsonNode n = f[k]; return n == null ? null : n is JsonValue v && v.TryGetValue(out string s) ? s : n.ToJsonString(); }
+		public string str(string k)
+		{
+			JsonNode n = f[k];
+			return n == null ? null : n is JsonValue v && v.TryGetValue(out string s) ? s : n.ToJsonString();
+		}
 		public int num(string k) { int.TryParse(str(k), out int i); return i; }
 		public JsonNode node(string k) { return f[k]?.DeepClone(); }
 	}
 
-	class User { public string uid, token, email, deviceId, platform; public JsonNode monster; public int newDownloads; public List<string> friends = new List<string>(), invited = new List<string>(); }
+	class User
+	{
+		public string uid, token, email, deviceId, platform;
+		public JsonNode monster;                // the player's monster (update_monster_data), shown to friends
+		public int newDownloads;                // downloads of his images not yet retrieved
+		public List<string> friends = new List<string>(), invited = new List<string>();
+	}
 	class Record { public int pkey; public string uid, data; public DateTime created; }
 	class Party { public int pkey, rule, category, win, lose, score = 1000; public string uid; public JsonNode party; }
 	class Fight { public int pkey, victory, battleTime; public string uid, opponentUid, opponentNickname; public DateTime created; }
@@ -323,7 +333,8 @@ public static class Program
 		},
 		["GET /transaction/retrieve_pwtrans"] = r => array(transactions.Where(t => (string)t["uid"] == r.str("uid")).Select(t => t.DeepClone())),
 		["GET /transaction/is_pwtrans_full_version"] = r => {
-			check(transactions.Any(t => (string)t["uid"] == r.str("uid") && (t["product_id"]?.ToString() ?? "").Contains("full", StringComparison.OrdinalIgnoreCase)), NO_DATA, "no full version purchase");
+			bool bFull = transactions.Any(t => (string)t["uid"] == r.str("uid") && (t["product_id"]?.ToString() ?? "").Contains("full", StringComparison.OrdinalIgnoreCase));
+			check(bFull, NO_DATA, "no full version purchase");
 			return null;
 		},
 
@@ -433,7 +444,7 @@ public static class Program
 	static void handle(HttpListenerContext ctx)
 	{
 		HttpListenerRequest q = ctx.Request;
-		string path = Uri.UnescapeDataString(q.Url.AbsolutePath);
+		string path = Regex.Replace(Uri.UnescapeDataString(q.Url.AbsolutePath), "/{2,}", "/");   // a host given with a trailing '/'
 		Req r = new Req { baseUrl = "http://" + q.Url.Authority };
 		int code = SUCCESS;
 		string message = null;

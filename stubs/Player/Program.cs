@@ -17,6 +17,9 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		TextReader input = args.Length > 0 ? File.OpenText(args[0]) : Console.In;
+		// the game's server is the stand-in on this machine unless a setting says otherwise
+		if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:5080");
 		SceneManager.LoadScene("LoadingScene");
 		Engine.Step();
 		string line;
@@ -102,8 +105,15 @@ public static class Program
 		Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
 		foreach (MyDialog dlg in Live(typeof(MyDialog)).Cast<MyDialog>().Where(d => d.isVisible()))
 			Console.WriteLine("dialog: " + dlg.name + " (" + dlg.GetType().Name + ")");
-		foreach (Text text in Live(typeof(Text)).Cast<Text>().Where(t => !string.IsNullOrEmpty(t.text)))
+		foreach (Text text in Live(typeof(Text)).Cast<Text>().Where(t => !string.IsNullOrEmpty(t.text) && !InHiddenDialog(t.transform)))
 			Console.WriteLine("text: " + Path(text.transform) + ": " + text.text.Replace("\n", " / "));
+	}
+
+	// a hidden dialog stays active, shrunk to nothing
+	static bool InHiddenDialog(Transform t)
+	{
+		MyDialog dlg = t.GetComponentInParent<MyDialog>();
+		return dlg != null && !dlg.isVisible();
 	}
 
 	static string Path(Transform t)

@@ -20,7 +20,8 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public const string VERSION = "1.0.0";
+		// the game's version (Unity's player settings): the newest that its data upgrades name
+		public const string VERSION = "1.4.3";
 
 		// GAME_DATA_DIR if set, else ~/.goblinshop; created on first use
 		public static string persistentDataPath

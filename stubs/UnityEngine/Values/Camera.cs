@@ -14,7 +14,7 @@ namespace UnityEngine
 				cached = null;
 				foreach (GameObject go in Engine.ActiveObjects())
 				{
-					Camera c = go.GetComponent<Camera>();
+					Camera c = go.getStrict(typeof(Camera)) as Camera;
 					if (c != null && c.enabled) return cached = c;
 				}
 				GameObject cam = new GameObject("Main Camera");

@@ -47,7 +47,8 @@ namespace UnityEngine
 
 		public static int GetInt(string key, int defaultValue = 0) => prefs.ints.TryGetValue(key, out int v) ? v : defaultValue;
 		public static float GetFloat(string key, float defaultValue = 0f) => prefs.floats.TryGetValue(key, out float v) ? v : defaultValue;
-		public static string GetString(string key, string defaultValue = "") => prefs.strings.TryGetValue(key, out string v) ? v : defaultValue;
+		// like Unity's native side, a null default comes back as an empty string
+		public static string GetString(string key, string defaultValue = "") => prefs.strings.TryGetValue(key, out string v) ? v : defaultValue ?? "";
 
 		public static bool HasKey(string key) { Store s = prefs; return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key); }
 		public static void DeleteKey(string key) { forSet(key); Save(); }

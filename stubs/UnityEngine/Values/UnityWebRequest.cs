@@ -201,13 +201,15 @@ namespace UnityEngine.Networking
 			}
 		}
 
-		// true once the response is in; taking it over happens on the caller's (the game's) thread
+		// true once the response is in; taking it over happens on the caller's (the game's) thread. The simulated
+		// clock runs faster than the real one, so the first frame that asks waits for the answer.
 		public bool isDone
 		{
 			get
 			{
 				if (result != Result.InProgress) return true;
-				if (task == null || !task.IsCompleted) return false;
+				if (task == null) return false;
+				task.Wait();
 				var (code, body, headers, err) = task.Result;
 				responseCode = code;
 				responseHeaders = headers;

@@ -20,6 +20,13 @@ public class GameManager : Singleton<GameManager> {
 
 	private MyScene currScene;
 
+	// the saved game and the persistent and temporary data are there from the start
+	void Awake() {
+		TempData.reset();
+		PersistentData.load();
+		GameData.load();
+	}
+
 	#region scene
 	public void changeScene(string sceneName, bool bShowLoading = false) {
 		MyScene scene = getCurrScene();

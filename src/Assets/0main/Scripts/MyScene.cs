@@ -722,9 +722,12 @@ public class MyScene : MonoBehaviour {
 		if (monsterLayer != null) {
 			obj.transform.SetParent(monsterLayer);
 		}
-		player = obj.GetComponent<Player>();
-		if (player == null) {
+		if (!obj.TryGetComponent<Player>(out player)) {
+			// the player's prefab: the player, who also works as the shop's employee
+			obj.SetActive(false);
+			obj.AddComponent<EmployeeSprite>();
 			player = obj.AddComponent<Player>();
+			obj.SetActive(true);
 		}
 		if (GameData.instance != null && GameData.instance.playerData != null) {
 			player.initWithData(GameData.instance.playerData);
