@@ -210,6 +210,11 @@ public partial class GameScene : MyScene
 			Destroy(this.gameObject);
 		}
 			
+		// the item makers show the game's own
+		weaponMaker.dataobj = GameData.instance.weaponMaker;
+		armorMaker.dataobj = GameData.instance.armorMaker;
+		potionMaker.dataobj = GameData.instance.potionMaker;
+
 		garbageLayer = new GameObject ("Garbage Layer").transform;
 		garbageLayer.position = new Vector3 (0, 0, 10);
 

@@ -66,6 +66,7 @@ namespace UnityEngine
 			pendingScene = null; sceneName = ""; inFrame = endPhase = false;
 			Time.reset(); Input.reset(); Resources.cache.Clear();
 			EventSystem.s_current = null;
+			Application.ResetQuit();
 		}
 
 		// the active object of that name, "a/b" = an object b whose parent is a; the most recently made first

@@ -72,8 +72,9 @@ namespace UnityEngine
 		public static Touch GetTouch(int index) => default;
 		public static float GetAxis(string axisName) => 0f;
 		public static float GetAxisRaw(string axisName) => 0f;
-		public static bool GetButtonDown(string buttonName) => false;
-		public static bool GetButtonUp(string buttonName) => false;
+		// the default input manager: Fire1 is mouse 0 or left ctrl, Fire2 (mouse 1) left alt
+		public static bool GetButtonDown(string buttonName) => buttonName == "Fire1" ? GetKeyDown(KeyCode.Mouse0) || GetKeyDown(KeyCode.LeftControl) : buttonName == "Fire2" && GetKeyDown(KeyCode.LeftAlt);
+		public static bool GetButtonUp(string buttonName) => buttonName == "Fire1" ? GetKeyUp(KeyCode.Mouse0) || GetKeyUp(KeyCode.LeftControl) : buttonName == "Fire2" && GetKeyUp(KeyCode.LeftAlt);
 	}
 
 	public class Debug
