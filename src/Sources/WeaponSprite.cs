@@ -57,16 +57,23 @@ public class WeaponSprite : ItemSprite {
 		}
 	}
 
+	// waves again and again until stopped (a tool's every stroke drives the making), each wave starting and finishing
 	IEnumerator animate(float duration, float delay) {
 		if (delay > 0) {
 			yield return new WaitForSeconds(delay);
 		}
 		origLocalPos = transform.localPosition;
 		bAnimating = true;
+		while (true) {
+			yield return wave(duration);
+		}
+	}
+
+	IEnumerator wave(float duration) {
 		onAnimStart();
 		float sign = (transform.localScale.x < 0) ? -1f : 1f;	// flipped when facing right
 		float t = 0;
-		while (t < duration) {
+		do {
 			t += Time.deltaTime;
 			float k = Mathf.Sin(Mathf.PI * Mathf.Clamp01(t / duration));
 			if (animType == AnimationType.Waving) {
@@ -82,11 +89,9 @@ public class WeaponSprite : ItemSprite {
 				transform.localPosition = origLocalPos + new Vector3(shake, 0, 0);
 			}
 			yield return null;
-		}
+		} while (t < duration);
 		transform.localPosition = origLocalPos;
 		transform.localRotation = Quaternion.identity;
-		bAnimating = false;
-		animRoutine = null;
 		onAnimFinish();
 	}
 
@@ -94,9 +99,7 @@ public class WeaponSprite : ItemSprite {
 
 	protected virtual void onAnimFinish() {
 		if (onAnimFinishCB != null) {
-			OnAnimFinishDelegate cb = onAnimFinishCB;
-			onAnimFinishCB = null;
-			cb(this);
+			onAnimFinishCB(this);
 		}
 	}
 

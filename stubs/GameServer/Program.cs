@@ -126,8 +126,9 @@ public static class Program
 			["hp"] = h.hp, ["remain_time"] = remainTime(h), ["fighter_number"] = h.records.Count, ["monster_data"] = h.monster?.DeepClone() };
 		if (viewer != null) {
 			o["records"] = array(h.records.OrderByDescending(x => x.damage).Select(x => (JsonNode)new JsonObject { ["uid"] = x.uid, ["damage"] = x.damage, ["count"] = x.count }));
-			// the viewer's friends who can come along
-			o["companions"] = array(viewer.friends.Select(uid => users[uid]).Where(u => u.monster != null).Select(u => (JsonNode)friendJson(u)));
+			// who can come along: the viewer's friends first, then other players (after the fight the game offers to befriend them)
+			IEnumerable<User> others = users.Values.Where(u => u != viewer && !viewer.friends.Contains(u.uid));
+			o["companions"] = array(viewer.friends.Select(uid => users[uid]).Concat(others).Where(u => u.monster != null).Take(10).Select(u => (JsonNode)friendJson(u)));
 		}
 		return o;
 	}

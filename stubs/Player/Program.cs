@@ -112,8 +112,11 @@ public static class Program
 	// a hidden dialog stays active, shrunk to nothing
 	static bool InHiddenDialog(Transform t)
 	{
-		MyDialog dlg = t.GetComponentInParent<MyDialog>();
-		return dlg != null && !dlg.isVisible();
+		// walk up by hand: GetComponentInParent would give a placeholder a new MyDialog
+		for (; t != null; t = t.parent)
+			foreach (MyDialog dlg in t.GetComponents<MyDialog>())
+				return !dlg.isVisible();
+		return false;
 	}
 
 	static string Path(Transform t)

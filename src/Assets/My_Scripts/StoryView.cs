@@ -9,4 +9,12 @@ public class StoryView : MonoBehaviour {
 	}
 
 	public Index index = Index.Begin;
+
+	// the final story (shown by the scene's showStory) ends with a click: the end's credits follow
+	void Update() {
+		if (index == Index.Final && Input.GetButtonDown("Fire1")) {
+			gameObject.SetActive(false);
+			GameManager.Instance.changeScene("TheEndScene");
+		}
+	}
 }

@@ -187,6 +187,7 @@ public class AdventureScene : MyScene {
 		foreach (Monster m in companions) {
 			Vector2 pos = (Vector2)player.transform.position + randomOffset(1.5f);
 			MonsterSprite ms = createMonsterSprite(m, false, pos);
+			ms.assignBoss(player);
 			ms.activate();
 		}
 	}

@@ -91,7 +91,7 @@ public class Monster : MyJsonObject {
         , CheckOut
         , Leaving
         , Finished
-        , Waiting           // going outside
+        , Waiting = Unknown // going outside (a new customer passing by)
         , Slept
     };
 

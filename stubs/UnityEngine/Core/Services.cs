@@ -120,6 +120,8 @@ namespace UnityEngine
 			string f = type.IsAssignableFrom(typeof(TextAsset)) ? file(path) : null;
 			string name = path.Substring(path.LastIndexOf('/') + 1);
 			if (f != null) o = new TextAsset(File.ReadAllText(f)) { name = name };
+			// the game's sound folders hold audio clips (untyped Load gives the asset's own type)
+			else if (type == typeof(Object) && (path.StartsWith("Sounds/") || path.StartsWith("BGMs/"))) o = new AudioClip { name = name };
 			else if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{
 				// a prefab: a blank GameObject that is not in the scene

@@ -60,7 +60,9 @@ namespace UnityEngine.EventSystems
 		public GameObject currentSelectedGameObject => selected;
 		public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
 		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) => this.selected = selected;
-		public bool IsPointerOverGameObject() => false;
+		// the mouse stays where it last clicked: over the UI when that was a UI object
+		internal bool pointerOverUI;
+		public bool IsPointerOverGameObject() => pointerOverUI;
 	}
 
 	public class BaseEventData

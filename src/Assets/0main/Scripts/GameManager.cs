@@ -14,7 +14,7 @@ public class GameManager : Singleton<GameManager> {
 	private const int GAME_TIME_FACTOR = 72;			// game seconds per real second (a game day lasts 20 minutes)
 	private const int BOSS_COUNT = 9;					// the human bosses Swordman (1001) ... King (1009)
 	private const int INITIAL_MATERIAL_AMOUNT = 10;
-	private const int INITIAL_MONEY = 500;
+	private const int INITIAL_MONEY = 1500;				// the tutorial builds the weapon maker (1000) and buys a weapon rack (100) and a checkout counter (300)
 	private const int GOLD_PER_GEM = 300;
 	private static readonly int[] GOLD_PRODUCT_GEMS = { 10, 50, 100, 300 };
 
@@ -378,7 +378,9 @@ public class GameManager : Singleton<GameManager> {
 		}
 		int level = (GameData.instance != null) ? GameData.instance.getPlayerLevel() : 1;
 		level = Mathf.Clamp(level + MyUtils.randomIntWithin(-levelRange, levelRange), 1, 99);
-		return Monster.getInstance(type, level);
+		Monster m = Monster.getInstance(type, level);
+		m.resetMoney(); // what a new customer brings to spend
+		return m;
 	}
 
 	// each monster's health and defence times its damage per second
@@ -557,6 +559,9 @@ public class GameManager : Singleton<GameManager> {
 			return restored;
 		}
 		foreach (IAPTransaction t in pd.getTransactions()) {
+			if (t.createdTime >= GameData.instance.startPlayingTime) {
+				continue;	// bought in this game: it has it already
+			}
 			if (IAPManager.isFullVersionProduct(t.productId)) {
 				upgradeFullVersion();
 			}

@@ -1197,6 +1197,7 @@ public class MyScene : MonoBehaviour {
 		}
 		if (storyView != null) {
 			pause();
+			storyView.index = index;
 			storyView.gameObject.SetActive(true);
 		}
 	}

@@ -642,14 +642,15 @@ public static class MyUtils {
 		}
 	}
 
-	// the sprite of its SpriteRenderer, else of its (UI) Image
+	// the sprite of its SpriteRenderer, else of its (UI) Image; an object with neither is a sprite in the world unless it is in the UI
 	public static void changeSprite(GameObject go, Sprite sprite) {
 		SpriteRenderer sr;
-		if (go.TryGetComponent(out sr)) {
+		Image img;
+		if (go.TryGetComponent(out sr) || (!go.TryGetComponent(out img) && !isInUI(go) && (sr = go.GetComponent<SpriteRenderer>()) != null)) {
 			sr.sprite = sprite;
 			return;
 		}
-		Image img = go.GetComponent<Image>();
+		img = go.GetComponent<Image>();
 		if (img != null) {
 			img.sprite = sprite;
 		}
@@ -657,6 +658,16 @@ public static class MyUtils {
 
 	public static void changeSprite(Component c, Sprite sprite) {
 		changeSprite(c.gameObject, sprite);
+	}
+
+	// a UI object: it or a parent below the scene's root object has a RectTransform
+	static bool isInUI(GameObject go) {
+		for (Transform t = go.transform; t != null && t.parent != null; t = t.parent) {
+			if (t is RectTransform) {
+				return true;
+			}
+		}
+		return false;
 	}
 
 	public static void changeChildImage(GameObject go, Sprite sprite, string childName) {
@@ -697,6 +708,12 @@ public static class MyUtils {
 
 	public static void setColor(GameObject go, Color color) {
 		if (!trySetColor(go, color)) {
+			// a world object's colour is its SpriteRenderer's, a UI object's its Image's
+			SpriteRenderer sr;
+			if (!(go.transform is RectTransform) && (sr = go.GetComponent<SpriteRenderer>()) != null) {
+				sr.color = color;
+				return;
+			}
 			Image img = go.GetComponent<Image>();
 			if (img != null) {
 				img.color = color;
@@ -925,12 +942,12 @@ public static class MyUtils {
 	#endregion
 
 	#region layout (UI)
-	// size of a UI object (its rect), else of its sprite
+	// size of a UI object (its rect), else of its sprite in the world (its renderer's bounds)
 	public static Vector2 getBoundarySize(GameObject go) {
 		SpriteRenderer sr;
 		TextMesh tm;
 		if (go.TryGetComponent(out sr)) {
-			return (sr.sprite != null) ? sr.sprite.rect.size / sr.sprite.pixelsPerUnit : Vector2.zero;
+			return sr.bounds.size;
 		} else if (go.TryGetComponent(out tm)) {
 			// a character is about fontSize * characterSize / 10 high and half as wide
 			string[] lines = Regex.Replace(tm.text ?? string.Empty, "<[^>]*>", string.Empty).Split('\n');
@@ -941,7 +958,7 @@ public static class MyUtils {
 			float h = tm.fontSize * tm.characterSize / 10f;
 			return new Vector2(maxLen * h / 2f, lines.Length * h);
 		}
-		RectTransform rt = go.GetComponent<RectTransform>();
+		RectTransform rt = go.transform as RectTransform;
 		return (rt != null) ? rt.rect.size : Vector2.zero;
 	}
 
@@ -952,6 +969,9 @@ public static class MyUtils {
 	// boundary size with the object's scale
 	public static Vector2 getActualBoundarySize(GameObject go) {
 		Vector2 size = getBoundarySize(go);
+		if (go.TryGetComponent(out SpriteRenderer sr)) {
+			return size;
+		}
 		Vector3 scale = go.transform.localScale;
 		return new Vector2(size.x * scale.x, size.y * scale.y);
 	}

@@ -97,10 +97,12 @@ public class Challenge {
         return 1 + level / 10;
     }
 
-    // rewards for a fighter by the share of the damage dealt
+    // rewards for a fighter by the share of the damage dealt; the top fighter gets the extra gems
     public Dictionary<string, int> calculateReward(int damage) {
         float ratio = maxHp > 0 ? Mathf.Clamp01((float)damage / maxHp) : 0f;
         Dictionary<string, int> dict = new Dictionary<string, int>();
+        bool bTop = damage > 0 && records.TrueForAll(r => r.damage <= damage);
+        dict["extra_gem"] = bTop ? getRewardExtraGem(level) : 0;
         dict["gem"] = damage > 0 ? Mathf.Max(1, Mathf.RoundToInt(getRewardGem(level) * ratio)) : 0;
         dict["money"] = Mathf.RoundToInt(getRewardMoney(level) * ratio);
         dict["material"] = damage > 0 ? Mathf.Max(1, Mathf.RoundToInt(getRewardMaterial(level) * ratio)) : 0;

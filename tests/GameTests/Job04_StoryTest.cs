@@ -1,0 +1,28 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class Job04_StoryTest : GameTest
+{
+	[Fact]
+	public void newGamePlaysTheStoryToItsEndThenAClickOpensTheShop()
+	{
+		MainScene main = startGame();
+		Assert.False(GameData.instance.isStoryTriggered(StoryView.Index.Begin));
+		main.doPlay();
+		runUntil(() => SceneManager.GetActiveScene().name == "StoryScene", 5f);
+		run(1f);
+		Assert.Null(Engine.FindActive("lblTouchScreen"));
+		Assert.True(GameData.instance.isStoryTriggered(StoryView.Index.Begin));
+
+		// the story runs through its states until "touch screen" shows
+		runUntil(() => Engine.FindActive("lblTouchScreen") != null, 150f);
+		run(1f);
+		Assert.Equal("StoryScene", SceneManager.GetActiveScene().name);
+
+		// a mouse click anywhere is Fire1: the story leaves for the shop
+		click("lblTouchScreen");
+		runUntil(() => GameScene.instance != null, 10f);
+		Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
+	}
+}

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class Job06_ShopDayTest : GameTest
+{
+	// the street and the shop's door as the scene lays them out (blank placeholders have no size)
+	static void area(GameObject go, float x, float y, float w, float h)
+	{
+		go.transform.position = new Vector3(x, y, 0);
+		go.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
+	}
+
+	[Fact]
+	public void customersBuyFromTheRackAndTheDayEndsWithAReport()
+	{
+		MainScene main = startGame();
+		Random.InitState(2);
+		GameData gd = GameData.instance;
+		gd.setStoryTriggered(StoryView.Index.Begin);
+		GameManager.setAsNonNewbie(true);
+		Rack rack = Rack.getInstance(Equipment.Type.WeaponRack);
+		for (int i = 0; i < 4; i++) {
+			rack.addItem(Weapon.getInstance(Weapon.Type.Unknown, 1));
+		}
+		gd.addEquipment(rack);
+		gd.addEquipment(Equipment.getInstance(Equipment.Type.CheckoutCounter));
+		main.doPlay();
+		runUntil(() => GameScene.instance != null, 10f);
+		GameScene gs = GameScene.instance;
+		area(gs.leftSpawnArea, -12, -5, 2, 2);
+		area(gs.rightSpawnArea, 12, -5, 2, 2);
+		area(gs.doorOutsideArea, 0, -5, 2, 1);
+		area(gs.solicitArea, 0, -5, 24, 2);
+		gs.garbageAreas = new[] { gs.doorInsideArea };
+		int money = gd.getMoney();
+
+		// customers come by, one goes in, takes a weapon and waits at the counter; the goblin serves it
+		runUntil(() => gs.getAWaitingForCheckoutMonster() != null, 400f);
+		MonsterSprite customer = gs.getAWaitingForCheckoutMonster();
+		List<Item> items = new List<Item>(customer.dataobj.chosenItems);
+		Assert.True(rack.getItems().Count <= 4 - items.Count);
+		Equipment counter = gs.getTargetEquipmentSprite(Equipment.Type.CheckoutCounter).dataobj;
+		int price = items.Sum(it => it.getAcutalPrice(counter));
+		for (int i = 0; i < 20 && gd.getMoney() == money; i++) {
+			Engine.Click(customer.gameObject);
+			run(1f);
+		}
+		Assert.Equal(money + price, gd.getMoney());
+		Assert.Equal(items.Count, gd.totalSoldWeapons);
+		Assert.NotEmpty(gd.getReviews());
+
+		// the day ends: the daily report of that day shows
+		gd.gameElapsedSeconds = 86400 - 5;
+		runUntil(() => gs.alertDlg.isVisible(), 10f);
+		Assert.Equal(1, gd.gameElapsedDays);
+		DailyReport report = gd.getLatestReport();
+		Assert.Equal(items.Count, report.soldCount);
+		Assert.Equal(gd.getMoney(), report.income - report.cost);
+		Assert.True(gs.isPaused());
+	}
+}

@@ -1,0 +1,77 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class Job13_JobsEventsQuizTest : GameTest
+{
+	[Fact]
+	public void aCommissionTakenAtTheMarketIsFinishedInTheShopForItsReward()
+	{
+		startShop();
+		GameData gd = GameData.instance;
+		Job job = gd.generateJob();
+		GameManager.Instance.changeScene("MarketScene");
+		runUntil(() => MarketScene.instance != null, 10f);
+		run(1f);
+		MarketScene ms = MarketScene.instance;
+		ms.jobListDlg.show();
+		run(1.5f);
+		Engine.Click(ms.jobListDlg.displayPanel.transform.GetChild(0).gameObject);
+		ms.jobListDlg.doClickBlock();
+		run(1.5f);
+		click("btnOkay");
+		run(1f);
+		Assert.Equal(new[] { job }, gd.getAccpetedJobs());
+		Assert.Empty(gd.getJobs());
+
+		GameManager.Instance.changeScene("GameScene");
+		runUntil(() => GameScene.instance != null, 10f);
+		run(1f);
+		GameScene gs = GameScene.instance;
+		click("Job Block(Clone)");
+		run(1.5f);
+		Assert.True(gs.jobInfoDlg.isVisible());
+		int money = gd.getMoney(), gem = gd.getGem();
+		gs.jobInfoDlg.doFinish();                  // not done yet: refused
+		run(1f);
+		Assert.True(gs.alertDlg.isVisible());
+		Assert.Equal(money, gd.getMoney());
+		click("btnOkay");
+		run(1f);
+		job.increaseFinishedNumber(job.targetNumber);
+		gs.jobInfoDlg.doFinish();
+		run(1f);
+		Assert.Equal(money + job.money, gd.getMoney());
+		Assert.Equal(gem + job.gems, gd.getGem());
+		Assert.Empty(gd.getAccpetedJobs());
+	}
+
+	[Fact]
+	public void anEventPausesTheShopUntilReadAndAQuizRewardsARightAnswer()
+	{
+		GameScene gs = startShop();
+		GameData gd = GameData.instance;
+		int unlocked = gd.getUnlockedItemAttrTypes().Count;
+		gs.showLearnItemAttrEvent();
+		run(5f);
+		Assert.True(gs.eventView.notifyDlg.activeSelf);
+		Assert.True(gs.isPaused());
+		Assert.Equal(unlocked + 1, gd.getUnlockedItemAttrTypes().Count);
+		gs.eventView.doAcceptNotify();
+		run(2f);
+		Assert.False(gs.isProcessingEvent());
+		Assert.False(gs.isPaused());
+
+		int gem = gd.getGem();
+		gs.showQuiz(true);
+		run(5f);
+		GameObject answer = gs.quizView.answerBlockPanel.transform.GetChild(0).Find("Button").gameObject;
+		Engine.Click(answer);
+		gs.quizView.doAnswer();
+		run(1f);
+		Assert.True(gs.quizView.btnProceed.activeSelf);
+		bool right = answer.transform.Find("Result Icon").GetComponent<Image>().color == MyColor.green;
+		Assert.Equal(gem + (right ? 1 : 0), gd.getGem());
+	}
+}

@@ -1,0 +1,70 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class Job14_SkillsStrategyTest : GameTest
+{
+	// one block of the skill tree as the scene lays it out (rows of SkillBlocks)
+	static GameObject skillBlock(SkillTreeDialog dlg, PlayerSkill.Type type)
+	{
+		GameObject row = new GameObject("Row");
+		row.transform.SetParent(dlg.displayPanel.transform);
+		GameObject go = new GameObject(type.ToString());
+		go.AddComponent<Image>();
+		go.AddComponent<SkillBlock>().skillType = type;
+		go.transform.SetParent(row.transform);
+		return go;
+	}
+
+	[Fact]
+	public void aLevelUpGivesAPointThatLearnsASkill()
+	{
+		GameScene gs = startShop();
+		GameData gd = GameData.instance;
+		run(1f);
+		gs.getPlayer().levelUp();
+		Assert.Equal(1, gd.getSkillPoints());
+
+		gs.doShowSkillTreeDialog();
+		run(1.5f);
+		Assert.True(gs.isPaused());
+		GameObject fame = skillBlock(gs.skillTreeDlg, PlayerSkill.Type.Fame);
+		Engine.Click(fame);
+		gs.skillTreeDlg.doSelectBlock();            // the first click shows the skill
+		Engine.Click(fame);
+		gs.skillTreeDlg.doSelectBlock();            // the second learns it
+		Engine.Click(fame);
+		gs.skillTreeDlg.doSelectBlock();            // no point left: refused
+		gs.skillTreeDlg.doOkay();
+		run(1.5f);
+		Assert.Equal(1, PlayerSkill.getInstance(PlayerSkill.Type.Fame).getLevel());
+		Assert.Equal(0, gd.getSkillPoints());
+		Assert.False(gs.skillTreeDlg.isVisible());
+		Assert.False(gs.isPaused());
+	}
+
+	[Fact]
+	public void aPromotionCostsMoneyAndOnlyOneStrategyRunsAtATime()
+	{
+		GameScene gs = startShop();
+		GameData gd = GameData.instance;
+		int money = gd.getMoney();
+		gs.showStrategyDialog();
+		run(1.5f);
+		Transform promotion = gs.strategyDlg.displayPanel.transform.Find("Promotion Block");
+		promotion.gameObject.AddComponent<MyCustValue>().num1 = (int)Strategy.Type.Promotion;
+		Engine.Click(promotion.gameObject);
+		gs.strategyDlg.doSelectBlock();
+		run(1.5f);
+		click("btnOkay");
+		run(1.5f);
+		Assert.Equal(money - Strategy.getPromotionCost(), gd.getMoney());
+		Assert.True(TempData.instance.isInPromotion());
+		Assert.False(gs.strategyDlg.isVisible());
+
+		gs.showStrategyDialog();                    // one strategy at a time
+		run(1f);
+		Assert.True(gs.alertDlg.isVisible());
+		Assert.False(gs.strategyDlg.isVisible());
+	}
+}

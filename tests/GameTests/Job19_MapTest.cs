@@ -1,0 +1,81 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// the map's lands stand in the Unity scene, which isn't written: a test puts the land it needs on the live map
+public abstract class MapTest : GameTest
+{
+	protected Monster orc;
+
+	// the shop with its tutorial done and one hero among the customers, then the map as the shop's map button opens it
+	protected MapScene openMap()
+	{
+		GameScene gs = startShop();
+		gs.tutorial.finish();
+		run(1f);
+		orc = Monster.getInstance(Monster.Type.Orc, 5);
+		GameData.instance.addCustomer(orc);
+		gs.doMap();
+		runUntil(() => MapScene.instance != null, 5f);
+		return MapScene.instance;
+	}
+
+	protected static LandSprite placeLand(MapScene map, int index)
+	{
+		GameObject go = new GameObject("land " + index);
+		go.transform.SetParent(map.map.transform);
+		go.AddComponent<BoxCollider2D>();	// what takes the touch
+		LandSprite ls = go.AddComponent<LandSprite>();
+		ls.index = index;
+		ls.dataobj = Land.getInstance(index);
+		ls.unlock();
+		run(0.2f);
+		return ls;
+	}
+}
+
+public class Job19_MapTest : MapTest
+{
+	[Fact]
+	public void landInfoAndPioneersThatComeBackWithMaterials()
+	{
+		MapScene map = openMap();
+		placeLand(map, 1);
+		click("land 1");
+		runUntil(() => map.landInfoDlg.isVisible(), 2f);
+		map.doBack();
+		runUntil(() => GameScene.instance != null, 5f);
+
+		// the shop's travel dialog picks the pioneers, the map takes them to a land
+		GameScene gs = GameScene.instance;
+		gs.showTravelDialog();
+		run(1f);
+		gs.travelDlg.didLeftClickMonsterBlock(gs.travelDlg.GetComponentsInChildren<MonsterBlock>().Single(b => b.dataobj == orc).transform);
+		gs.travelDlg.doOkay();
+		runUntil(() => MapScene.instance != null, 5f);
+		int money = GameData.instance.playerData.money;
+		map = MapScene.instance;
+		map.didTouchLand(placeLand(map, 1));
+		run(1f);
+		Assert.True(map.confirmDlg.isVisible());
+		click("confirmDlg/btnOkay");
+		run(1f);
+		Pioneer p = Assert.Single(GameData.instance.pioneers);
+		Assert.Equal(1, p.landIndex);
+		Assert.True(orc.bTraveling);
+		Assert.Equal(money - orc.getPioneerCost(), GameData.instance.playerData.money);
+		click("alertDlg/btnOkay");
+		runUntil(() => GameScene.instance != null, 5f);
+		run(1f);
+
+		// after the travel time the pioneer block brings them back with the land's materials
+		typeof(Pioneer).GetField("startTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(p, DateTime.Now.AddHours(-3));
+		int before = GameData.instance.getMaterials().Values.Sum();
+		click("Pioneer Block(Clone)");
+		Assert.Empty(GameData.instance.pioneers);
+		Assert.False(orc.bTraveling);
+		Assert.True(GameData.instance.getMaterials().Values.Sum() > before);
+	}
+}

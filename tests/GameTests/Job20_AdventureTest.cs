@@ -1,0 +1,72 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class Job20_AdventureTest : MapTest
+{
+	// land 1's info dialog, the orc picked as companion, off to the adventure
+	AdventureScene startAdventure(int enemies)
+	{
+		UnityEngine.Random.InitState(7);
+		MapScene map = openMap();
+		placeLand(map, 1);
+		click("land 1");
+		run(1f);
+		map.landInfoDlg.doPickCompanions();
+		run(1f);
+		map.companionListDlg.didLeftClickMonsterBlock(map.companionListDlg.GetComponentsInChildren<MonsterBlock>().Single(b => b.dataobj == orc).transform);
+		map.companionListDlg.doOkay();
+		run(1f);
+		map.landInfoDlg.doAdventure();
+		runUntil(() => AdventureScene.instance != null, 5f);
+		AdventureScene.instance.getLand().enemyCount = enemies;	// before its Start places them
+		run(0.1f);
+		return AdventureScene.instance;
+	}
+
+	[Fact]
+	public void adventureFromTheMapFightsAndComesBackWithWhatWasPicked()
+	{
+		AdventureScene adv = startAdventure(2);
+		Assert.Equal(90, GameData.instance.stamina);
+		Assert.Contains(adv.getMonsters(), ms => ms.dataobj.guid == orc.guid && ms.boss == adv.getPlayer());
+		Assert.NotEmpty(Object.FindObjectsOfType<Tree>());
+		Assert.NotEmpty(Object.FindObjectsOfType<Rock>());
+
+		// the party meets the enemies: they fight
+		runUntil(() => adv.getEnemies().Any(e => e.dataobj.hp < e.dataobj.maxHp), 10f);
+
+		// the player steps on the exit (no physics here: the trigger's own call) and confirms
+		ItemMaterial.Type wood = adv.getLand().woodTypes[0];
+		int had = GameData.instance.getMaterialNumber(wood);
+		GameData.instance.increasePickedMaterial(wood, 10);
+		typeof(ExitArea).GetMethod("OnTrigger", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(adv.exitArea, new object[] { adv.getPlayer().gameObject });
+		run(1f);
+		click("confirmDlg/btnOkay");
+		runUntil(() => adv.resultDlg.isVisible(), 3f);
+		Assert.Equal(had + 10, GameData.instance.getMaterialNumber(wood));
+		Assert.DoesNotContain(GameData.instance.getPickedMaterials(), p => p.Value > 0);
+
+		run(1f);
+		adv.resultDlg.hide();
+		runUntil(() => MapScene.instance != null, 5f);
+	}
+
+	[Fact]
+	public void deadEnemyIsRemovedAndADefeatedPartyKeepsPartOfItsPicks()
+	{
+		AdventureScene adv = startAdventure(1);
+		MonsterSprite enemy = adv.getEnemies()[0];
+		enemy.hurt(enemy.dataobj.hp + 1000, 0, adv.getPlayer());
+		Assert.False(enemy.isAlive(false));
+		runUntil(() => !adv.getEnemies().Contains(enemy), 10f);	// the corpse goes after a while
+
+		ItemMaterial.Type ore = adv.getLand().oreTypes[0];
+		int had = GameData.instance.getMaterialNumber(ore);
+		GameData.instance.increasePickedMaterial(ore, 10);
+		adv.getPlayer().hurt(adv.getPlayer().dataobj.hp + 1000, 0, enemy);
+		runUntil(() => adv.resultDlg.isVisible(), 5f);
+		Assert.Equal(had + 4, GameData.instance.getMaterialNumber(ore));
+	}
+}

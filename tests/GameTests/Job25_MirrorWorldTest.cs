@@ -1,0 +1,45 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class Job25_MirrorWorldTest : GameTest
+{
+	// the crystal ball opens the mirror world on Steam only (GameScene.onClickCrystallBall); its door is the same call:
+	// barrels show their gems, then hide them; a clicked barrel is opened by the player, the gem picked up, and when the
+	// time is up the picked gems are the player's and the alert's button leads back to the shop
+	[Fact]
+	public void barrelGemIsKeptAndTheAlertLeadsBackToTheShop()
+	{
+		GameScene shop = startShop();
+		runUntil(() => shop.player != null, 5f);
+		typeof(GameScene).GetMethod("playEnterMirrorWorldAnimation", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(shop, null);
+		runUntil(() => MirrorScene.instance != null, 5f);
+		MirrorScene mirror = MirrorScene.instance;
+		mirror.doBack();
+		runUntil(() => mirror.player != null, 6f);
+		Assert.Equal(49, Object.FindObjectsOfType<Barrel>().Length);
+
+		Barrel barrel = Object.FindObjectsOfType<Barrel>().First(b => b.hasContent());
+		Gem gem = barrel.getContents()[0].GetComponent<Gem>();
+		click(barrel.name);
+		System.Console.WriteLine("DBG clickingGUI " + MyUtils.isClickingGUI() + " player " + mirror.player.transform.position + " barrel " + barrel.transform.position + " actionable " + mirror.player.isActionable + " movable " + mirror.player.isMovable + " skip " + TempData.instance.bSkipMouseEvent);
+		run(2f);
+		for (Transform t = barrel.transform; t != null; t = t.parent) System.Console.WriteLine("DBG chain " + t.name + " " + t.GetType().Name + " " + string.Join(",", t.gameObject.GetComponents<Component>().Select(c => c.GetType().Name)));
+		System.Console.WriteLine("DBG after player " + mirror.player.transform.position);
+		Assert.True(barrel == null, "the player opened the barrel");
+		Assert.True(gem.gameObject.activeInHierarchy);
+		// no physics here: make the contact of the player's collider with the gem that Unity would report
+		typeof(TriggerableObject).GetMethod("OnTriggerEnter2D", BindingFlags.NonPublic | BindingFlags.Instance)
+			.Invoke(gem, new object[] { mirror.player.GetComponent<Collider2D>() });
+		Assert.Equal(1, GameData.instance.getPickedGems());
+
+		runUntil(() => mirror.alertDlg.isVisible(), 12f);
+		Assert.Equal(1, GameData.instance.getGem());
+		Assert.Equal(0, GameData.instance.getPickedGems());
+		run(1f);
+		click("alertDlg/btnOkay");
+		runUntil(() => GameScene.instance != null, 10f);
+		Assert.Equal(1, GameData.instance.getGem());
+	}
+}
