@@ -55,7 +55,9 @@ public static class Program
 				else { Engine.Click(go); Engine.Step(); }
 				break;
 			case "call":
-				Call(w[1], w[2], w.Skip(3).ToArray());
+				// an argument with spaces in quotes: call HeroInfoDialog didLeftClickFriend "Friend 0"
+				string[] a = System.Text.RegularExpressions.Regex.Matches(line, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
+				Call(a[1], a[2], a.Skip(3).ToArray());
 				Engine.Step();
 				break;
 			case "key":
@@ -91,6 +93,12 @@ public static class Program
 	static object Convert(string s, Type t)
 	{
 		if (t.IsEnum) return Enum.Parse(t, s, true);
+		// a block's handler wired in the scene gets the block: the active object of that name
+		if (t == typeof(Transform) || t == typeof(GameObject))
+		{
+			GameObject go = Engine.FindActive(s) ?? throw new Exception("no active object named " + s);
+			return t == typeof(Transform) ? go.transform : go;
+		}
 		return System.Convert.ChangeType(s, t, System.Globalization.CultureInfo.InvariantCulture);
 	}
 

@@ -24,5 +24,7 @@ public class Job04_StoryTest : GameTest
 		click("lblTouchScreen");
 		runUntil(() => GameScene.instance != null, 10f);
 		Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
+		run(3f);
+		Assert.True(GameScene.instance.isShowingTutorial(), "a new game starts the tutorial");
 	}
 }

@@ -36,15 +36,20 @@ public class Job06_ShopDayTest : GameTest
 		gs.garbageAreas = new[] { gs.doorInsideArea };
 		int money = gd.getMoney();
 
-		// customers come by, one goes in, takes a weapon and waits at the counter; the goblin serves it
-		runUntil(() => gs.getAWaitingForCheckoutMonster() != null, 400f);
-		MonsterSprite customer = gs.getAWaitingForCheckoutMonster();
-		List<Item> items = new List<Item>(customer.dataobj.chosenItems);
-		Assert.True(rack.getItems().Count <= 4 - items.Count);
-		Equipment counter = gs.getTargetEquipmentSprite(Equipment.Type.CheckoutCounter).dataobj;
-		int price = items.Sum(it => it.getAcutalPrice(counter));
-		for (int i = 0; i < 20 && gd.getMoney() == money; i++) {
-			Engine.Click(customer.gameObject);
+		// customers come by, go in, take weapons and wait at the counter; the goblin serves one (a customer
+		// may tire of waiting before he gets there: then the next)
+		Equipment counter = null;
+		List<Item> items = null;
+		int price = 0;
+		for (float t = 0; t < 600f && gd.getMoney() == money; t += 1f) {
+			MonsterSprite customer = gs.getAWaitingForCheckoutMonster();
+			if (customer != null) {
+				counter = customer.getTargetEquipment().dataobj;
+				items = new List<Item>(customer.dataobj.chosenItems);
+				price = items.Sum(it => it.getAcutalPrice(counter));
+				Assert.True(rack.getItems().Count <= 4 - items.Count);
+				Engine.Click(customer.gameObject);
+			}
 			run(1f);
 		}
 		Assert.Equal(money + price, gd.getMoney());

@@ -34,6 +34,8 @@ public class Job07_CraftTest : GameTest
 		Assert.Equal(10 - 3, gd.getMaterialNumber(ItemMaterial.Type.Ore_1));	// a sword takes 3 ore and 1 wood
 		Assert.Equal(10 - 1, gd.getMaterialNumber(ItemMaterial.Type.Wood_1));
 		Assert.Null(gd.weaponMaker.buildingItem);
+		int money = gd.getMoney();
+		Assert.True(money < 500, "crafting costs gold");
 
 		// upgrading needs the player's level 20, then 3000 gold
 		click("weaponMaker");
@@ -65,6 +67,6 @@ public class Job07_CraftTest : GameTest
 		run(4f);
 		Assert.Equal(2, gd.weaponMaker.level);
 		Assert.Equal(1.25f, gd.weaponMaker.getProductionSpeed());
-		Assert.Equal(500, gd.getMoney());
+		Assert.Equal(money, gd.getMoney());
 	}
 }

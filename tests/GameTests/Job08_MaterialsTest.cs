@@ -1,52 +1,64 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class Job08_MaterialsTest : MarketTest
 {
-	readonly ITestOutputHelper o;
-	public Job08_MaterialsTest(ITestOutputHelper o) { this.o = o; }
+	static GameObject materialBlock(ItemMaterial.Type type)
+	{
+		return Engine.ActiveObjects().First(g => g.name == "MaterialBlock" && g.GetComponent<ItemMaterial>().type == type);
+	}
 
+	// the material list shows every material; one the player has opens its info, one not had yet is refused
 	[Fact]
-	public void scratch()
+	public void materialListShowsInfoOfOwnedMaterials()
 	{
 		GameScene gs = startShop();
 		run(2f);
 		gs.doShowMaterials();
 		run(2f);
-		o.WriteLine("list " + gs.materialListDlg.isVisible());
-		var blocks = Engine.ActiveObjects().Where(g => g.name == "MaterialBlock").ToList();
-		o.WriteLine("blocks " + blocks.Count);
-		GameObject wood = blocks.First(b => b.GetComponent<ItemMaterial>().type == ItemMaterial.Type.Wood_1);
-		Engine.Click(wood); Engine.Step();
+		Assert.True(gs.materialListDlg.isVisible());
+		Assert.Equal(60, Engine.ActiveObjects().Count(g => g.name == "MaterialBlock"));
+
+		Engine.Click(materialBlock(ItemMaterial.Type.Wood_2)); Engine.Step();
 		gs.materialListDlg.doSelectMaterial();
 		run(1f);
-		o.WriteLine("info " + gs.materialInfoDlg.isVisible() + " title " + MyUtils.getTextFromComponent(gs.materialInfoDlg.lblTitle.transform));
-		GameObject locked = blocks.First(b => b.GetComponent<ItemMaterial>().type == ItemMaterial.Type.Wood_2);
-		Engine.Click(locked); Engine.Step();
+		Assert.False(gs.materialInfoDlg.isVisible());
+		Assert.True(gs.alertDlg.isVisible());
+		click("alertDlg/btnOkay");
+		run(1f);
+
+		Engine.Click(materialBlock(ItemMaterial.Type.Wood_1)); Engine.Step();
 		gs.materialListDlg.doSelectMaterial();
 		run(1f);
-		o.WriteLine("alert " + gs.alertDlg.isVisible());
+		Assert.True(gs.materialInfoDlg.isVisible());
+		Assert.Equal(ItemMaterial.getNameByType(ItemMaterial.Type.Wood_1), MyUtils.getTextFromComponent(gs.materialInfoDlg.lblTitle.transform));
 	}
 
+	// the market's material shop exchanges gems for a material product: refused without the gems
 	[Fact]
-	public void scratch2()
+	public void materialShopExchangesGemsForMaterials()
 	{
 		MarketScene market = openMarket();
 		GameData gd = GameData.instance;
 		click("materialShop/area");
 		run(2f);
-		o.WriteLine("ex " + market.exMatDlg.isVisible() + " products " + gd.getMaterialProducts().Count + " gems " + gd.getGem());
-		var p = gd.getMaterialProducts()[0];
-		o.WriteLine("p " + p.type + " x" + p.amount + " gems " + p.gems + " have " + gd.getMaterialNumber(p.type));
+		Assert.True(market.exMatDlg.isVisible());
+		int count = gd.getMaterialProducts().Count;
+		MaterialProduct p = gd.getMaterialProducts()[0];
+		int had = gd.getMaterialNumber(p.type);
+
 		clickBlock("Product 1", market.exMatDlg);
 		confirmOkay();
-		o.WriteLine("alert " + market.alertDlg.isVisible() + " have " + gd.getMaterialNumber(p.type));
-		click("alertDlg/btnOkay"); run(1f);
+		Assert.True(market.alertDlg.isVisible());
+		Assert.Equal(had, gd.getMaterialNumber(p.type));
+		click("alertDlg/btnOkay");
+
 		gd.increaseGem(p.gems);
 		clickBlock("Product 1", market.exMatDlg);
 		confirmOkay();
-		o.WriteLine("have " + gd.getMaterialNumber(p.type) + " gems " + gd.getGem() + " products " + gd.getMaterialProducts().Count);
+		Assert.Equal(had + p.amount, gd.getMaterialNumber(p.type));
+		Assert.Equal(0, gd.getGem());
+		Assert.Equal(count - 1, gd.getMaterialProducts().Count);
 	}
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using LitJson;
+using UnityEngine;
 using Xunit;
 
 public class Job23_HeroChallengeTest : MarketTest
@@ -9,6 +10,8 @@ public class Job23_HeroChallengeTest : MarketTest
 	public void aSummonedHeroIsOnTheServerAndItsDefeatPaysTheReward()
 	{
 		MarketScene market = openMarket();
+		string helper = registerAccount("help");
+		serverCall(cb => Singleton<ConnManager>.Instance.updateMonsterData(helper, UserPref.getToken(), Monster.getInstance(Monster.Type.Orc, 300), cb));
 		string uid = registerAccount("hero");
 		GameData.instance.playerData.level = 30;
 		GameData.instance.increaseToken();
@@ -39,11 +42,38 @@ public class Job23_HeroChallengeTest : MarketTest
 		click("alertDlg/btnOkay");
 		run(1f);
 
-		// the fight's end (AdventureScene does not send it yet): all its hp as this player's damage, the challenge joined
+		// the fight: the hero chosen in the list, a player's monster to help (the prefab's block parts), to AdventureScene
+		scene.heroInfoDlg.templateMonsterBlock.AddComponent<MyCustValue>();
+		scene.heroInfoDlg.templateMonsterBlock.AddComponent<MyMouseClickHandler>();
+		scene.showHeroList();
+		run(3f);
+		clickBlock("Hero 1", scene.heroListDlg);
+		run(2f);
+		scene.heroInfoDlg.didLeftClickFriend(Engine.FindActive("Friend 0").transform);
+		scene.heroInfoDlg.doFight();
+		runUntil(() => AdventureScene.instance != null, 5f);
+		run(1f);
+		AdventureScene adv = AdventureScene.instance;
+		MonsterSprite hero = adv.getEnemies().Single();
+		Assert.Equal(Monster.Type.Assassin, hero.dataobj.type);
+		Assert.Equal(mine["max_hp"].AsInt, hero.dataobj.maxHp);
+		Assert.Contains(adv.getMonsters(), ms => ms.dataobj.level == 300);
+
+		// the player's final blow: the damage goes to the server, the challenge is joined, back to ask to befriend the helper
+		hero.hurt(hero.dataobj.hp + 1000, 0, adv.getPlayer());
+		runUntil(() => adv.resultDlg.isVisible(), 5f);
+		run(1f);
+		adv.resultDlg.hide();
+		runUntil(() => ChallengeScene.instance != null && ChallengeScene.instance != scene, 5f);
+		run(2f);
+		scene = ChallengeScene.instance;
+		Assert.True(scene.confirmDlg.isVisible());
+		scene.confirmDlg.hide();
 		int pkey = mine["pkey"].AsInt;
-		serverCall(cb => Singleton<ConnManager>.Instance.createChallengeRecord(uid, UserPref.getToken(), pkey, mine["max_hp"].AsInt, 60, new List<Monster>(), cb));
-		Challenge joined = Challenge.getInstance(serverCall(cb => Singleton<ConnManager>.Instance.loadHeroChallengeData(uid, pkey, cb)));
-		GameData.instance.addJoinedChallenge(pkey, joined);
+		Assert.True(GameData.instance.joinedChallengeDic.ContainsKey(pkey));
+		JsonData fought = serverCall(cb => Singleton<ConnManager>.Instance.loadHeroChallengeData(uid, pkey, cb));
+		Assert.Equal(0, fought["hp"].AsInt);
+		Assert.Equal(mine["max_hp"].AsInt, fought["records"][0]["damage"].AsInt);
 		int gems = GameData.instance.getGem(), money = GameData.instance.playerData.money;
 
 		scene.showHeroList();

@@ -23,10 +23,7 @@ public class Job25_MirrorWorldTest : GameTest
 		Barrel barrel = Object.FindObjectsOfType<Barrel>().First(b => b.hasContent());
 		Gem gem = barrel.getContents()[0].GetComponent<Gem>();
 		click(barrel.name);
-		System.Console.WriteLine("DBG clickingGUI " + MyUtils.isClickingGUI() + " player " + mirror.player.transform.position + " barrel " + barrel.transform.position + " actionable " + mirror.player.isActionable + " movable " + mirror.player.isMovable + " skip " + TempData.instance.bSkipMouseEvent);
 		run(2f);
-		for (Transform t = barrel.transform; t != null; t = t.parent) System.Console.WriteLine("DBG chain " + t.name + " " + t.GetType().Name + " " + string.Join(",", t.gameObject.GetComponents<Component>().Select(c => c.GetType().Name)));
-		System.Console.WriteLine("DBG after player " + mirror.player.transform.position);
 		Assert.True(barrel == null, "the player opened the barrel");
 		Assert.True(gem.gameObject.activeInHierarchy);
 		// no physics here: make the contact of the player's collider with the gem that Unity would report

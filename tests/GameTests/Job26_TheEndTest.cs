@@ -38,4 +38,27 @@ public class Job26_TheEndTest : GameTest
 		click("lblTouchScreen");
 		runUntil(() => SceneManager.GetActiveScene().name == "MainScene", 5f);
 	}
+
+	[Fact]
+	public void killingTheFinalBossTellsTheFinalStoryThenTheCreditsThenOffersTransmigration()
+	{
+		MainScene main = startGame();
+		GameData.instance.setStoryTriggered(StoryView.Index.Begin);
+		GameManager.setAsNonNewbie(true);
+		GameData.instance.setBossKilled(Monster.Type.King);
+		main.doPlay();
+		runUntil(() => GameScene.instance != null, 10f);
+		runUntil(() => GameScene.instance.storyView.isActiveAndEnabled, 5f);
+		Assert.True(GameData.instance.isStoryTriggered(StoryView.Index.Final));
+
+		click("storyView");
+		runUntil(() => TheEndScene.instance != null, 5f);
+		runUntil(() => Engine.FindActive("lblTouchScreen") != null, 90f);
+		click("lblTouchScreen");
+		runUntil(() => GameScene.instance != null, 10f);
+		run(2f);
+		click("btnOkay");
+		runUntil(() => MainScene.instance != null, 20f);
+		Assert.Equal(1, GameData.instance.getDifficultyLevel());
+	}
 }

@@ -56,6 +56,9 @@ public class AdventureScene : MyScene {
 	float remainTime = -1;
 	bool bShowingResult = false;
 	bool bCalmed = false;
+	MonsterSprite challengeHero;		// the hero of TempData.currChallenge
+	int challengeHeroStartHp;
+	float startTime;
 
 	#region ---------- scene ----------
 	protected override void Awake() {
@@ -104,7 +107,8 @@ public class AdventureScene : MyScene {
 		initRuneStones();
 
 		// the secret world has no way further
-		portal.gameObject.SetActive(!land.bSecretWorld && MyUtils.chance(PORTAL_CHANCE));
+		portal.gameObject.SetActive(!land.bSecretWorld && !isChallengeHero() && MyUtils.chance(PORTAL_CHANCE));
+		startTime = Time.time;
 
 		removeFogAt(player.transform.position);
 
@@ -193,6 +197,10 @@ public class AdventureScene : MyScene {
 	}
 
 	private void initEnemies() {
+		if (isChallengeHero()) {
+			initChallenge();
+			return;
+		}
 		for (int i = 0; i < land.enemyCount && land.enemyTypes.Count > 0; i++) {
 			Monster.Type type = land.enemyTypes[MyUtils.randomInt(land.enemyTypes.Count)];
 			createEnemy(type, land.getRandomMonsterLevel(), MyUtils.getRandomPosWithin(map));
@@ -205,6 +213,37 @@ public class AdventureScene : MyScene {
 			boss.setAsBoss();
 			createMonsterSprite(boss, true, MyUtils.getRandomPosWithin(map));
 		}
+	}
+
+	// a hero challenge: the helping friend's monster comes along; the hero, with what is left of its hp, is the only enemy
+	private void initChallenge() {
+		Challenge c = TempData.instance.currChallenge;
+		if (c.selectedFriend != null && c.selectedFriend.monster != null) {
+			MonsterSprite ms = createMonsterSprite(c.selectedFriend.monster.copy(), false, (Vector2)player.transform.position + randomOffset(1.5f));
+			ms.assignBoss(player);
+			ms.activate();
+		}
+		Monster hero = (c.hero != null) ? c.hero.copy() : Monster.getInstance(c.heroType, c.level, false);
+		hero.setAsHero();
+		hero.maxHp = c.maxHp;
+		hero.hp = c.hp;
+		challengeHeroStartHp = hero.hp;
+		challengeHero = createMonsterSprite(hero, true, (Vector2)player.transform.position + randomOffset(TRIGGER_ENEMY_DISTANCE));
+		challengeHero.activate();
+	}
+
+	// the fight's end: the damage caused goes to the server, the challenge is joined
+	private void sendChallengeRecord() {
+		Challenge c = TempData.instance.currChallenge;
+		int causedDmg = Mathf.Max(0, challengeHeroStartHp - Mathf.Max(0, challengeHero.dataobj.hp));
+		int battleTime = Mathf.RoundToInt(Time.time - startTime);
+		List<Monster> party = TempData.instance.companions ?? new List<Monster>();
+		Singleton<ConnManager>.Instance.createChallengeRecord(UserPref.getUserId(), UserPref.getToken(), c.pkey, causedDmg, battleTime, party, (result, respCode, data) => {
+			if (result) {
+				GameData.instance.addJoinedChallenge(c.pkey, c);
+				GameData.save();
+			}
+		});
 	}
 
 	private MonsterSprite createEnemy(Monster.Type type, int level, Vector2 pos) {
@@ -815,6 +854,11 @@ public class AdventureScene : MyScene {
 				growl("S_GROWL_ALL_ENEMIES_DEAD");
 				SoundManager.play("victory");
 			}
+			if (ms == challengeHero) {
+				MyUtils.delayProcess(1.5f, () => {
+					finish(true);
+				});
+			}
 		} else if (!ms.bSummoned && !ms.bFake) {
 			GameData.instance.totalDeadCount++;
 		}
@@ -837,6 +881,9 @@ public class AdventureScene : MyScene {
 		if (bShowingResult) return;
 		bShowingResult = true;
 		pause();
+		if (isChallengeHero()) {
+			sendChallengeRecord();
+		}
 
 		float factor = bSafe ? 1f : FLEE_FACTOR;
 		if (!bSafe) {

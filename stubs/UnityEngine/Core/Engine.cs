@@ -96,9 +96,10 @@ namespace UnityEngine
 			EventSystem.current.SetSelectedGameObject(go);
 			EventSystem.current.pointerOverUI = false;
 			// an object with a collider is in the world (a prefab placeholder's RectTransform doesn't make it UI, nor the scene's root object's)
-			bool world = go.components.Any(c => c is Collider2D || c is Collider);
-			for (Transform t = go.transform; t != null; t = t._parent)
-				if ((t is RectTransform && !world && t._parent != null) || t.go.components.Any(c => c is UI.Graphic || c is UI.Selectable || c is Canvas)) { EventSystem.current.pointerOverUI = true; break; }
+			// (Unity sends OnMouse* to collider objects only: a behaviour handling it stands on a collider in the world)
+			bool world = go.components.Any(c => c is Collider2D || c is Collider || (c is MonoBehaviour && c.GetType().GetMethod("OnMouseUpAsButton", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null));
+			for (Transform t = go.transform; t != null && !world; t = t._parent)
+				if ((t is RectTransform && t._parent != null) || t.go.components.Any(c => c is UI.Graphic || c is UI.Selectable || c is Canvas)) { EventSystem.current.pointerOverUI = true; break; }
 			Camera cam = Object.FindObjectOfType<Camera>();
 			Input.mousePosition = cam != null ? cam.WorldToScreenPoint(go.transform.position) : go.transform.position;
 			Input.pendingClick = true;

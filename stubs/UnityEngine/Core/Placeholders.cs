@@ -10,6 +10,16 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
+	// What a scene or prefab file would hold where a blank placeholder is not enough. None is written here: whoever runs
+	// the game without those files (the tests) declares it, keyed "Class.field", a prefab by its name.
+	public static class SceneContent
+	{
+		public static readonly HashSet<string> empty = new HashSet<string>();								// fields a scene leaves None
+		public static readonly Dictionary<string, Vector2> size = new Dictionary<string, Vector2>();		// a UI field's object's size
+		public static readonly Dictionary<string, int> count = new Dictionary<string, int>();				// the objects of a GameObject array
+		public static readonly Dictionary<string, string> prefabComponent = new Dictionary<string, string>();	// a prefab's game component
+	}
+
 	static class Placeholders
 	{
 		static readonly Assembly unity = typeof(Object).Assembly;
@@ -58,23 +68,6 @@ namespace UnityEngine
 					yield return f;
 		}
 
-		// serialized fields the game's scenes leave empty (None), for the game sets them while it runs
-		static readonly HashSet<string> emptyInScene = new HashSet<string> { "ItemMakerSprite.workingEmployee" };
-		// the size a scene gives a UI field's object where the game lays out its children by it
-		static readonly Dictionary<string, Vector2> sizeInScene = new Dictionary<string, Vector2> {
-			{ "ItemPrototypeDialog.prototypePanel", new Vector2(600, 300) },
-			{ "DrawBoardDialog.drawingPanel", new Vector2(480, 360) },
-		};
-		// the number of objects a scene puts in a GameObject array field the game picks from
-		static readonly Dictionary<string, int> countInScene = new Dictionary<string, int> { { "GameScene.garbageAreas", 2 }, { "DrawMonsterDialog.faceIndexBtns", 5 } };
-		// the game component a prefab (Prefabs/<name>) carries where the code asks for its base class
-		static readonly Dictionary<string, string> prefabComponent = new Dictionary<string, string> {
-			{ "eq_weapon_rack", "RackSprite" }, { "eq_armor_rack", "RackSprite" }, { "eq_potion_rack", "RackSprite" },
-			{ "eq_chest", "RackSprite" }, { "eq_vending_machine", "RackSprite" }, { "de_vase", "DecorationSprite" },
-			{ "de_sculpture", "DecorationSprite" }, { "de_light", "DecorationSprite" }, { "de_painting", "DecorationSprite" },
-			{ "de_carpet", "DecorationSprite" },
-		};
-
 		// fills the null serialized GameObject/Component fields of a component added by scene loading or to a placeholder
 		internal static void fill(Component c)
 		{
@@ -83,13 +76,13 @@ namespace UnityEngine
 			{
 				if (!serialized(f) || f.IsDefined(typeof(HideInInspector), true)) continue;
 				string key = f.DeclaringType.Name + "." + f.Name;
-				if (emptyInScene.Contains(key)) continue;
+				if (SceneContent.empty.Contains(key)) continue;
 				Type ft = f.FieldType;
 				object v = f.GetValue(c);
 				if (v != null && !(v is Object uo && uo == null)) continue;
 				if (ft.IsArray)
 				{
-					countInScene.TryGetValue(key, out int n);
+					SceneContent.count.TryGetValue(key, out int n);
 					Array a = Array.CreateInstance(ft.GetElementType(), ft.GetElementType() == typeof(GameObject) ? n : 0);
 					for (int i = 0; i < a.Length; i++) a.SetValue(child(go, f.Name + " " + (i + 1), false).gameObject, i);
 					f.SetValue(c, a);
@@ -98,7 +91,7 @@ namespace UnityEngine
 				if (ft.IsGenericType) { f.SetValue(c, Activator.CreateInstance(ft)); continue; }
 				if (ft == typeof(GameObject))
 				{
-					bool sized = sizeInScene.TryGetValue(key, out Vector2 size);
+					bool sized = SceneContent.size.TryGetValue(key, out Vector2 size);
 					Transform t = child(go, f.Name, sized);
 					if (sized) ((RectTransform)t).sizeDelta = size;
 					f.SetValue(c, t.gameObject);
@@ -144,7 +137,7 @@ namespace UnityEngine
 		// a base class field (or placeholder) takes the one subclass its name names (languageDlg -> LanguageDialog, tree_1 -> Tree)
 		internal static Type choose(Type declared, string field)
 		{
-			if (prefabComponent.TryGetValue(field.Replace("(Clone)", ""), out string pc) && findComponentType(pc) is Type pt && declared.IsAssignableFrom(pt)) return pt;
+			if (SceneContent.prefabComponent.TryGetValue(field.Replace("(Clone)", ""), out string pc) && findComponentType(pc) is Type pt && declared.IsAssignableFrom(pt)) return pt;
 			string f = field.TrimStart('_');
 			if (f.StartsWith("m_")) f = f.Substring(2);
 			f = Regex.Replace(f.Replace("(Clone)", "").ToLowerInvariant(), "[^a-z]", "").Replace("dlg", "dialog");

@@ -708,12 +708,6 @@ public static class MyUtils {
 
 	public static void setColor(GameObject go, Color color) {
 		if (!trySetColor(go, color)) {
-			// a world object's colour is its SpriteRenderer's, a UI object's its Image's
-			SpriteRenderer sr;
-			if (!(go.transform is RectTransform) && (sr = go.GetComponent<SpriteRenderer>()) != null) {
-				sr.color = color;
-				return;
-			}
 			Image img = go.GetComponent<Image>();
 			if (img != null) {
 				img.color = color;
