@@ -33,7 +33,6 @@ public class Job06_ShopDayTest : GameTest
 		area(gs.rightSpawnArea, 12, -5, 2, 2);
 		area(gs.doorOutsideArea, 0, -5, 2, 1);
 		area(gs.solicitArea, 0, -5, 24, 2);
-		gs.garbageAreas = new[] { gs.doorInsideArea };
 		int money = gd.getMoney();
 
 		// customers come by, go in, take weapons and wait at the counter; the goblin serves one (a customer

@@ -49,7 +49,7 @@ public class Job23_HeroChallengeTest : MarketTest
 		run(3f);
 		clickBlock("Hero 1", scene.heroListDlg);
 		run(2f);
-		scene.heroInfoDlg.didLeftClickFriend(Engine.FindActive("Friend 0").transform);
+		scene.heroInfoDlg.didLeftClickFriend(scene.heroInfoDlg.monsterDisplayPanel.GetComponentsInChildren<MyCustValue>().First(v => v.str1 == helper).transform);
 		scene.heroInfoDlg.doFight();
 		runUntil(() => AdventureScene.instance != null, 5f);
 		run(1f);
