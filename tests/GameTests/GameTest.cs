@@ -47,6 +47,7 @@ public abstract class GameTest : IDisposable
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
 		PlayerPrefs.Reload();
 		Engine.Reset();
+		UnityEngine.Random.InitState(1);
 		GameData.instance = null;
 		PersistentData.instance = null;
 		TempData.instance = null;
@@ -78,6 +79,19 @@ public abstract class GameTest : IDisposable
 		main.doPlay();
 		runUntil(() => GameScene.instance != null, 10f);
 		return GameScene.instance;
+	}
+
+	// an account made as RegisterDialog.doRegister makes it, logged in
+	protected static void register(string id)
+	{
+		string token = GameManager.generatePlayerToken(id, "secret1");
+		bool? ok = null;
+		Singleton<ConnManager>.Instance.registerUser(id, token, id + "@example.com", UserPref.getDeviceId(), GameManager.getPlatform(), MyUtils.getNow(), (result, code, data) => ok = result);
+		runUntil(() => ok != null, 10f);
+		Assert.True(ok);
+		UserPref.setConnectedAccount(id);
+		UserPref.setUserId(id);
+		UserPref.setToken(token);
 	}
 
 	protected static void run(float seconds)

@@ -20,19 +20,6 @@ public class Job18_DrawTest : GameTest
 		return tex;
 	}
 
-	// an account made as RegisterDialog.doRegister makes it, logged in
-	static void register(string id)
-	{
-		string token = GameManager.generatePlayerToken(id, "secret1");
-		bool? ok = null;
-		Singleton<ConnManager>.Instance.registerUser(id, token, id + "@example.com", UserPref.getDeviceId(), GameManager.getPlatform(), MyUtils.getNow(), (result, code, data) => ok = result);
-		runUntil(() => ok != null, 10f);
-		Assert.True(ok);
-		UserPref.setConnectedAccount(id);
-		UserPref.setUserId(id);
-		UserPref.setToken(token);
-	}
-
 	[Fact]
 	public void drawingBoardAndTshirtAreSavedAsPngs()
 	{

@@ -5,19 +5,6 @@ using Xunit;
 
 public class Job22_ArenaTest : GameTest
 {
-	// an account made as RegisterDialog.doRegister makes it, logged in
-	static void register(string id)
-	{
-		string token = GameManager.generatePlayerToken(id, "secret1");
-		bool? ok = null;
-		Singleton<ConnManager>.Instance.registerUser(id, token, id + "@example.com", UserPref.getDeviceId(), GameManager.getPlatform(), MyUtils.getNow(), (result, code, data) => ok = result);
-		runUntil(() => ok != null, 10f);
-		Assert.True(ok);
-		UserPref.setConnectedAccount(id);
-		UserPref.setUserId(id);
-		UserPref.setToken(token);
-	}
-
 	// a block's button pressed: the scene's button handler reads the selected object
 	static void press(string name)
 	{
