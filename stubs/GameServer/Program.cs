@@ -333,9 +333,9 @@ public static class Program
 			return null;
 		},
 		["GET /transaction/retrieve_pwtrans"] = r => array(transactions.Where(t => (string)t["uid"] == r.str("uid")).Select(t => t.DeepClone())),
+		// a purchase check: the stand-in never confirms a full version
 		["GET /transaction/is_pwtrans_full_version"] = r => {
-			bool bFull = transactions.Any(t => (string)t["uid"] == r.str("uid") && (t["product_id"]?.ToString() ?? "").Contains("full", StringComparison.OrdinalIgnoreCase));
-			check(bFull, NO_DATA, "no full version purchase");
+			check(false, NO_DATA, "no full version purchase");
 			return null;
 		},
 
