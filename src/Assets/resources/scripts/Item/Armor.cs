@@ -129,7 +129,7 @@ public class Armor : Item
 		armor.initWithType(type);
 		armor.level = level;
 		armor.feedAttributes(true, true);
-		armor.price = Mathf.RoundToInt(armor.getBasePrice() * armor.getPriceLevelFactor() / 2);
+		armor.price = armor.getCraftCost();
 		return armor;
 	}
 

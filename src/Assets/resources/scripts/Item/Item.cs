@@ -580,7 +580,7 @@ public class Item : MyJsonObject
 		return Mathf.RoundToInt(price * factor);
 	}
 
-	private int getCraftCost() {
+	protected int getCraftCost() {
 		return Mathf.RoundToInt(getBasePrice() * getPriceLevelFactor() / 2);
 	}
 
