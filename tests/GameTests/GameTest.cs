@@ -15,22 +15,6 @@ public abstract class GameTest : IDisposable
 {
 	static string serverUrl;
 
-	// the scene and prefab content that the game's jobs need beyond a blank placeholder
-	static GameTest()
-	{
-		SceneContent.empty.Add("ItemMakerSprite.workingEmployee");
-		SceneContent.size["ItemPrototypeDialog.prototypePanel"] = new Vector2(600, 300);
-		SceneContent.size["DrawBoardDialog.drawingPanel"] = new Vector2(480, 360);
-		SceneContent.count["GameScene.garbageAreas"] = 2;
-		SceneContent.count["DrawMonsterDialog.faceIndexBtns"] = 5;
-		foreach (string rack in new[] { "eq_weapon_rack", "eq_armor_rack", "eq_potion_rack", "eq_chest", "eq_vending_machine" }) {
-			SceneContent.prefabComponent[rack] = "RackSprite";
-		}
-		foreach (string deco in new[] { "de_vase", "de_sculpture", "de_light", "de_painting", "de_carpet" }) {
-			SceneContent.prefabComponent[deco] = "DecorationSprite";
-		}
-	}
-
 	protected GameTest()
 	{
 		if (serverUrl == null) {

@@ -10,14 +10,16 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-	// What a scene or prefab file would hold where a blank placeholder is not enough. None is written here: whoever runs
-	// the game without those files (the tests) declares it, keyed "Class.field", a prefab by its name.
+	// What a scene or prefab file would hold where a blank placeholder is not enough, keyed "Class.field", a prefab by its
+	// name. None is written here: stubs/Scenes/SceneFiles.cs, which stands for the game's scene and prefab files, declares it.
 	public static class SceneContent
 	{
 		public static readonly HashSet<string> empty = new HashSet<string>();								// fields a scene leaves None
 		public static readonly Dictionary<string, Vector2> size = new Dictionary<string, Vector2>();		// a UI field's object's size
 		public static readonly Dictionary<string, int> count = new Dictionary<string, int>();				// the objects of a GameObject array
 		public static readonly Dictionary<string, string> prefabComponent = new Dictionary<string, string>();	// a prefab's game component
+		public static readonly Dictionary<string, Action<Component>> component = new Dictionary<string, Action<Component>>();	// what a scene sets on and below a component of that class
+		public static readonly Dictionary<string, Action<GameObject>> prefab = new Dictionary<string, Action<GameObject>>();	// what a prefab holds
 	}
 
 	static class Placeholders
@@ -25,10 +27,12 @@ namespace UnityEngine
 		static readonly Assembly unity = typeof(Object).Assembly;
 		static List<Type> componentTypes;
 
-		static List<Type> types()
+		internal static List<Type> types()
 		{
 			if (componentTypes != null) return componentTypes;
 			try { Assembly.Load("Assembly-CSharp"); } catch (Exception) { }
+			// the scene and prefab files, where they are beside the program, declare their content as they load
+			try { System.Runtime.CompilerServices.RuntimeHelpers.RunModuleConstructor(Assembly.Load("Scenes").ManifestModule.ModuleHandle); } catch (Exception) { }
 			componentTypes = new List<Type>();
 			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
 			{
@@ -118,6 +122,7 @@ namespace UnityEngine
 				if (world) ch.go.AddComponent(typeof(BoxCollider2D));
 				f.SetValue(c, ch.go.getStrict(ct) ?? ch.go.AddComponent(ct));
 			}
+			if (SceneContent.component.TryGetValue(c.GetType().Name, out Action<Component> content)) content(c);
 		}
 
 		static bool worldSprite(Type t)

@@ -126,6 +126,8 @@ namespace UnityEngine
 			{
 				// a prefab: a blank GameObject that is not in the scene
 				var go = new GameObject(name, true, true) { isAsset = true };
+				Placeholders.types();
+				if (SceneContent.prefab.TryGetValue(name, out Action<GameObject> content)) content(go);
 				o = type == typeof(Object) || type == typeof(GameObject) ? go : (Object)go.GetComponent(type);
 			}
 			else
