@@ -10,17 +10,9 @@ static class SceneFiles
 	[ModuleInitializer]
 	internal static void declare()
 	{
-		SceneContent.empty.Add("ItemMakerSprite.workingEmployee");
-		SceneContent.size["ItemPrototypeDialog.prototypePanel"] = new Vector2(600, 300);
-		SceneContent.size["DrawBoardDialog.drawingPanel"] = new Vector2(480, 360);
-		SceneContent.count["GameScene.garbageAreas"] = 2;
-		SceneContent.count["DrawMonsterDialog.faceIndexBtns"] = 5;
-		foreach (string rack in new[] { "eq_weapon_rack", "eq_armor_rack", "eq_potion_rack", "eq_chest", "eq_vending_machine" }) {
-			SceneContent.prefabComponent[rack] = "RackSprite";
-		}
-		foreach (string deco in new[] { "de_vase", "de_sculpture", "de_light", "de_painting", "de_carpet" }) {
-			SceneContent.prefabComponent[deco] = "DecorationSprite";
-		}
+		shop();
+		map();
+		dialogs();
 	}
 
 	// what a scene sets on a component of class T and below it
@@ -28,4 +20,33 @@ static class SceneFiles
 	{
 		SceneContent.component[typeof(T).Name] = c => content((T)c);
 	}
+
+	#region the shop: GameScene and its prefabs
+	static void shop()
+	{
+		SceneContent.empty.Add("ItemMakerSprite.workingEmployee");
+		SceneContent.count["GameScene.garbageAreas"] = 2;
+		foreach (string rack in new[] { "eq_weapon_rack", "eq_armor_rack", "eq_potion_rack", "eq_chest", "eq_vending_machine" }) {
+			SceneContent.prefabComponent[rack] = "RackSprite";
+		}
+		foreach (string deco in new[] { "de_vase", "de_sculpture", "de_light", "de_painting", "de_carpet" }) {
+			SceneContent.prefabComponent[deco] = "DecorationSprite";
+		}
+	}
+	#endregion
+
+	#region the map, the adventure and the developers' TestingScene
+	static void map()
+	{
+	}
+	#endregion
+
+	#region the dialogs
+	static void dialogs()
+	{
+		SceneContent.size["ItemPrototypeDialog.prototypePanel"] = new Vector2(600, 300);
+		SceneContent.size["DrawBoardDialog.drawingPanel"] = new Vector2(480, 360);
+		SceneContent.count["DrawMonsterDialog.faceIndexBtns"] = 5;
+	}
+	#endregion
 }
