@@ -12,6 +12,7 @@ static class SceneFiles
 	{
 		shop();
 		map();
+		market();
 		dialogs();
 	}
 
@@ -37,6 +38,12 @@ static class SceneFiles
 
 	#region the map, the adventure and the developers' TestingScene
 	static void map()
+	{
+	}
+	#endregion
+
+	#region the market's slot machine, the skill tree and the strategy board
+	static void market()
 	{
 	}
 	#endregion
