@@ -67,6 +67,9 @@ public static class Program
 	static readonly List<JsonObject> forgetLoginRequests = new List<JsonObject>();
 	static readonly Dictionary<int, List<double>> stockPrices = new Dictionary<int, List<double>>();
 	static int lastPkey;
+	// the redeem codes the operator issues (GAME_REDEEM_CODES, read at start): code -> MainScene.RedeemCodeType and amount
+	static readonly Dictionary<string, (int type, int amount)> redeemCodes = new Dictionary<string, (int, int)>();
+	static readonly HashSet<string> usedRedeemCodes = new HashSet<string>();
 
 	static string utc(DateTime t) { return t.ToString("yyyy-MM-dd HH:mm:ss"); }
 	static string sha256(string s) { return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(s))).ToLowerInvariant(); }
@@ -170,7 +173,12 @@ public static class Program
 	{
 		["GET /service_info/"] = r => new JsonObject(),
 		["GET /news/"] = r => throw new Fail(NO_DATA, "no news"),
-		["POST /api/redeem_code"] = r => throw new Fail(NO_DATA, "unknown redeem code"),
+		["POST /api/redeem_code"] = r => {
+			string code = (r.str("code") ?? "").ToLowerInvariant();   // the game sends it in lower case
+			check(redeemCodes.TryGetValue(code, out var c), NO_DATA, "unknown redeem code");
+			check(usedRedeemCodes.Add(code), DUPLICATED, "redeem code used");
+			return new JsonObject { ["status"] = 0, ["code"] = code, ["type"] = c.type, ["amount"] = c.amount };   // status: Available
+		},
 
 		// users
 		["GET /player/exist/"] = r => { user(r.arg); return null; },
@@ -431,6 +439,13 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		int port = args.Length > 0 ? int.Parse(args[0]) : 5080;
+		// GAME_REDEEM_CODES="CODE:GainGems:50,CODE2:GainMoney:1000"; a full-version code is never issued (the purchase check stays)
+		foreach (string issued in (Environment.GetEnvironmentVariable("GAME_REDEEM_CODES") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)) {
+			string[] p = issued.Trim().Split(':');
+			int type = p.Length != 3 ? 0 : p[1] == "GainGems" ? 2 : p[1] == "GainMoney" ? 4 : 0;
+			if (type == 0 || !int.TryParse(p[2], out int amount)) { Console.Error.WriteLine("redeem code not issued: " + issued); continue; }
+			redeemCodes[p[0].ToLowerInvariant()] = (type, amount);
+		}
 		HttpListener listener = new HttpListener();
 		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		listener.Start();

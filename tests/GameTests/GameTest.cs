@@ -38,6 +38,7 @@ public abstract class GameTest : IDisposable
 			probe.Start();
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
+			Environment.SetEnvironmentVariable("GAME_REDEEM_CODES", "GEMS50:GainGems:50");	// what its operator issues
 			new Thread(() => Program.Main(new[] { port.ToString() })) { IsBackground = true }.Start();
 			serverUrl = "http://127.0.0.1:" + port;
 		}

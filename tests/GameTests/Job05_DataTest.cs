@@ -80,16 +80,27 @@ public class Job05_DataTest : GameTest
 	}
 
 	[Fact]
-	public void aCodeTheServerDoesNotKnowIsRefused()
+	public void aCodeTheServerIssuedGivesItsGemsOnceAndAnUnknownOneIsRefused()
 	{
 		scene = startGame();
 		int gems = GameData.instance.getGem();
-		scene.doShowRedeemCodeDlg();
-		run(1.5f);
-		scene.redeemCodeDlg.setInputtedText("FREEGEMS");
-		scene.redeemCodeDlg.doOkay();
-		Assert.Equal("S_ALERT_REDEEM_CODE_FAILED", nextAlert());
+		Assert.Equal("S_ALERT_REDEEM_CODE_FAILED", redeem("FREEGEMS"));
 		Assert.Equal(gems, GameData.instance.getGem());
 		Assert.False(GameData.instance.isRedeemCodeUsed("freegems"));
+
+		Assert.StartsWith("S_ALERT_REDEEM_CODE_SUCCESSFULLY", redeem("gems50"));
+		Assert.Equal(gems + 50, GameData.instance.getGem());
+		Assert.Equal("S_ALERT_REDEEM_CODE_USED", redeem("GEMS50"));
+		Assert.Equal(gems + 50, GameData.instance.getGem());
+	}
+
+	// the code typed into the redeem dialog, okayed: the game's alert
+	string redeem(string code)
+	{
+		scene.doShowRedeemCodeDlg();
+		run(1.5f);
+		scene.redeemCodeDlg.setInputtedText(code);
+		scene.redeemCodeDlg.doOkay();
+		return nextAlert();
 	}
 }

@@ -1,9 +1,10 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class Job13_JobsEventsQuizTest : GameTest
+public class Job13_JobsEventsQuizTest : MapTest
 {
 	[Fact]
 	public void aCommissionTakenAtTheMarketIsFinishedInTheShopForItsReward()
@@ -45,6 +46,57 @@ public class Job13_JobsEventsQuizTest : GameTest
 		Assert.Equal(money + job.money, gd.getMoney());
 		Assert.Equal(gem + job.gems, gd.getGem());
 		Assert.Empty(gd.getAccpetedJobs());
+	}
+
+	[Fact]
+	public void huntAndCollectCommissionsCountInAnAdventureAndAreRewardedInTheShop()
+	{
+		MapScene map = openMap();
+		GameData gd = GameData.instance;
+		Job hunt = Job.getInstance(Job.Type.HuntHumen), collect = Job.getInstance(Job.Type.CollectMaterials);
+		gd.acceptJob(hunt);		// as the market's list accepts them (the test above)
+		gd.acceptJob(collect);
+		placeLand(map, 1);
+		click("land 1");
+		run(1f);
+		map.landInfoDlg.doAdventure();
+		runUntil(() => AdventureScene.instance != null, 5f);
+		AdventureScene adv = AdventureScene.instance;
+		adv.getLand().enemyTypes = new[] { hunt.targetEnemyType }.ToList();	// before its Start places them
+		adv.getLand().enemyCount = hunt.targetNumber;
+		run(0.1f);
+
+		foreach (MonsterSprite enemy in adv.getEnemies().Where(e => e.dataobj.type == hunt.targetEnemyType).ToList()) {
+			enemy.hurt(enemy.dataobj.hp + 1000, 0, adv.getPlayer());
+		}
+		run(0.1f);
+		Assert.True(hunt.isFinished());		// each death of its type counted one
+
+		int had = gd.getMaterialNumber(collect.targetMaterialType);
+		gd.increasePickedMaterial(collect.targetMaterialType, collect.targetNumber + 5);
+		typeof(ExitArea).GetMethod("OnTrigger", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(adv.exitArea, new object[] { adv.getPlayer().gameObject });
+		run(1f);
+		click("confirmDlg/btnOkay");
+		runUntil(() => adv.resultDlg.isVisible(), 3f);
+		Assert.True(collect.isFinished());
+		Assert.Equal(had + 5, gd.getMaterialNumber(collect.targetMaterialType));	// the rest goes to the stock
+
+		run(1f);
+		adv.resultDlg.hide();
+		runUntil(() => MapScene.instance != null, 5f);
+		MapScene.instance.doBack();
+		runUntil(() => GameScene.instance != null, 5f);
+		run(1f);
+		int money = gd.getMoney(), gem = gd.getGem();
+		for (int i = 0; i < 2; i++) {
+			click("Job Block(Clone)");
+			run(1.5f);
+			GameScene.instance.jobInfoDlg.doFinish();
+			run(1f);
+		}
+		Assert.Empty(gd.getAccpetedJobs());
+		Assert.Equal(money + hunt.money + collect.money, gd.getMoney());
+		Assert.Equal(gem + hunt.gems + collect.gems, gd.getGem());
 	}
 
 	[Fact]

@@ -847,6 +847,8 @@ public class AdventureScene : MyScene {
 		} else if (ms.bEnemy) {
 			if (ms.bSummoned || ms.bFake) return;
 			GameData.instance.increaseTotalKilledEnemies();
+			Job job = GameData.instance.checkAcceptedJobsWithEnemy(ms.dataobj);
+			if (job != null) job.increaseFinishedNumber(1);
 			if (ms.dataobj.isBoss(false)) {
 				GameData.instance.setBossKilled(ms.dataobj.type);
 			}
@@ -894,7 +896,11 @@ public class AdventureScene : MyScene {
 		GameData gd = GameData.instance;
 		Dictionary<ItemMaterial.Type, int> mats = new Dictionary<ItemMaterial.Type, int>(gd.getPickedMaterials());
 		foreach (KeyValuePair<ItemMaterial.Type, int> pair in mats) {
-			gd.increaseMaterial(pair.Key, pair.Value);
+			// a commission to collect this material takes what it lacks; the rest goes to the stock
+			Job job = gd.checkAcceptedJobsWithMaterial(pair.Key);
+			int forJob = (job != null) ? Mathf.Min(pair.Value, job.getLackedNumber()) : 0;
+			if (job != null) job.increaseFinishedNumber(forJob);
+			gd.increaseMaterial(pair.Key, pair.Value - forJob);
 		}
 		int money = gd.getPickedMoney();
 		int gems = gd.getPickedGems();
