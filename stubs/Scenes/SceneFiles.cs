@@ -39,12 +39,71 @@ static class SceneFiles
 	#region the map, the adventure and the developers' TestingScene
 	static void map()
 	{
+		// the map's lands, eleven a row, each taking the touch
+		on<MapScene>(s => {
+			for (int i = 1; i <= Land.TOTAL; i++) {
+				GameObject land = addChild(s.map, "land " + i);
+				land.transform.position = new Vector2((i - 1) % 11 * 2 - 10, (i - 1) / 11 * 2 - 3);
+				land.AddComponent<BoxCollider2D>();
+				land.AddComponent<LandSprite>().index = i;
+			}
+		});
+		// the adventure's ground, the player's spawn on its left, the exit on its right, the portal above
+		on<AdventureScene>(s => {
+			s.map.AddComponent<BoxCollider2D>().size = new Vector2(16, 10);
+			s.playerSpawnArea.transform.position = new Vector2(-6, 0);
+			s.playerSpawnArea.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
+			s.exitArea.transform.position = new Vector2(7, 0);
+			s.exitArea.GetComponent<BoxCollider2D>().isTrigger = true;
+			s.portal.transform.position = new Vector2(0, 4);
+			s.portal.GetComponent<BoxCollider2D>().isTrigger = true;
+		});
+		// TestingScene's ground tile
+		SceneContent.prefab["tile_dirt"] = go => go.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
+	}
+
+	static GameObject addChild(GameObject parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform);
+		return go;
 	}
 	#endregion
 
 	#region the market's slot machine, the skill tree and the strategy board
 	static void market()
 	{
+		// the nine bet blocks (type t at betBlocks[{8,0,7,6,5,1,2,3,4}[t-1]], as getBetBlockByType reads them) and the bet values
+		on<SlotMachineDialog>(d => {
+			int[] at = { 8, 0, 7, 6, 5, 1, 2, 3, 4 };
+			d.betBlocks = new GameObject[at.Length];
+			for (int t = 1; t <= at.Length; t++) {
+				d.betBlocks[at[t - 1]] = valued(d.gameObject, "Bet " + t, t);
+			}
+			d.betValueButtons = new[] { valued(d.gameObject, "Bet Value 1", 1), valued(d.gameObject, "Bet Value 10", 10), valued(d.gameObject, "Bet Value 100", 100) };
+		});
+		// a row of skill blocks a tree (Fame 101..., Blacksmith 201..., Archeology 301...)
+		on<SkillTreeDialog>(d => {
+			GameObject row = null;
+			foreach (PlayerSkill.Type type in Enum.GetValues(typeof(PlayerSkill.Type))) {
+				if (type == PlayerSkill.Type.Unknown) continue;
+				if (row == null || row.name != "Row " + (int)type / 100) row = addChild(d.displayPanel, "Row " + (int)type / 100);
+				GameObject block = addChild(row, type.ToString());
+				block.AddComponent<UnityEngine.UI.Image>();
+				block.AddComponent<SkillBlock>().skillType = type;
+			}
+		});
+		on<StrategyDialog>(d => {
+			addChild(d.displayPanel, "Promotion Block").AddComponent<MyCustValue>().num1 = (int)Strategy.Type.Promotion;
+			addChild(d.displayPanel, "Hire Block").AddComponent<MyCustValue>().num1 = (int)Strategy.Type.HireEmployee;
+		});
+	}
+
+	static GameObject valued(GameObject parent, string name, int value)
+	{
+		GameObject go = addChild(parent, name);
+		go.AddComponent<MyObject>().custValue = value;
+		return go;
 	}
 	#endregion
 

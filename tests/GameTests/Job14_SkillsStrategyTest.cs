@@ -1,21 +1,8 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class Job14_SkillsStrategyTest : GameTest
 {
-	// one block of the skill tree as the scene lays it out (rows of SkillBlocks)
-	static GameObject skillBlock(SkillTreeDialog dlg, PlayerSkill.Type type)
-	{
-		GameObject row = new GameObject("Row");
-		row.transform.SetParent(dlg.displayPanel.transform);
-		GameObject go = new GameObject(type.ToString());
-		go.AddComponent<Image>();
-		go.AddComponent<SkillBlock>().skillType = type;
-		go.transform.SetParent(row.transform);
-		return go;
-	}
-
 	[Fact]
 	public void aLevelUpGivesAPointThatLearnsASkill()
 	{
@@ -28,7 +15,7 @@ public class Job14_SkillsStrategyTest : GameTest
 		gs.doShowSkillTreeDialog();
 		run(1.5f);
 		Assert.True(gs.isPaused());
-		GameObject fame = skillBlock(gs.skillTreeDlg, PlayerSkill.Type.Fame);
+		GameObject fame = Engine.FindActive("Fame");
 		Engine.Click(fame);
 		gs.skillTreeDlg.doSelectBlock();            // the first click shows the skill
 		Engine.Click(fame);
@@ -51,9 +38,7 @@ public class Job14_SkillsStrategyTest : GameTest
 		int money = gd.getMoney();
 		gs.showStrategyDialog();
 		run(1.5f);
-		Transform promotion = gs.strategyDlg.displayPanel.transform.Find("Promotion Block");
-		promotion.gameObject.AddComponent<MyCustValue>().num1 = (int)Strategy.Type.Promotion;
-		Engine.Click(promotion.gameObject);
+		click("Promotion Block");
 		gs.strategyDlg.doSelectBlock();
 		run(1.5f);
 		click("btnOkay");

@@ -5,25 +5,11 @@ public class Job16_SlotMachineTest : MarketTest
 {
 	static readonly int[] ODDS = { 2, 5, 10, 15, 20, 20, 30, 50, 100 };
 
-	// the scene's nine bet blocks (scene content, not in the code): type t sits at betBlocks[{8,0,7,6,5,1,2,3,4}[t-1]]
-	static void addBetBlocks(SlotMachineDialog dlg)
-	{
-		int[] at = { 8, 0, 7, 6, 5, 1, 2, 3, 4 };
-		dlg.betBlocks = new GameObject[9];
-		for (int t = 1; t <= 9; t++) {
-			GameObject block = new GameObject("Bet " + t);
-			block.transform.SetParent(dlg.transform);
-			block.AddComponent<MyObject>().custValue = t;
-			dlg.betBlocks[at[t - 1]] = block;
-		}
-	}
-
 	[Fact]
 	public void aSpinCostsTheBetsAndPaysTheBetTimesTheOddsOfWhereItStops()
 	{
 		MarketScene market = openMarket();
 		SlotMachineDialog dlg = market.slotMachineDlg;
-		addBetBlocks(dlg);
 		GameData.instance.playerData.money = 95;
 		click("slotMachine/area");
 		run(2f);

@@ -4,7 +4,6 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// the map's lands stand in the Unity scene, which isn't written: a test puts the land it needs on the live map
 public abstract class MapTest : GameTest
 {
 	protected Monster orc;
@@ -21,19 +20,6 @@ public abstract class MapTest : GameTest
 		runUntil(() => MapScene.instance != null, 5f);
 		return MapScene.instance;
 	}
-
-	protected static LandSprite placeLand(MapScene map, int index)
-	{
-		GameObject go = new GameObject("land " + index);
-		go.transform.SetParent(map.map.transform);
-		go.AddComponent<BoxCollider2D>();	// what takes the touch
-		LandSprite ls = go.AddComponent<LandSprite>();
-		ls.index = index;
-		ls.dataobj = Land.getInstance(index);
-		ls.unlock();
-		run(0.2f);
-		return ls;
-	}
 }
 
 public class Job19_MapTest : MapTest
@@ -42,7 +28,6 @@ public class Job19_MapTest : MapTest
 	public void landInfoAndPioneersThatComeBackWithMaterials()
 	{
 		MapScene map = openMap();
-		placeLand(map, 1);
 		click("land 1");
 		runUntil(() => map.landInfoDlg.isVisible(), 2f);
 		map.doBack();
@@ -57,7 +42,7 @@ public class Job19_MapTest : MapTest
 		runUntil(() => MapScene.instance != null, 5f);
 		int money = GameData.instance.playerData.money;
 		map = MapScene.instance;
-		map.didTouchLand(placeLand(map, 1));
+		click("land 1");
 		run(1f);
 		Assert.True(map.confirmDlg.isVisible());
 		click("confirmDlg/btnOkay");

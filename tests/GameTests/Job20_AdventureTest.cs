@@ -10,7 +10,6 @@ public class Job20_AdventureTest : MapTest
 	{
 		UnityEngine.Random.InitState(7);
 		MapScene map = openMap();
-		placeLand(map, 1);
 		click("land 1");
 		run(1f);
 		map.landInfoDlg.doPickCompanions();

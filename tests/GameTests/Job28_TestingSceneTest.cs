@@ -16,9 +16,7 @@ public class Job28_TestingSceneTest : GameTest
 		Vector2 start = player.getFootPos();
 
 		// a click on the ground: the player walks there
-		GameObject dirt = Engine.FindActive("Dirt");
-		dirt.AddComponent<BoxCollider2D>(); // the tile prefab is blank here: make it a world object, not UI
-		Vector2 target = dirt.transform.position;
+		Vector2 target = Engine.FindActive("Dirt").transform.position;
 		click("Dirt");
 		run(5f);
 		Assert.True(Vector2.Distance(player.getFootPos(), target) < Vector2.Distance(start, target) - 1f,
