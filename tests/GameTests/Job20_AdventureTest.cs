@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -37,15 +36,24 @@ public class Job20_AdventureTest : MapTest
 		// the party meets the enemies: they fight
 		runUntil(() => adv.getEnemies().Any(e => e.dataobj.hp < e.dataobj.maxHp), 10f);
 
-		// the player steps on the exit (no physics here: the trigger's own call) and confirms
-		ItemMaterial.Type wood = adv.getLand().woodTypes[0];
-		int had = GameData.instance.getMaterialNumber(wood);
-		GameData.instance.increasePickedMaterial(wood, 10);
-		typeof(ExitArea).GetMethod("OnTrigger", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(adv.exitArea, new object[] { adv.getPlayer().gameObject });
-		run(1f);
+		// the player clicks on the ground at a herb (its prefab's collider is a trigger) and walks onto it, then onto the
+		// exit (the scene's, a trigger off where the party starts) and confirms: the herb is brought home
+		ItemMaterial herb = Engine.FindActive("ItemMaterial(Clone)").GetComponent<ItemMaterial>();
+		herb.transform.position = new Vector3(3f, 0f, 0f);
+		herb.setTriggerFlag(true);
+		adv.exitArea.transform.position = new Vector3(6f, 0f, 0f);
+		adv.exitArea.setTriggerFlag(true);
+		int had = GameData.instance.getMaterialNumber(herb.type);
+		click("ItemMaterial(Clone)");
+		runUntil(() => herb == null, 5f);
+		int picked = GameData.instance.getPickedMaterials()[herb.type];
+		click("exitArea");
+		runUntil(() => adv.confirmDlg.isVisible(), 5f);
+		run(0.5f);
 		click("confirmDlg/btnOkay");
 		runUntil(() => adv.resultDlg.isVisible(), 3f);
-		Assert.Equal(had + 10, GameData.instance.getMaterialNumber(wood));
+		Assert.NotNull(Engine.FindActive(herb.type.ToString()));
+		Assert.Equal(had + picked, GameData.instance.getMaterialNumber(herb.type));
 		Assert.DoesNotContain(GameData.instance.getPickedMaterials(), p => p.Value > 0);
 
 		run(1f);

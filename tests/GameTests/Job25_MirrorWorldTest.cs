@@ -26,10 +26,9 @@ public class Job25_MirrorWorldTest : GameTest
 		run(2f);
 		Assert.True(barrel == null, "the player opened the barrel");
 		Assert.True(gem.gameObject.activeInHierarchy);
-		// no physics here: make the contact of the player's collider with the gem that Unity would report
-		typeof(TriggerableObject).GetMethod("OnTriggerEnter2D", BindingFlags.NonPublic | BindingFlags.Instance)
-			.Invoke(gem, new object[] { mirror.player.GetComponent<Collider2D>() });
-		Assert.Equal(1, GameData.instance.getPickedGems());
+		Assert.Equal(0, GameData.instance.getPickedGems());
+		click(gem.name);	// the player walks onto the gem
+		runUntil(() => GameData.instance.getPickedGems() == 1, 3f);
 
 		runUntil(() => mirror.alertDlg.isVisible(), 12f);
 		Assert.Equal(1, GameData.instance.getGem());

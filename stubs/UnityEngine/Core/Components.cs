@@ -69,13 +69,14 @@ namespace UnityEngine
 	{
 		public bool isTrigger;
 		public Vector2 offset;
-		public virtual Bounds bounds => new Bounds(transform.position + (Vector3)offset, Vector3.zero);
+		public Collider2D() { Physics2D.colliders.Add(this); }
+		public virtual Bounds bounds => new Bounds(transform.TransformPoint(offset), Vector3.zero);
 		public bool OverlapPoint(Vector2 point) => bounds.Contains(point);
 	}
 	public class BoxCollider2D : Collider2D
 	{
 		public Vector2 size = Vector2.one;
-		public override Bounds bounds => new Bounds(transform.position + (Vector3)offset, Vector3.Scale(size, transform.lossyScale));
+		public override Bounds bounds => new Bounds(transform.TransformPoint(offset), Vector3.Scale(size, transform.lossyScale));
 	}
 	public class PolygonCollider2D : Collider2D { }
 

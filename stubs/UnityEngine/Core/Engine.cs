@@ -35,6 +35,7 @@ namespace UnityEngine
 			Input.beginFrame();
 			runStarts();
 			each(h => h.fixedUpdate);
+			Physics2D.step();
 			each(h => h.update);
 			runCoroutines(false);
 			runInvokes();

@@ -147,7 +147,7 @@ namespace UnityEngine
 			if (exact.Count == 1) return exact[0];
 			var part = subs.Where(t => t.Name.ToLowerInvariant().Contains(f)).ToList();
 			if (part.Count == 1) return part[0];
-			return concrete(declared);
+			return declared == typeof(Collider2D) ? typeof(BoxCollider2D) : concrete(declared);	// a prefab's 2D collider: a box
 		}
 
 		#region Instantiate
