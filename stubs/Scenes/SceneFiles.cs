@@ -58,6 +58,8 @@ static class SceneFiles
 			s.portal.transform.position = new Vector2(0, 4);
 			s.portal.GetComponent<BoxCollider2D>().isTrigger = true;
 		});
+		// a herb on the ground is picked up by walking onto it
+		SceneContent.prefab["ItemMaterial"] = go => go.AddComponent<BoxCollider2D>().isTrigger = true;
 		// TestingScene's ground tile
 		SceneContent.prefab["tile_dirt"] = go => go.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
 	}

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -56,7 +55,6 @@ public class Job13_JobsEventsQuizTest : MapTest
 		Job hunt = Job.getInstance(Job.Type.HuntHumen), collect = Job.getInstance(Job.Type.CollectMaterials);
 		gd.acceptJob(hunt);		// as the market's list accepts them (the test above)
 		gd.acceptJob(collect);
-		placeLand(map, 1);
 		click("land 1");
 		run(1f);
 		map.landInfoDlg.doAdventure();
@@ -74,12 +72,14 @@ public class Job13_JobsEventsQuizTest : MapTest
 
 		int had = gd.getMaterialNumber(collect.targetMaterialType);
 		gd.increasePickedMaterial(collect.targetMaterialType, collect.targetNumber + 5);
-		typeof(ExitArea).GetMethod("OnTrigger", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(adv.exitArea, new object[] { adv.getPlayer().gameObject });
-		run(1f);
+		click("exitArea");
+		runUntil(() => adv.confirmDlg.isVisible(), 10f);
+		run(0.5f);
+		int picked = gd.getPickedMaterials()[collect.targetMaterialType];	// with what the party walked over
 		click("confirmDlg/btnOkay");
 		runUntil(() => adv.resultDlg.isVisible(), 3f);
 		Assert.True(collect.isFinished());
-		Assert.Equal(had + 5, gd.getMaterialNumber(collect.targetMaterialType));	// the rest goes to the stock
+		Assert.Equal(had + picked - collect.targetNumber, gd.getMaterialNumber(collect.targetMaterialType));	// the rest goes to the stock
 
 		run(1f);
 		adv.resultDlg.hide();

@@ -35,20 +35,17 @@ public class Job20_AdventureTest : MapTest
 		// the party meets the enemies: they fight
 		runUntil(() => adv.getEnemies().Any(e => e.dataobj.hp < e.dataobj.maxHp), 10f);
 
-		// the player clicks on the ground at a herb (its prefab's collider is a trigger) and walks onto it, then onto the
-		// exit (the scene's, a trigger off where the party starts) and confirms: the herb is brought home
+		// the player clicks on the ground at a herb and walks onto it, then onto the exit and confirms: the herb is brought
+		// home
 		ItemMaterial herb = Engine.FindActive("ItemMaterial(Clone)").GetComponent<ItemMaterial>();
 		herb.transform.position = new Vector3(3f, 0f, 0f);
-		herb.setTriggerFlag(true);
-		adv.exitArea.transform.position = new Vector3(6f, 0f, 0f);
-		adv.exitArea.setTriggerFlag(true);
 		int had = GameData.instance.getMaterialNumber(herb.type);
 		click("ItemMaterial(Clone)");
 		runUntil(() => herb == null, 5f);
-		int picked = GameData.instance.getPickedMaterials()[herb.type];
 		click("exitArea");
 		runUntil(() => adv.confirmDlg.isVisible(), 5f);
 		run(0.5f);
+		int picked = GameData.instance.getPickedMaterials()[herb.type];
 		click("confirmDlg/btnOkay");
 		runUntil(() => adv.resultDlg.isVisible(), 3f);
 		Assert.NotNull(Engine.FindActive(herb.type.ToString()));

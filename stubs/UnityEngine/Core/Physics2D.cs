@@ -31,10 +31,12 @@ namespace UnityEngine
 			colliders.RemoveAll(c => c.destroyed || (c.go != null && c.go.destroyed));
 			var live = colliders.Where(c => (c is BoxCollider2D || c is CircleCollider2D) && c.enabled && c.go != null && c.go.activeInHierarchy).ToList();
 			var now = new List<KeyValuePair<Collider2D, Collider2D>>();
+			// each trigger against every other collider (a pair of triggers once)
 			for (int i = 0; i < live.Count; i++)
-				for (int j = i + 1; j < live.Count; j++)
-					if ((live[i].isTrigger || live[j].isTrigger) && live[i].go != live[j].go && overlap(live[i], live[j]))
-						now.Add(new KeyValuePair<Collider2D, Collider2D>(live[i], live[j]));
+				if (live[i].isTrigger)
+					for (int j = 0; j < live.Count; j++)
+						if (j != i && !(live[j].isTrigger && j < i) && live[i].go != live[j].go && overlap(live[i], live[j]))
+							now.Add(new KeyValuePair<Collider2D, Collider2D>(live[i], live[j]));
 			var before = contacts;
 			contacts = now;
 			foreach (var p in before) if (!now.Any(q => same(p, q))) send(p, "OnTriggerExit2D");
