@@ -1,6 +1,8 @@
-// Stands in for the Unity player: plays the game's first scene, LoadingScene, through the Unity stand-in's frame
-// loop, and takes a user's commands, one a line, from standard input or from the file named as its argument:
-//   wait SECONDS | click NAME | call TYPE METHOD [ARGS] | key KEYCODE | show | quit
+// Stands in for the Unity player: plays the game's first scene, LoadingScene (or the scene named as an argument, as the
+// editor plays the open scene), through the Unity stand-in's frame loop, and takes a user's commands, one a line, from
+// standard input or from the file named as an argument (a NAME may be NAME#N, the N-th of that name, from 0):
+//   wait SECONDS | click NAME | drag NAME X Y | hold NAME SECONDS | type NAME TEXT | slide NAME VALUE
+//   | call TYPE METHOD [ARGS] | key KEYCODE | show | quit
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,11 +18,14 @@ public static class Program
 
 	public static int Main(string[] args)
 	{
-		TextReader input = args.Length > 0 ? File.OpenText(args[0]) : Console.In;
+		// [COMMANDS_FILE] [SCENE], in either order: an argument naming a scene class is the scene
+		string scene = args.FirstOrDefault(s => game.GetType(s) is Type t && typeof(MyScene).IsAssignableFrom(t)) ?? "LoadingScene";
+		string file = args.FirstOrDefault(s => s != scene);
+		TextReader input = file != null ? File.OpenText(file) : Console.In;
 		// the game's server is the stand-in on this machine unless a setting says otherwise
 		if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
 			Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:5080");
-		SceneManager.LoadScene("LoadingScene");
+		SceneManager.LoadScene(scene);
 		Engine.Step();
 		string line;
 		while ((line = input.ReadLine()) != null)
@@ -37,6 +42,7 @@ public static class Program
 				Console.WriteLine("error: " + (e.InnerException ?? e).Message);
 			}
 		}
+		Application.Quit();
 		return 0;
 	}
 
@@ -44,6 +50,10 @@ public static class Program
 	static bool Run(string line)
 	{
 		string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		// an argument with spaces in quotes: call HeroInfoDialog didLeftClickFriend "Friend 0"
+		string[] a = System.Text.RegularExpressions.Regex.Matches(line, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
+		// the object named by the words before the last n
+		Func<int, GameObject> named = n => Find(string.Join(" ", a.Skip(1).Take(a.Length - 1 - n)));
 		switch (w[0])
 		{
 			case "wait":
@@ -54,9 +64,26 @@ public static class Program
 				if (go == null) Console.WriteLine("no active object named " + line.Substring(6).Trim());
 				else { Engine.Click(go); Engine.Step(); }
 				break;
+			case "drag":
+				Engine.Drag(named(2), new Vector3(Number(a[a.Length - 2]), Number(a[a.Length - 1])));
+				break;
+			case "hold":
+				Engine.Hold(named(1), Number(a[a.Length - 1]));
+				break;
+			case "type":
+				// the field clicked, its text set as typing sets it (onValueChanged), then the edit ended (onEndEdit)
+				InputField field = Find(a[1]).GetComponent<InputField>();
+				Engine.Click(field.gameObject);
+				Engine.Step();
+				field.text = string.Join(" ", a.Skip(2));
+				field.onEndEdit.Invoke(field.text);
+				Engine.Step();
+				break;
+			case "slide":
+				named(1).GetComponent<Slider>().value = Number(a[a.Length - 1]);
+				Engine.Step();
+				break;
 			case "call":
-				// an argument with spaces in quotes: call HeroInfoDialog didLeftClickFriend "Friend 0"
-				string[] a = System.Text.RegularExpressions.Regex.Matches(line, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
 				Call(a[1], a[2], a.Skip(3).ToArray());
 				Engine.Step();
 				break;
@@ -68,6 +95,7 @@ public static class Program
 				Show();
 				break;
 			case "quit":
+				Application.Quit();
 				return false;
 			default:
 				Console.WriteLine("unknown command: " + w[0]);
@@ -75,6 +103,10 @@ public static class Program
 		}
 		return true;
 	}
+
+	static GameObject Find(string name) => Engine.FindActive(name) ?? throw new Exception("no active object named " + name);
+
+	static float Number(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
 
 	// What a button wired in a scene does: the public method of the live component of that class.
 	static void Call(string typeName, string methodName, string[] args)
@@ -96,7 +128,7 @@ public static class Program
 		// a block's handler wired in the scene gets the block: the active object of that name
 		if (t == typeof(Transform) || t == typeof(GameObject))
 		{
-			GameObject go = Engine.FindActive(s) ?? throw new Exception("no active object named " + s);
+			GameObject go = Find(s);
 			return t == typeof(Transform) ? go.transform : go;
 		}
 		return System.Convert.ChangeType(s, t, System.Globalization.CultureInfo.InvariantCulture);
@@ -107,7 +139,7 @@ public static class Program
 		return Engine.ActiveObjects().SelectMany(go => go.GetComponents<Component>()).Where(c => type.IsInstanceOfType(c));
 	}
 
-	// What the screen shows: the active scene, the open dialogs and the text of each active Text.
+	// What the screen shows: the active scene, the open dialogs and the text of each active Text and TextMesh.
 	static void Show()
 	{
 		Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
@@ -115,6 +147,8 @@ public static class Program
 			Console.WriteLine("dialog: " + dlg.name + " (" + dlg.GetType().Name + ")");
 		foreach (Text text in Live(typeof(Text)).Cast<Text>().Where(t => !string.IsNullOrEmpty(t.text) && !InHiddenDialog(t.transform)))
 			Console.WriteLine("text: " + Path(text.transform) + ": " + text.text.Replace("\n", " / "));
+		foreach (TextMesh tm in Live(typeof(TextMesh)).Cast<TextMesh>().Where(t => !string.IsNullOrEmpty(t.text)))
+			Console.WriteLine("text: " + Path(tm.transform) + ": " + tm.text.Replace("\n", " / "));
 	}
 
 	// a hidden dialog stays active, shrunk to nothing

@@ -20,14 +20,10 @@ public class Job10_FurnishTest : GameTest
 		run(1f);
 	}
 
-	// a drag in edit mode: picked up, moved to pos, let go
+	// a drag in edit mode: pressed, the mouse moved to pos, let go
 	static void drag(EquipmentSprite eqs, Vector2 pos)
 	{
-		Draggable d = eqs.GetComponent<Draggable>();
-		d.onDragCB();
-		eqs.transform.position = pos;
-		d.onDraggingCB(pos);
-		d.onDropCB();
+		Engine.Drag(eqs.gameObject, pos);
 		run(1f);
 	}
 

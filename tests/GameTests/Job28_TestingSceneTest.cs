@@ -17,7 +17,6 @@ public class Job28_TestingSceneTest : GameTest
 
 		// a click on the ground: the player walks there
 		GameObject dirt = Engine.FindActive("Dirt");
-		dirt.AddComponent<BoxCollider2D>(); // the tile prefab is blank here: make it a world object, not UI
 		Vector2 target = dirt.transform.position;
 		click("Dirt");
 		run(5f);

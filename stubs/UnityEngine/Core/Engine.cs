@@ -69,48 +69,116 @@ namespace UnityEngine
 			Application.ResetQuit();
 		}
 
-		// the active object of that name, "a/b" = an object b whose parent is a; the most recently made first
+		// the active object of that name, "a/b" = an object b whose parent is a; the most recently made first;
+		// "name#N" = the N-th (from 0) of them in the order they stand in the hierarchy
 		public static GameObject FindActive(string name)
 		{
+			int h = name.LastIndexOf('#'), n = -1;
+			if (h > 0 && int.TryParse(name.Substring(h + 1), out n)) name = name.Substring(0, h); else n = -1;
 			string[] parts = name.Split('/');
-			GameObject best = null;
-			foreach (GameObject go in objects)
-			{
-				if (go.name != parts[parts.Length - 1] || (best != null && go.serial < best.serial) || !go.activeInHierarchy) continue;
-				Transform t = go.transform._parent;
-				int i = parts.Length - 2;
-				for (; i >= 0 && t != null && t.go.name == parts[i]; i--) t = t._parent;
-				if (i < 0) best = go;
-			}
-			return best;
+			var found = (n < 0 ? objects : objects.Where(g => g.transform._parent == null).SelectMany(inHierarchy)).Where(go => go.activeInHierarchy && named(go, parts));
+			return n < 0 ? found.LastOrDefault() : found.ElementAtOrDefault(n);
 		}
+		static bool named(GameObject go, string[] parts)
+		{
+			if (go.name != parts[parts.Length - 1]) return false;
+			Transform t = go.transform._parent;
+			int i = parts.Length - 2;
+			for (; i >= 0 && t != null && t.go.name == parts[i]; i--) t = t._parent;
+			return i < 0;
+		}
+		static IEnumerable<GameObject> inHierarchy(GameObject go) => new[] { go }.Concat(go.transform.children.ToArray().SelectMany(t => inHierarchy(t.go)));
 
 		public static IEnumerable<GameObject> ActiveObjects() => objects.Where(g => g.activeInHierarchy).ToList();
 
 		public static void PressKey(KeyCode key) => Input.pendingKeys.Add(key);
 
-		// a mouse click: selection, mouse state for the next frame, OnMouse*, pointer handlers, Button.onClick
+		// a mouse click: pressed and released on the object (mouse state for the next frame)
 		public static void Click(GameObject go)
 		{
-			if (go == null || !go.activeInHierarchy) return;
-			EventSystem.current.SetSelectedGameObject(go);
-			EventSystem.current.pointerOverUI = false;
-			// an object with a collider is in the world (a prefab placeholder's RectTransform doesn't make it UI, nor the scene's root object's)
-			// (Unity sends OnMouse* to collider objects only: a behaviour handling it stands on a collider in the world)
-			bool world = go.components.Any(c => c is Collider2D || c is Collider || (c is MonoBehaviour && c.GetType().GetMethod("OnMouseUpAsButton", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null));
-			for (Transform t = go.transform; t != null && !world; t = t._parent)
-				if ((t is RectTransform && t._parent != null) || t.go.components.Any(c => c is UI.Graphic || c is UI.Selectable || c is Canvas)) { EventSystem.current.pointerOverUI = true; break; }
-			Camera cam = Object.FindObjectOfType<Camera>();
-			Input.mousePosition = cam != null ? cam.WorldToScreenPoint(go.transform.position) : go.transform.position;
+			go = press(go);
+			if (go == null) return;
 			Input.pendingClick = true;
-			var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition, pointerPress = go };
-			Action<string> mouse = m => { foreach (Component c in go.components.ToArray()) if (c is MonoBehaviour mb && mb.isActiveAndEnabled) call(mb, m); };
-			pointer<IPointerDownHandler>(go, h => h.OnPointerDown(data));
-			mouse("OnMouseDown");
-			pointer<IPointerUpHandler>(go, h => h.OnPointerUp(data));
-			mouse("OnMouseUp");
-			mouse("OnMouseUpAsButton");
-			pointer<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+			release(go, true);
+		}
+
+		// the mouse held down on the object that long, then released there
+		public static void Hold(GameObject go, float seconds)
+		{
+			go = press(go);
+			if (go == null) return;
+			Input.pendingPress = true;
+			float end = Time.unscaledTime + seconds - 0.0001f;
+			for (Step(); Time.unscaledTime < end; Step()) mouse(go, "OnMouseDrag");
+			Input.pendingRelease = true;
+			release(go, true);
+			Step();
+		}
+
+		// pressed on the object, the mouse moved to the world point over a few frames, released there
+		public static void Drag(GameObject go, Vector3 world)
+		{
+			go = press(go);
+			if (go == null) return;
+			Input.pendingPress = true;
+			Step();
+			Vector3 from = Input.mousePosition;
+			for (int i = 1; i <= 10; i++)
+			{
+				mouseAt(world);
+				Input.mousePosition = Vector3.Lerp(from, Input.mousePosition, i / 10f);
+				mouse(go, "OnMouseDrag");
+				Step();
+			}
+			Input.pendingRelease = true;
+			release(go, false);
+			Step();
+		}
+
+		static PointerEventData pressed;
+
+		// as Unity's pointer: the press goes to the nearest parent that handles it (a Text inside a Button: the Button),
+		// which is selected; the pointer is over UI only under a Canvas (a UI component stands only under one in a scene;
+		// the placeholders set none above them), never on a world object
+		static GameObject press(GameObject go)
+		{
+			if (go == null || !go.activeInHierarchy) return null;
+			for (Transform t = go.transform; t != null; t = t._parent)
+				if (t.go.components.Any(c => (c is IPointerClickHandler || c is IPointerDownHandler) && (!(c is Behaviour b) || b.isActiveAndEnabled) || world(c))) { go = t.go; break; }
+			EventSystem.current.SetSelectedGameObject(go);
+			bool ui = false;
+			for (Transform t = go.transform; t != null && !go.components.Any(world) && !ui; t = t._parent)
+				ui = t.go.components.Any(c => c is Canvas || c is UIBehaviour);
+			EventSystem.current.pointerOverUI = ui;
+			mouseAt(go.transform.position);
+			pressed = new PointerEventData(EventSystem.current) { position = Input.mousePosition, pointerPress = go };
+			pointer<IPointerDownHandler>(go, h => h.OnPointerDown(pressed));
+			mouse(go, "OnMouseDown");
+			return go;
+		}
+		// OnMouse* reach a world object: one with a collider (a behaviour handling a click stands on one in the world)
+		static bool world(Component c) => c is Collider2D || c is Collider || (c is MonoBehaviour && find(c.GetType(), "OnMouseUpAsButton") != null);
+
+		// released: OnMouseUp; still over the object, OnMouseUpAsButton and a pointer click
+		static void release(GameObject go, bool over)
+		{
+			pressed.position = Input.mousePosition;
+			pointer<IPointerUpHandler>(go, h => h.OnPointerUp(pressed));
+			mouse(go, "OnMouseUp");
+			if (!over) return;
+			mouse(go, "OnMouseUpAsButton");
+			pointer<IPointerClickHandler>(go, h => h.OnPointerClick(pressed));
+		}
+
+		static void mouse(GameObject go, string m)
+		{
+			foreach (Component c in go.components.ToArray()) if (c is MonoBehaviour mb && mb.isActiveAndEnabled) call(mb, m);
+		}
+
+		static void mouseAt(Vector3 world)
+		{
+			Camera cam = Object.FindObjectOfType<Camera>();
+			Input.mousePosition = cam != null ? cam.WorldToScreenPoint(world) : world;
 		}
 		// as Unity's event system: the first object up the parents that handles the event gets it
 		static void pointer<T>(GameObject go, Action<T> send)

@@ -34,7 +34,7 @@ namespace UnityEngine
 	{
 		internal static HashSet<KeyCode> pendingKeys = new HashSet<KeyCode>();
 		static HashSet<KeyCode> down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), releaseNext = new HashSet<KeyCode>();
-		internal static bool pendingClick;
+		internal static bool pendingClick, pendingPress, pendingRelease;	// a click; a press held until a release
 		static bool mouseDown, mouseHeld, mouseUp, mouseReleaseNext;
 
 		// a press is down in the frame after it was asked for, up in the frame after that
@@ -46,18 +46,18 @@ namespace UnityEngine
 			held.UnionWith(down);
 			releaseNext = new HashSet<KeyCode>(down);
 			pendingKeys.Clear();
-			mouseUp = mouseReleaseNext;
+			mouseUp = mouseReleaseNext || pendingRelease;
 			if (mouseUp) mouseHeld = false;
-			mouseDown = pendingClick;
+			mouseDown = pendingClick || pendingPress;
 			if (mouseDown) mouseHeld = true;
-			mouseReleaseNext = mouseDown;
-			pendingClick = false;
+			mouseReleaseNext = pendingClick;
+			pendingClick = pendingPress = pendingRelease = false;
 		}
 		internal static void endFrame() { down.Clear(); up.Clear(); mouseDown = mouseUp = false; }
 		internal static void reset()
 		{
 			pendingKeys.Clear(); down.Clear(); held.Clear(); up.Clear(); releaseNext.Clear();
-			pendingClick = mouseDown = mouseHeld = mouseUp = mouseReleaseNext = false;
+			pendingClick = pendingPress = pendingRelease = mouseDown = mouseHeld = mouseUp = mouseReleaseNext = false;
 			mousePosition = Vector3.zero;
 		}
 
