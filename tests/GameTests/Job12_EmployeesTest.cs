@@ -15,22 +15,12 @@ public class Job12_EmployeesTest : GameTest
 		run(2f);
 		MarketScene ms = MarketScene.instance;
 		Engine.Click(ms.hrCenter.transform.Find("area").gameObject);
-		addPointSamples(ms.employeeDlg.templateBlock.transform.Find("Ability Panel"));
 		run(2f);
 		Engine.Click(ms.employeeDlg.displayPanel.transform.GetChild(0).Find("Index").gameObject);
 		ms.employeeDlg.doClickBlock();
 		run(1.5f);
 		click("confirmDlg/btnOkay");
 		run(2f);
-	}
-
-	// the scene's six colour samples of the ability points (scene content the stand-in leaves blank)
-	static void addPointSamples(Transform abilityPanel)
-	{
-		Transform sample = abilityPanel.Find("Point Sample Panel");
-		for (int i = 0; i < 6; i++) {
-			new GameObject("Sample").transform.SetParent(sample);
-		}
 	}
 
 	[Fact]
@@ -56,14 +46,12 @@ public class Job12_EmployeesTest : GameTest
 		gs.doShowEmployees();
 		run(2f);
 		EmployeeInfoDialog info = gs.employeeInfoDlg;
-		addPointSamples(info.abilityPanel.transform);
 		Engine.Click(gs.employeeListDlg.displayPanel.transform.GetChild(0).Find("Button").gameObject);
 		gs.employeeListDlg.doClickBlock();
 		run(1.5f);
 		Assert.True(info.isVisible());
 
 		GameObject cashier = info.jobControlPanel.transform.Find("Cashier Block/Button").gameObject;
-		cashier.GetComponent<MyObject>().custValue = (int)Employee.Job.Cashier;	// as the scene sets it
 		Engine.Click(cashier);
 		info.doSwitchJob();
 		Assert.Equal((int)Employee.Job.Cashier, e.job);

@@ -65,9 +65,12 @@ public class Job18_DrawTest : GameTest
 		shop.monsterListDlg.didLeftClickMonsterBlock(Object.FindObjectsOfType<MonsterBlock>().First(b => b.dataobj == orc).transform);
 		run(1f);
 		Assert.True(shop.drawMonsterDlg.isVisible());
+		click("faceIndexBtns 2");	// the second face (style)
+		shop.drawMonsterDlg.doSelectFaceIndex();
 		drawAt(shop.drawMonsterDlg, 10, 20);
 		shop.drawMonsterDlg.doOkay();
 		run(1f);
+		Assert.Equal(2, orc.style);
 		Assert.True(orc.hasCustImage);
 		Assert.NotNull(orc.getCustSprite());
 

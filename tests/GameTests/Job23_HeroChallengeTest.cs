@@ -42,14 +42,12 @@ public class Job23_HeroChallengeTest : MarketTest
 		click("alertDlg/btnOkay");
 		run(1f);
 
-		// the fight: the hero chosen in the list, a player's monster to help (the prefab's block parts), to AdventureScene
-		scene.heroInfoDlg.templateMonsterBlock.AddComponent<MyCustValue>();
-		scene.heroInfoDlg.templateMonsterBlock.AddComponent<MyMouseClickHandler>();
+		// the fight: the hero chosen in the list, a player's monster to help, to AdventureScene
 		scene.showHeroList();
 		run(3f);
 		clickBlock("Hero 1", scene.heroListDlg);
 		run(2f);
-		scene.heroInfoDlg.didLeftClickFriend(scene.heroInfoDlg.monsterDisplayPanel.GetComponentsInChildren<MyCustValue>().First(v => v.str1 == helper).transform);
+		Engine.Click(scene.heroInfoDlg.monsterDisplayPanel.GetComponentsInChildren<MyCustValue>().First(v => v.str1 == helper).gameObject);
 		scene.heroInfoDlg.doFight();
 		runUntil(() => AdventureScene.instance != null, 5f);
 		run(1f);

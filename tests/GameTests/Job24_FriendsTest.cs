@@ -19,13 +19,6 @@ public class Job24_FriendsTest : MarketTest
 		return openChallenges(MarketScene.instance);
 	}
 
-	// the prefab's friend block carries both (a placeholder takes only one game type)
-	static void addBlockParts(FriendListDialog dlg)
-	{
-		dlg.templateBlock.AddComponent<MyCustValue>();
-		dlg.templateBlock.AddComponent<MonsterBlock>();
-	}
-
 	static void setLeader(string uid, Monster m)
 	{
 		serverCall(cb => Singleton<ConnManager>.Instance.updateMonsterData(uid, UserPref.getToken(), m, cb));
@@ -50,7 +43,6 @@ public class Job24_FriendsTest : MarketTest
 		run(1f);
 
 		scene = switchTo(b, scene);
-		addBlockParts(scene.friendListDlg);
 		scene.doShowFriends();
 		run(1f);
 		scene.friendListDlg.doShowPendingRequests();
@@ -62,10 +54,9 @@ public class Job24_FriendsTest : MarketTest
 
 		scene = switchTo(a, scene);
 		Assert.Equal(new[] { b }, TempData.instance.friendList.Select(f => f.uid));
-		addBlockParts(scene.friendListDlg);
 		scene.doShowFriends();
 		run(1f);
-		scene.friendListDlg.didLeftClickMonsterBlock(UnityEngine.Engine.FindActive("Friend 1").transform);
+		click("Friend 1");
 		run(1f);
 		scene.monsterInfoDlg.doRemoveFriend();
 		confirmOkay();
