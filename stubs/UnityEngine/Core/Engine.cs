@@ -151,7 +151,8 @@ namespace UnityEngine
 			for (Transform t = go.transform; t != null && !go.components.Any(world) && !ui; t = t._parent)
 				ui = t.go.components.Any(c => c is Canvas || c is UIBehaviour);
 			EventSystem.current.pointerOverUI = ui;
-			mouseAt(go.transform.position);
+			// a UI object stands in screen pixels, a world object is seen through the camera
+			if (ui) Input.mousePosition = go.transform.position; else mouseAt(go.transform.position);
 			pressed = new PointerEventData(EventSystem.current) { position = Input.mousePosition, pointerPress = go };
 			pointer<IPointerDownHandler>(go, h => h.OnPointerDown(pressed));
 			mouse(go, "OnMouseDown");
