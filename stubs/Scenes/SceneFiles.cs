@@ -27,12 +27,82 @@ static class SceneFiles
 	{
 		SceneContent.empty.Add("ItemMakerSprite.workingEmployee");
 		SceneContent.count["GameScene.garbageAreas"] = 2;
+		on<GameScene>(gs => {
+			// the shop's grids (35 x 18 of 0.3, as initGridArea draws them) span (-5.25, -2.7) to (5.25, 2.7); those right of
+			// x 0.15 and below y 0.9 are free before more land is bought; the door opens on them within 2 rows below (the
+			// height offset of getDecorationEffectAtPosition), the street runs below it
+			blankSprite(gs.gridArea, 35, 18, 32, new Vector2(9.6f, 9.6f));
+			worldArea(gs.shopArea, 0, 0, 10.5f, 5.4f);
+			worldArea(gs.doorOutsideArea, 2.7f, -3.1f, 1.2f, 0.4f);
+			worldArea(gs.leftSpawnArea, -12, -3.6f, 2, 1);
+			worldArea(gs.rightSpawnArea, 12, -3.6f, 2, 1);
+			worldArea(gs.solicitArea, 0, -3.6f, 24, 1.2f);
+			worldArea(gs.garbageAreas[0], 1.5f, -2, 2, 1);
+			worldArea(gs.garbageAreas[1], 4, -2, 2, 1);
+			// the depository on the right cabinet by the back wall, clicked where the mouse is (setDetectClickingMethod)
+			blankSprite(gs.depository, 1, 1, 1, Vector2.one).transform.position = new Vector3(4.5f, 1.8f, 0);
+			// the stash shown in edit mode: its panels are stretched to the screen's width as it opens
+			blankSprite(childOf(gs.stashArea, "Background"), 1, 1, 1, new Vector2(1, 1.5f));
+			blankSprite(childOf(gs.stashArea, "Display Panel"), 1, 1, 1, new Vector2(1, 1.5f)).AddComponent<Scrollable>();
+		});
+		// the equipment list's tabs and the maker's upgrade blocks say which they are
+		on<EquipmentListDialog>(d => {
+			d.btnRackTab.AddComponent<MyCustValue>().num1 = (int)EquipmentListDialog.Category.Rack;
+			d.btnEquipmentTab.AddComponent<MyCustValue>().num1 = (int)EquipmentListDialog.Category.Equipment;
+			d.btnDecorationTab.AddComponent<MyCustValue>().num1 = (int)EquipmentListDialog.Category.Decoration;
+		});
+		on<UpgradeItemMakerDialog>(d => {
+			makerBlock(d.content, "Left Block", ItemMaker.Attribute.ProductionSpeed);
+			makerBlock(d.content, "Right Block", ItemMaker.Attribute.EpicItemChance);
+			makerBlock(d.content, "Bottom Block", ItemMaker.Attribute.ExtraQuality);
+		});
+		// DesignShopDialog tells its panels by their names
+		on<DesignShopDialog>(d => {
+			d.wallPanel.name = "Wall Panel";
+			d.floorPanel.name = "Floor Panel";
+			d.innerFloorPanel.name = "Inner Floor Panel";
+			d.doorPanel.name = "Door Panel";
+			d.cabinetPanel.name = "Cabinet Panel";
+			d.depositoryPanel.name = "Depository Panel";
+		});
+		// the racks' and the decorations' prefabs (Equipment.getPrefabName: a decoration's name ends with its level, max 6)
 		foreach (string rack in new[] { "eq_weapon_rack", "eq_armor_rack", "eq_potion_rack", "eq_chest", "eq_vending_machine" }) {
-			SceneContent.prefabComponent[rack] = "RackSprite";
+			SceneContent.prefab[rack] = go => go.AddComponent<RackSprite>();
 		}
 		foreach (string deco in new[] { "de_vase", "de_sculpture", "de_light", "de_painting", "de_carpet" }) {
-			SceneContent.prefabComponent[deco] = "DecorationSprite";
+			for (int level = 1; level <= 6; level++) {
+				SceneContent.prefab[deco + "_" + level] = go => go.AddComponent<DecorationSprite>();
+			}
 		}
+	}
+
+	// an area of the world: its position and its collider's size
+	static void worldArea(GameObject go, float x, float y, float w, float h)
+	{
+		go.transform.position = new Vector3(x, y, 0);
+		go.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
+	}
+
+	// a blank world sprite of w x h pixels, ppu of them a unit, at that scale
+	static GameObject blankSprite(GameObject go, int w, int h, float ppu, Vector2 scale)
+	{
+		go.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(w, h), new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), ppu);
+		go.transform.localScale = scale;
+		return go;
+	}
+
+	static GameObject childOf(GameObject parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	static void makerBlock(GameObject content, string name, ItemMaker.Attribute attr)
+	{
+		GameObject b = new GameObject(name, typeof(RectTransform));	// a UI block
+		b.transform.SetParent(content.transform, false);
+		b.AddComponent<MyCustValue>().num1 = (int)attr;
 	}
 	#endregion
 

@@ -5,13 +5,6 @@ using Xunit;
 
 public class Job06_ShopDayTest : GameTest
 {
-	// the street and the shop's door as the scene lays them out (blank placeholders have no size)
-	static void area(GameObject go, float x, float y, float w, float h)
-	{
-		go.transform.position = new Vector3(x, y, 0);
-		go.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
-	}
-
 	[Fact]
 	public void customersBuyFromTheRackAndTheDayEndsWithAReport()
 	{
@@ -29,10 +22,6 @@ public class Job06_ShopDayTest : GameTest
 		main.doPlay();
 		runUntil(() => GameScene.instance != null, 10f);
 		GameScene gs = GameScene.instance;
-		area(gs.leftSpawnArea, -12, -5, 2, 2);
-		area(gs.rightSpawnArea, 12, -5, 2, 2);
-		area(gs.doorOutsideArea, 0, -5, 2, 1);
-		area(gs.solicitArea, 0, -5, 24, 2);
 		int money = gd.getMoney();
 
 		// customers come by, go in, take weapons and wait at the counter; the goblin serves one (a customer

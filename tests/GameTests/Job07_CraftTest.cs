@@ -48,9 +48,7 @@ public class Job07_CraftTest : GameTest
 		gs.itemMakerDlg.doUpgrade();
 		run(1f);
 		Assert.True(gs.upgradeMakerDlg.isVisible());
-		GameObject speed = gs.upgradeMakerDlg.content.transform.Find("Left Block").gameObject;
-		speed.GetComponent<MyCustValue>().num1 = (int)ItemMaker.Attribute.ProductionSpeed;	// as the scene sets it
-		Engine.Click(speed); Engine.Step();
+		click("Left Block");	// production speed
 		gs.upgradeMakerDlg.doSelectBlock();
 		run(1f);
 		click("confirmDlg/btnOkay");
@@ -60,7 +58,7 @@ public class Job07_CraftTest : GameTest
 		gd.increaseMoney(3000);
 		gs.showUpgradeMakerDlg(gd.weaponMaker);
 		run(1f);
-		Engine.Click(speed); Engine.Step();
+		click("Left Block");
 		gs.upgradeMakerDlg.doSelectBlock();
 		run(1f);
 		click("confirmDlg/btnOkay");

@@ -5,11 +5,12 @@ using Xunit;
 public class Job10_FurnishTest : GameTest
 {
 	// the buy buttons of the equipment list, as the player clicks one and confirms
-	static void buyFirst(GameScene gs, EquipmentListDialog.Category category)
+	static void buyFirst(GameScene gs, string tab)
 	{
 		gs.doShowEquipmentListDialog();
 		run(1.5f);
-		gs.eqListDlg.selectCategory(category);
+		click(tab);
+		gs.eqListDlg.doSelectCategory();
 		run(1f);
 		Engine.Click(Engine.ActiveObjects().First(g => g.name == "Block"));
 		gs.eqListDlg.doSelectBlock();
@@ -37,7 +38,7 @@ public class Job10_FurnishTest : GameTest
 		GameScene gs = startShop();
 		GameData gd = GameData.instance;
 		int money = gd.getMoney();
-		buyFirst(gs, EquipmentListDialog.Category.Rack);
+		buyFirst(gs, "btnRackTab");
 
 		Equipment rack = Assert.Single(gd.getStashEquipments());
 		Assert.Equal(Equipment.Type.WeaponRack, rack.type);
@@ -69,7 +70,7 @@ public class Job10_FurnishTest : GameTest
 		GameScene gs = startShop();
 		GameData gd = GameData.instance;
 		gd.decreaseMoney(gd.getMoney() - 10, true);
-		buyFirst(gs, EquipmentListDialog.Category.Equipment);
+		buyFirst(gs, "btnEquipmentTab");
 		Assert.Empty(gd.getEquipments());
 		Assert.Equal(10, gd.getMoney());
 		Assert.Equal("S_ALERT_MONEY_IS_NOT_ENOUGH", Engine.FindActive("alertDlg/lblMessage")?.GetComponent<UnityEngine.UI.Text>().text);
@@ -82,7 +83,6 @@ public class Job10_FurnishTest : GameTest
 		gs.showDesignShopDialog();
 		run(1.5f);
 		DesignShopDialog dlg = gs.designShopDlg;
-		dlg.wallPanel.name = "Wall Panel";	// its name in the scene
 		Engine.Click(dlg.wallPanel);
 		dlg.doSelectPanel();
 		dlg.colorIndicator.setColor(Color.red);
