@@ -439,10 +439,6 @@ public class AdventureScene : MyScene {
 		return TempData.instance.currChallenge != null;
 	}
 
-	public bool isPotionDrinkable() {
-		return TempData.instance.bPotionDrinkable;
-	}
-
 	public Const.Command getCommand() {
 		return TempData.instance.command;
 	}

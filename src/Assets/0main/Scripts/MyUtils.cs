@@ -1260,6 +1260,11 @@ public static class MyUtils {
 
 // The helpers above called as members of the objects (go.changeText(s), transform.getBoundarySize()...).
 public static class MyUtilsExtensions {
+	// the game mode's potion rule: a monster asks it through its adventureScene, which is None in the arena
+	public static bool isPotionDrinkable(this AdventureScene scene) {
+		return TempData.instance.bPotionDrinkable;
+	}
+
 	public static void changeText(this GameObject go, string text) {
 		MyUtils.changeText(go, text);
 	}
