@@ -136,7 +136,8 @@ public static class Program
 
 	static IEnumerable<Component> Live(Type type)
 	{
-		return Engine.ActiveObjects().SelectMany(go => go.GetComponents<Component>()).Where(c => type.IsInstanceOfType(c));
+		// of that class itself before its subclasses' (DrawBoardDialog before DrawTshirtDialog)
+		return Engine.ActiveObjects().SelectMany(go => go.GetComponents<Component>()).Where(c => type.IsInstanceOfType(c)).OrderBy(c => c.GetType() != type);
 	}
 
 	// What the screen shows: the active scene, the open dialogs and the text of each active Text and TextMesh.

@@ -41,6 +41,8 @@ static class SceneFiles
 			worldArea(gs.garbageAreas[1], 4, -2, 2, 1);
 			// the depository on the right cabinet by the back wall, clicked where the mouse is (setDetectClickingMethod)
 			blankSprite(gs.depository, 1, 1, 1, Vector2.one).transform.position = new Vector3(4.5f, 1.8f, 0);
+			// the drawing board on the back wall, held down to draw on it (setDetectClickingMethod)
+			blankSprite(gs.drawingBoard, 1, 1, 1, Vector2.one).transform.position = new Vector3(-1.5f, 1.8f, 0);
 			// the stash shown in edit mode: its panels are stretched to the screen's width as it opens
 			blankSprite(childOf(gs.stashArea, "Background"), 1, 1, 1, new Vector2(1, 1.5f));
 			blankSprite(childOf(gs.stashArea, "Display Panel"), 1, 1, 1, new Vector2(1, 1.5f)).AddComponent<Scrollable>();
@@ -216,8 +218,11 @@ static class SceneFiles
 	static void drawingArea(DrawBoardDialog d, int scale)
 	{
 		Vector2 size = d.getOutputImageSize() * scale;
-		d.displayPanel.GetComponent<RectTransform>().sizeDelta = size;
-		d.drawingPanel.GetComponent<RectTransform>().sizeDelta = size;
+		foreach (GameObject panel in new[] { d.displayPanel, d.drawingPanel }) {
+			RectTransform rt = panel.GetComponent<RectTransform>();
+			rt.sizeDelta = size;
+			rt.pivot = Vector2.zero;	// at its lower left corner, where getDrawPoint counts from
+		}
 	}
 
 	static void pointSamples(Transform abilityPanel)

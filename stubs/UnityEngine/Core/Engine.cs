@@ -116,7 +116,8 @@ namespace UnityEngine
 			Step();
 		}
 
-		// pressed on the object, the mouse moved to the world point over a few frames, released there
+		// pressed on the object, the mouse moved to the world point (on a UI object: the screen point) over a few frames,
+		// released there
 		public static void Drag(GameObject go, Vector3 world)
 		{
 			go = press(go);
@@ -126,7 +127,7 @@ namespace UnityEngine
 			Vector3 from = Input.mousePosition;
 			for (int i = 1; i <= 10; i++)
 			{
-				mouseAt(world);
+				if (EventSystem.current.pointerOverUI) Input.mousePosition = world; else mouseAt(world);
 				Input.mousePosition = Vector3.Lerp(from, Input.mousePosition, i / 10f);
 				mouse(go, "OnMouseDrag");
 				Step();
