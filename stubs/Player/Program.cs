@@ -112,7 +112,9 @@ public static class Program
 	static void Call(string typeName, string methodName, string[] args)
 	{
 		Type type = game.GetType(typeName) ?? throw new Exception("no class " + typeName);
-		Component target = Live(type).FirstOrDefault() ?? throw new Exception("no live " + typeName);
+		// a component of that very class before one of a subclass (ItemListDialog, not ItemMakerDialog), one on the screen
+		// before one in a hidden dialog
+		Component target = Live(type).OrderBy(c => c.GetType() != type).ThenBy(c => InHiddenDialog(c.transform)).FirstOrDefault() ?? throw new Exception("no live " + typeName);
 		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
 			.Where(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
 			.OrderBy(m => m.GetParameters().Length).FirstOrDefault() ?? throw new Exception("no method " + typeName + "." + methodName);
@@ -125,6 +127,12 @@ public static class Program
 	static object Convert(string s, Type t)
 	{
 		if (t.IsEnum) return Enum.Parse(t, s, true);
+		// a colour as a colour picker gives it: R,G,B from 0 to 1
+		if (t == typeof(Color))
+		{
+			float[] v = s.Split(',').Select(Number).ToArray();
+			return new Color(v[0], v[1], v[2]);
+		}
 		// a block's handler wired in the scene gets the block: the active object of that name
 		if (t == typeof(Transform) || t == typeof(GameObject))
 		{
