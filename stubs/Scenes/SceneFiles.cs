@@ -154,6 +154,8 @@ static class SceneFiles
 			}
 			d.betValueButtons = new[] { valued(d.gameObject, "Bet Value 1", 1), valued(d.gameObject, "Bet Value 10", 10), valued(d.gameObject, "Bet Value 100", 100) };
 		});
+		// the stock amount's inputer reports its typing
+		on<StockMarketDialog>(d => d.controlPanel.transform.Find("Amount Block/Inputer").GetComponent<UnityEngine.UI.InputField>().onValueChanged.AddListener(_ => d.onAmountValueChanged()));
 		// a row of skill blocks a tree (Fame 101..., Blacksmith 201..., Archeology 301...)
 		on<SkillTreeDialog>(d => {
 			GameObject row = null;

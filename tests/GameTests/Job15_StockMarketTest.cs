@@ -5,13 +5,12 @@ using Xunit;
 
 public class Job15_StockMarketTest : MarketTest
 {
-	// the amount typed into the control panel's inputer, as the inputer's onValueChanged reports it
+	// the amount typed into the control panel's inputer (selected by the click), which reports it
 	static void typeAmount(StockMarketDialog dlg, int amount)
 	{
 		GameObject inputer = dlg.controlPanel.transform.Find("Amount Block/Inputer").gameObject;
 		EventSystem.current.SetSelectedGameObject(inputer);
 		inputer.GetComponent<InputField>().text = amount.ToString();
-		dlg.onAmountValueChanged();
 	}
 
 	[Fact]
