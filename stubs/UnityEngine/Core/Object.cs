@@ -152,7 +152,7 @@ namespace UnityEngine
 		{
 			Component c = getStrict(type);
 			if (c != null || !placeholder || destroyed || type.IsInterface || !typeof(Component).IsAssignableFrom(type)) return c;
-			if (type.Assembly != typeof(Object).Assembly && components.Any(x => x.GetType().Assembly != typeof(Object).Assembly)) return null;
+			if (type.Assembly != typeof(Object).Assembly && (Physics2D.sending || components.Any(x => x.GetType().Assembly != typeof(Object).Assembly))) return null;
 			type = Placeholders.choose(type, name);
 			return type == null ? null : AddComponent(type);
 		}

@@ -58,12 +58,16 @@ namespace UnityEngine
 			(ReferenceEquals(p.Key, q.Key) && ReferenceEquals(p.Value, q.Value)) || (ReferenceEquals(p.Key, q.Value) && ReferenceEquals(p.Value, q.Key));
 
 		// to the behaviours of each object, the other's collider
+		// (a blank area the handler asks for a game component has none: it is not made one, as on a placeholder elsewhere)
+		internal static bool sending;
 		static void send(KeyValuePair<Collider2D, Collider2D> p, string message)
 		{
+			sending = true;
 			foreach (var (self, other) in new[] { (p.Key, p.Value), (p.Value, p.Key) })
 				if (self.go.activeInHierarchy)
 					foreach (MonoBehaviour mb in self.go.components.OfType<MonoBehaviour>().ToArray())
 						if (!mb.destroyed && self.go.activeInHierarchy) Engine.call(mb, message, other);
+			sending = false;
 		}
 	}
 }
