@@ -41,6 +41,8 @@ static class SceneFiles
 			worldArea(gs.garbageAreas[1], 4, -2, 2, 1);
 			// the depository on the right cabinet by the back wall, clicked where the mouse is (setDetectClickingMethod)
 			blankSprite(gs.depository, 1, 1, 1, Vector2.one).transform.position = new Vector3(4.5f, 1.8f, 0);
+			// the ad board on the street left of the door, pressed long where the mouse is
+			blankSprite(gs.adBoard, 1, 1, 1, Vector2.one).transform.position = new Vector3(1, -3.4f, 0);
 			// the stash shown in edit mode: its panels are stretched to the screen's width as it opens
 			blankSprite(childOf(gs.stashArea, "Background"), 1, 1, 1, new Vector2(1, 1.5f));
 			blankSprite(childOf(gs.stashArea, "Display Panel"), 1, 1, 1, new Vector2(1, 1.5f)).AddComponent<Scrollable>();

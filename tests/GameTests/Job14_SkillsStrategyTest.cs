@@ -36,7 +36,7 @@ public class Job14_SkillsStrategyTest : GameTest
 		GameScene gs = startShop();
 		GameData gd = GameData.instance;
 		int money = gd.getMoney();
-		gs.showStrategyDialog();
+		Engine.Hold(gs.adBoard, 1f);                // a long press on the ad board
 		run(1.5f);
 		click("Promotion Block");
 		gs.strategyDlg.doSelectBlock();
@@ -47,7 +47,7 @@ public class Job14_SkillsStrategyTest : GameTest
 		Assert.True(TempData.instance.isInPromotion());
 		Assert.False(gs.strategyDlg.isVisible());
 
-		gs.showStrategyDialog();                    // one strategy at a time
+		Engine.Hold(gs.adBoard, 1f);                // one strategy at a time
 		run(1f);
 		Assert.True(gs.alertDlg.isVisible());
 		Assert.False(gs.strategyDlg.isVisible());
