@@ -31,8 +31,8 @@ public class Job07_CraftTest : GameTest
 		runUntil(() => gd.getLostItems().Count == 1, 60f);
 		Item made = gd.getLostItems()[0];
 		Assert.True(made.isWeapon && !made.bPrototype);
-		Assert.Equal(10 - 3, gd.getMaterialNumber(ItemMaterial.Type.Ore_1));	// a sword takes 3 ore and 1 wood
-		Assert.Equal(10 - 1, gd.getMaterialNumber(ItemMaterial.Type.Wood_1));
+		Assert.Equal(20 - 3, gd.getMaterialNumber(ItemMaterial.Type.Ore_1));	// a sword takes 3 ore and 1 wood
+		Assert.Equal(20 - 1, gd.getMaterialNumber(ItemMaterial.Type.Wood_1));
 		Assert.Null(gd.weaponMaker.buildingItem);
 		int money = gd.getMoney();
 		Assert.True(money < 500, "crafting costs gold");

@@ -39,7 +39,7 @@ public class Tutorial : MonoBehaviour {
 
 	// the states that the scenes wait for
 	public enum DisplaceTutorialState { ShowingItemList = 36 }
-	public enum ItemInitialStateEnum { WaitForShowingItemInfo = 37, ShowingPriceAndEquipt = 38 }
+	public enum ItemInitialStateEnum { WaitForShowingItemInfo = 26, ShowingPriceAndEquipt = 27 }
 	public enum MarketTutorialState { GoMarket = 41 }
 	public enum DecomposerTutorialState { PausedGame = DECOMPOSER_TUTORIAL_STATE + 4, ShowingItemList }
 	public enum TransformerTutorialState { PausedGame = TRANSFORMER_TUTORIAL_STATE + 4, ShowingItemList }

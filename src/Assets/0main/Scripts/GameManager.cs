@@ -13,7 +13,7 @@ public class GameManager : Singleton<GameManager> {
 	private const float DEFAULT_CAMERA_DAMP_TIME = 0.15f;
 	private const int GAME_TIME_FACTOR = 72;			// game seconds per real second (a game day lasts 20 minutes)
 	private const int BOSS_COUNT = 9;					// the human bosses Swordman (1001) ... King (1009)
-	private const int INITIAL_MATERIAL_AMOUNT = 10;
+	private const int INITIAL_MATERIAL_AMOUNT = 20;		// the tutorial's craft leaves 10 of each (below it, onFinishBuildingItem starts the advanced tutorial)
 	private const int INITIAL_MONEY = 1500;				// the tutorial builds the weapon maker (1000) and buys a weapon rack (100) and a checkout counter (300)
 	private const int GOLD_PER_GEM = 300;
 	private static readonly int[] GOLD_PRODUCT_GEMS = { 10, 50, 100, 300 };
