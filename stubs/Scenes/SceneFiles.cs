@@ -197,6 +197,8 @@ static class SceneFiles
 		});
 		// the ability points' colour samples, one for each ability, in the order the dialogs list them
 		on<EmployeeHrDialog>(d => pointSamples(d.templateBlock.transform.Find("Ability Panel")));
+		// an employee's block is clicked on its button (doClickBlock takes the block as the button's parent)
+		on<EmployeeListDialog>(d => childOf(d.templateBlock, "Button").AddComponent<UnityEngine.UI.Button>());
 		on<EmployeeInfoDialog>(d => {
 			pointSamples(d.abilityPanel.transform);
 			foreach (Employee.Job job in new[] { Employee.Job.Cashier, Employee.Job.Craft, Employee.Job.Repair, Employee.Job.Solicit }) {
