@@ -71,6 +71,7 @@ static class SceneFiles
 		foreach (string rack in new[] { "eq_weapon_rack", "eq_armor_rack", "eq_potion_rack", "eq_chest", "eq_vending_machine" }) {
 			SceneContent.prefab[rack] = go => go.AddComponent<RackSprite>();
 		}
+		SceneContent.prefab["eq_transformer"] = go => go.AddComponent<EquipmentSprite>();
 		foreach (string deco in new[] { "de_vase", "de_sculpture", "de_light", "de_painting", "de_carpet" }) {
 			for (int level = 1; level <= 6; level++) {
 				SceneContent.prefab[deco + "_" + level] = go => go.AddComponent<DecorationSprite>();
