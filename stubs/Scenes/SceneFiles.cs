@@ -43,6 +43,8 @@ static class SceneFiles
 			blankSprite(gs.depository, 1, 1, 1, Vector2.one).transform.position = new Vector3(4.5f, 1.8f, 0);
 			// the drawing board on the back wall, held down to draw on it (setDetectClickingMethod)
 			blankSprite(gs.drawingBoard, 1, 1, 1, Vector2.one).transform.position = new Vector3(-1.5f, 1.8f, 0);
+			// the ad board on the street left of the door, pressed long where the mouse is
+			blankSprite(gs.adBoard, 1, 1, 1, Vector2.one).transform.position = new Vector3(1, -3.4f, 0);
 			// the stash shown in edit mode: its panels are stretched to the screen's width as it opens
 			blankSprite(childOf(gs.stashArea, "Background"), 1, 1, 1, new Vector2(1, 1.5f));
 			blankSprite(childOf(gs.stashArea, "Display Panel"), 1, 1, 1, new Vector2(1, 1.5f)).AddComponent<Scrollable>();
@@ -71,6 +73,7 @@ static class SceneFiles
 		foreach (string rack in new[] { "eq_weapon_rack", "eq_armor_rack", "eq_potion_rack", "eq_chest", "eq_vending_machine" }) {
 			SceneContent.prefab[rack] = go => go.AddComponent<RackSprite>();
 		}
+		SceneContent.prefab["eq_transformer"] = go => go.AddComponent<EquipmentSprite>();
 		foreach (string deco in new[] { "de_vase", "de_sculpture", "de_light", "de_painting", "de_carpet" }) {
 			for (int level = 1; level <= 6; level++) {
 				SceneContent.prefab[deco + "_" + level] = go => go.AddComponent<DecorationSprite>();
@@ -199,6 +202,8 @@ static class SceneFiles
 		});
 		// the ability points' colour samples, one for each ability, in the order the dialogs list them
 		on<EmployeeHrDialog>(d => pointSamples(d.templateBlock.transform.Find("Ability Panel")));
+		// an employee's block is clicked on its button (doClickBlock takes the block as the button's parent)
+		on<EmployeeListDialog>(d => childOf(d.templateBlock, "Button").AddComponent<UnityEngine.UI.Button>());
 		on<EmployeeInfoDialog>(d => {
 			pointSamples(d.abilityPanel.transform);
 			foreach (Employee.Job job in new[] { Employee.Job.Cashier, Employee.Job.Craft, Employee.Job.Repair, Employee.Job.Solicit }) {
