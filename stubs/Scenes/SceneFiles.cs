@@ -118,11 +118,11 @@ static class SceneFiles
 				land.AddComponent<LandSprite>().index = i;
 			}
 		});
-		// the adventure's ground, the player's spawn on its left, the exit on its right, the portal above
+		// the adventure's ground, the player's spawn on its left (sprites: a collider there would meet every trigger), the
+		// exit on its right, the portal above
 		on<AdventureScene>(s => {
-			s.map.AddComponent<BoxCollider2D>().size = new Vector2(16, 10);
-			s.playerSpawnArea.transform.position = new Vector2(-6, 0);
-			s.playerSpawnArea.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
+			blankSprite(s.map, 16, 10, 1, Vector2.one);
+			blankSprite(s.playerSpawnArea, 2, 2, 1, Vector2.one).transform.position = new Vector2(-6, 0);
 			s.exitArea.transform.position = new Vector2(7, 0);
 			s.exitArea.GetComponent<BoxCollider2D>().isTrigger = true;
 			s.portal.transform.position = new Vector2(0, 4);

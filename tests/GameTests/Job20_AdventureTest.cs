@@ -32,6 +32,24 @@ public class Job20_AdventureTest : MapTest
 		Assert.NotEmpty(Object.FindObjectsOfType<Tree>());
 		Assert.NotEmpty(Object.FindObjectsOfType<Rock>());
 
+		// the totems' guide: a block a totem, a clicked block describes its totem
+		adv.showTotemInfoDialog();
+		run(1f);
+		click("Totem (Healing)");
+		adv.totemInfoDlg.doShowDescription();
+		Assert.Equal("S_TOTEM_HEALING_DESC", adv.alertDlg.lblMessage.text);
+		adv.totemInfoDlg.doClose();
+		click("alertDlg/btnOkay");
+
+		// three rune stones of one kind, clicked on the rune stone panel, raise its totem
+		adv.doSwitchRuneStones();
+		var kind = Object.FindObjectsOfType<RuneStone>().GroupBy(r => r.type).First(g => g.Count() >= 3);
+		foreach (RuneStone rs in kind.Take(3)) {
+			Engine.Click(rs.gameObject);
+			adv.doClickRuneStone();
+		}
+		Assert.NotNull(Engine.FindActive("Totem " + (Totem.Type)(int)kind.Key));
+
 		// the party meets the enemies: they fight
 		runUntil(() => adv.getEnemies().Any(e => e.dataobj.hp < e.dataobj.maxHp), 10f);
 

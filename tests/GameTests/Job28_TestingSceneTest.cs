@@ -7,8 +7,7 @@ public class Job28_TestingSceneTest : GameTest
 	[Fact]
 	public void testSceneWalksThePlayerWhereClickedAndShowsTheTestingDialog()
 	{
-		startGame();
-		GameManager.Instance.changeScene("TestingScene");
+		SceneManager.LoadScene("TestingScene");	// started on its own, as `dotnet run --project stubs/Player -- TestingScene`
 		runUntil(() => TestingScene.instance != null, 5f);
 		run(1f);
 		Assert.Equal("TestingScene", SceneManager.GetActiveScene().name);

@@ -40,6 +40,7 @@ public class AdventureScene : MyScene {
 	public Portal portal;
 	public MagicSystem magicSystem;
 	public AdventureResultDialog resultDlg;
+	public TotemInfoDialog totemInfoDlg;
 
 	Land land;
 	List<MonsterSprite> monsters = new List<MonsterSprite>();	// companions (and their summons)
@@ -86,6 +87,7 @@ public class AdventureScene : MyScene {
 		runeStoneTemplate.gameObject.SetActive(false);
 
 		setupDialog(resultDlg);
+		setupDialog(totemInfoDlg);
 	}
 
 	protected override void Start() {
@@ -161,6 +163,9 @@ public class AdventureScene : MyScene {
 		List<MyDialog> dialogs = base.getCurrVisibleDialogs();
 		if (resultDlg != null && resultDlg.isVisible()) {
 			dialogs.Add(resultDlg);
+		}
+		if (totemInfoDlg != null && totemInfoDlg.isVisible()) {
+			dialogs.Add(totemInfoDlg);
 		}
 		return dialogs;
 	}
@@ -711,6 +716,12 @@ public class AdventureScene : MyScene {
 		}
 		SoundManager.playClickButton();
 		runeStonePanel.SetActive(!runeStonePanel.activeSelf);
+	}
+
+	// the totems' guide: each totem, its rune stones and its description
+	public void showTotemInfoDialog() {
+		SoundManager.playClickButton();
+		totemInfoDlg.show();
 	}
 	#endregion
 
