@@ -114,7 +114,8 @@ public class AdventureScene : MyScene {
 
 		removeFogAt(player.transform.position);
 
-		if (!Tutorial.isFinishedAdvance()) {
+		// the map's tutorial ends (115) as it leads here; this one finishes them all
+		if (!Tutorial.isFinishedAll()) {
 			bTutorialEnabled = true;
 			btnCommand.gameObject.SetActive(false);
 			tutorial.start(150);
@@ -627,6 +628,8 @@ public class AdventureScene : MyScene {
 	public void didFinishTutorial() {
 		bTutorialEnabled = false;
 		btnCommand.gameObject.SetActive(true);
+		resume(true);	// paused since the command button was shown (158)
+		updatePauseButton(true);
 	}
 	#endregion
 
@@ -694,6 +697,8 @@ public class AdventureScene : MyScene {
 		if (bTutorialEnabled) {
 			clearIndicators();
 			showTutorial(159);
+			// the teacher goes on once the companions are seen to obey
+			MyUtils.delayProcess(2f, () => showTutorial(160));
 		}
 	}
 
