@@ -40,6 +40,7 @@ public class AdventureScene : MyScene {
 	public Portal portal;
 	public MagicSystem magicSystem;
 	public AdventureResultDialog resultDlg;
+	public TotemInfoDialog totemInfoDlg;
 
 	Land land;
 	List<MonsterSprite> monsters = new List<MonsterSprite>();	// companions (and their summons)
@@ -86,6 +87,7 @@ public class AdventureScene : MyScene {
 		runeStoneTemplate.gameObject.SetActive(false);
 
 		setupDialog(resultDlg);
+		setupDialog(totemInfoDlg);
 	}
 
 	protected override void Start() {
@@ -112,7 +114,8 @@ public class AdventureScene : MyScene {
 
 		removeFogAt(player.transform.position);
 
-		if (!Tutorial.isFinishedAdvance()) {
+		// the map's tutorial ends (115) as it leads here; this one finishes them all
+		if (!Tutorial.isFinishedAll()) {
 			bTutorialEnabled = true;
 			btnCommand.gameObject.SetActive(false);
 			tutorial.start(150);
@@ -161,6 +164,9 @@ public class AdventureScene : MyScene {
 		List<MyDialog> dialogs = base.getCurrVisibleDialogs();
 		if (resultDlg != null && resultDlg.isVisible()) {
 			dialogs.Add(resultDlg);
+		}
+		if (totemInfoDlg != null && totemInfoDlg.isVisible()) {
+			dialogs.Add(totemInfoDlg);
 		}
 		return dialogs;
 	}
@@ -618,6 +624,8 @@ public class AdventureScene : MyScene {
 	public void didFinishTutorial() {
 		bTutorialEnabled = false;
 		btnCommand.gameObject.SetActive(true);
+		resume(true);	// paused since the command button was shown (158)
+		updatePauseButton(true);
 	}
 	#endregion
 
@@ -685,6 +693,8 @@ public class AdventureScene : MyScene {
 		if (bTutorialEnabled) {
 			clearIndicators();
 			showTutorial(159);
+			// the teacher goes on once the companions are seen to obey
+			MyUtils.delayProcess(2f, () => showTutorial(160));
 		}
 	}
 
@@ -707,6 +717,12 @@ public class AdventureScene : MyScene {
 		}
 		SoundManager.playClickButton();
 		runeStonePanel.SetActive(!runeStonePanel.activeSelf);
+	}
+
+	// the totems' guide: each totem, its rune stones and its description
+	public void showTotemInfoDialog() {
+		SoundManager.playClickButton();
+		totemInfoDlg.show();
 	}
 	#endregion
 
