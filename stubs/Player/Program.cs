@@ -156,6 +156,10 @@ public static class Program
 			Console.WriteLine("dialog: " + dlg.name + " (" + dlg.GetType().Name + ")");
 		foreach (Text text in Live(typeof(Text)).Cast<Text>().Where(t => !string.IsNullOrEmpty(t.text) && !InHiddenDialog(t.transform)))
 			Console.WriteLine("text: " + Path(text.transform) + ": " + text.text.Replace("\n", " / "));
+		foreach (Slider s in Live(typeof(Slider)).Cast<Slider>().Where(s => !InHiddenDialog(s.transform)))
+			Console.WriteLine("slider: " + Path(s.transform) + ": " + s.value);
+		foreach (Toggle t in Live(typeof(Toggle)).Cast<Toggle>().Where(t => !InHiddenDialog(t.transform)))
+			Console.WriteLine("toggle: " + Path(t.transform) + ": " + (t.isOn ? "on" : "off"));
 		foreach (TextMesh tm in Live(typeof(TextMesh)).Cast<TextMesh>().Where(t => !string.IsNullOrEmpty(t.text)))
 			Console.WriteLine("text: " + Path(tm.transform) + ": " + tm.text.Replace("\n", " / "));
 	}

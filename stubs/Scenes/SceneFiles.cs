@@ -210,6 +210,18 @@ static class SceneFiles
 				d.jobControlPanel.transform.Find(job + " Block/Button").gameObject.AddComponent<MyObject>().custValue = (int)job;
 			}
 		});
+		// the settings' sliders and toggles report their changes
+		on<SettingDialog>(d => {
+			d.sldBGMVolume.onValueChanged.AddListener(_ => d.onBGMVolumeChanged());
+			d.sldSFXVolume.onValueChanged.AddListener(_ => d.onSFXVolumeChanged());
+			d.tglTip.onValueChanged.AddListener(_ => d.onTipToggled());
+		});
+		on<AdventureSettingsDialog>(d => {
+			foreach (UnityEngine.UI.Toggle t in new[] { d.tglDamageText, d.tglRestoreHpText, d.tglRestoreMpText, d.tglOtherFlyingText, d.tglHurtEffect, d.tglMiniMap }) {
+				t.onValueChanged.AddListener(_ => d.onToggleChanged());
+			}
+		});
+		on<ResolutionDialog>(d => d.tglFullscreen.onValueChanged.AddListener(_ => d.onFullscreenToggled()));
 		// the list blocks' values and their clicks, sent with the block
 		on<HeroInfoDialog>(d => {
 			d.templateMonsterBlock.AddComponent<MyCustValue>();

@@ -42,5 +42,14 @@ public class Job02_LanguageTest : GameTest
 		Assert.Equal("en", Mgl.I18n.GetLocale());
 		Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
 		Assert.False(scene.languageDlg.isVisible());
+
+		// the same language again is refused
+		scene.settingDlg.doShowLanguageDialog();
+		runUntil(() => scene.languageDlg.isVisible() && Engine.FindActive("en/DisplayName") != null, 5f);
+		click("en/DisplayName");
+		((LanguageDialog)scene.languageDlg).doSelectLanguage();
+		run(1f);
+		Assert.True(scene.alertDlg.isVisible());
+		Assert.False(scene.confirmDlg.isVisible());
 	}
 }

@@ -21,9 +21,8 @@ public class Job27_SettingsTest : GameTest
 		AudioSource music = SoundManager.Instance.musicSource;
 		Assert.Equal("BGM_game3", music.clip.name);
 
-		// the volume slider
+		// the volume slider, slid
 		main.settingDlg.sldBGMVolume.value = 0.25f;
-		main.settingDlg.onBGMVolumeChanged();
 		Assert.Equal(0.25f, UserPref.getBGMVolume());
 		Assert.Equal(0.25f, music.volume);
 
@@ -38,9 +37,7 @@ public class Job27_SettingsTest : GameTest
 		// the adventure settings: a toggle turned off stays off
 		main.settingDlg.doShowAdventureSettingsDialog();
 		run(1.5f);
-		main.advSettingDlg.tglDamageText.isOn = !UserPref.getShowDamageText();
-		bool shown = main.advSettingDlg.tglDamageText.isOn;
-		main.advSettingDlg.onToggleChanged();
+		Engine.Click(main.advSettingDlg.tglDamageText.gameObject);
 
 		// all kept after a restart
 		PlayerPrefs.Save();
@@ -48,6 +45,6 @@ public class Job27_SettingsTest : GameTest
 		Assert.Equal(3, UserPref.getBGMMainIndex());
 		Assert.Equal(0.25f, UserPref.getBGMVolume());
 		Assert.Equal(Const.ResolutionValue.R1600x900, UserPref.getResolutionValue());
-		Assert.Equal(shown, UserPref.getShowDamageText());
+		Assert.False(UserPref.getShowDamageText());
 	}
 }
