@@ -92,7 +92,7 @@ public class Monster : MyJsonObject {
         , Leaving
         , Finished
         , Waiting = Unknown // going outside (a new customer passing by)
-        , Slept
+        , Slept = Finished + 1 // its own value (after Waiting = Unknown it was Coming)
     };
 
     public enum CustomerType {
