@@ -74,6 +74,8 @@ static class SceneFiles
 			SceneContent.prefab[rack] = go => go.AddComponent<RackSprite>();
 		}
 		SceneContent.prefab["eq_transformer"] = go => go.AddComponent<EquipmentSprite>();
+		// garbage on the shop's floor is picked up by walking onto it
+		SceneContent.prefab["Garbage"] = go => go.AddComponent<BoxCollider2D>().isTrigger = true;
 		foreach (string deco in new[] { "de_vase", "de_sculpture", "de_light", "de_painting", "de_carpet" }) {
 			for (int level = 1; level <= 6; level++) {
 				SceneContent.prefab[deco + "_" + level] = go => go.AddComponent<DecorationSprite>();
