@@ -74,6 +74,7 @@ static class SceneFiles
 			SceneContent.prefab[rack] = go => go.AddComponent<RackSprite>();
 		}
 		SceneContent.prefab["eq_transformer"] = go => go.AddComponent<EquipmentSprite>();
+		SceneContent.prefab["eq_trashcan"] = go => go.AddComponent<EquipmentSprite>();
 		foreach (string deco in new[] { "de_vase", "de_sculpture", "de_light", "de_painting", "de_carpet" }) {
 			for (int level = 1; level <= 6; level++) {
 				SceneContent.prefab[deco + "_" + level] = go => go.AddComponent<DecorationSprite>();
@@ -190,6 +191,8 @@ static class SceneFiles
 	static void dialogs()
 	{
 		SceneContent.size["ItemPrototypeDialog.prototypePanel"] = new Vector2(600, 300);
+		// the build number's slider reports its sliding
+		on<ItemPrototypeDialog>(d => d.numberSlider.onValueChanged.AddListener(_ => d.onChangeBuildNumber()));
 		// the drawing area: its display panel and the drawing on it, a whole number of screen pixels a pixel of the picture
 		on<DrawBoardDialog>(d => drawingArea(d, 5));
 		on<DrawTshirtDialog>(d => drawingArea(d, 15));

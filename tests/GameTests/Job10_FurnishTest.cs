@@ -61,6 +61,23 @@ public class Job10_FurnishTest : GameTest
 	}
 
 	[Fact]
+	public void boughtDecorationIsPlacedFromTheStash()
+	{
+		GameScene gs = startShop();
+		GameData.instance.playerData.level = 5;	// the vase's level
+		buyFirst(gs, "btnDecorationTab");
+		Decoration vase = Assert.IsType<Decoration>(Assert.Single(GameData.instance.getStashEquipments()));
+		for (int i = 0; i < 5 && gs.isShowingTutorial(); i++) {	// the decorations' tips: skipped
+			gs.tutorial.doSkip();
+			run(2f);
+		}
+		gs.doSwitchEditMode();
+		run(1f);
+		drag(gs.getStashEquipment(0), new Vector2(3.3f, 0f));
+		Assert.False(vase.bStashed);
+	}
+
+	[Fact]
 	public void notEnoughMoneyRefusesThePurchase()
 	{
 		GameScene gs = startShop();

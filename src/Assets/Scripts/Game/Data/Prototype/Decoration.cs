@@ -32,6 +32,14 @@ public class Decoration : Equipment {
         return this.effectBase * this.level;
     }
 
+    // a bought one is a copy of the list's: a decoration still
+    public override Equipment copy() {
+        Decoration deco = getInstance(this.type, this.level);
+        deco.x = this.x;
+        deco.y = this.y;
+        return deco;
+    }
+
     public override string getPrefabName() {
         return this.filename + "_" + this.level;
     }
