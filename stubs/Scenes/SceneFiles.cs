@@ -137,6 +137,7 @@ static class SceneFiles
 		});
 		// a herb on the ground is picked up by walking onto it
 		SceneContent.prefab["ItemMaterial"] = go => go.AddComponent<BoxCollider2D>().isTrigger = true;
+		SceneContent.prefab["ChallengeToken"] = go => go.AddComponent<BoxCollider2D>().isTrigger = true;
 		// TestingScene's ground tile
 		SceneContent.prefab["tile_dirt"] = go => go.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
 	}

@@ -60,6 +60,10 @@ public class Job20_AdventureTest : MapTest
 		int had = GameData.instance.getMaterialNumber(herb.type);
 		click("ItemMaterial(Clone)");
 		runUntil(() => herb == null, 5f);
+		// and onto the hero challenges' token lying in the land
+		GameObject token = Engine.FindActive("ChallengeToken(Clone)");
+		click("ChallengeToken(Clone)");
+		runUntil(() => token == null, 8f);
 		click("exitArea");
 		runUntil(() => adv.confirmDlg.isVisible(), 5f);
 		run(0.5f);
@@ -69,6 +73,7 @@ public class Job20_AdventureTest : MapTest
 		Assert.NotNull(Engine.FindActive(herb.type.ToString()));
 		Assert.Equal(had + picked, GameData.instance.getMaterialNumber(herb.type));
 		Assert.DoesNotContain(GameData.instance.getPickedMaterials(), p => p.Value > 0);
+		Assert.Equal(1, GameData.instance.getToken());
 
 		run(1f);
 		adv.resultDlg.hide();

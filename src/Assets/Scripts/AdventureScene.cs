@@ -323,6 +323,10 @@ public class AdventureScene : MyScene {
 			gold.generalScene = this;
 			placeObject(gold);
 		}
+		// a hero challenge's token lies somewhere in the land (ChallengeScene's summon takes it)
+		ChallengeToken token = ChallengeToken.getInstance();
+		token.adventureScene = this;
+		placeObject(token);
 		for (int i = 0; i < land.natureCount; i++) {
 			if (MyUtils.chance(land.natureChance)) {
 				createBuringFire(MyUtils.getRandomPosWithin(map), 0);
