@@ -48,4 +48,27 @@ public class Job09_ItemsTest : GameTest
 		Assert.Equal("S_ALERT_MATERIALS_ARE_NOT_ENOUGH", gs.alertDlg.getMessage());
 		Assert.Empty(sword.attrList);
 	}
+
+	// a customer waiting at the enchanter: his info pauses the shop and lists his weapon and armours, the one picked
+	// opens in enchant mode; closing his info resumes the shop (the goblin then starts the work)
+	[Fact]
+	public void customerAtEnchanterPicksHisItem()
+	{
+		GameScene gs = startShop();
+		run(2f);
+		Monster owner = Monster.getInstance(Monster.Type.Unknown, 1);
+		owner.feedItem(Weapon.getInstance(Weapon.Type.Axe, 1, Item.Quality.Unknown, true));
+		gs.showMonsterInfo(owner, ItemInfoDialog.Mode.Enchant);
+		run(1f);
+		Assert.True(gs.isPaused());
+		gs.monsterInfoDlg.doShowEquipmentsDialog();
+		run(1f);
+		click("Item Block");
+		gs.monsterInfoDlg.chosenItemsDlg.doSelectItem();
+		run(1f);
+		Assert.True(gs.itemInfoDlg.isMode(ItemInfoDialog.Mode.Enchant));
+		gs.hideMonsterInfo();
+		run(1f);
+		Assert.False(gs.isPaused());
+	}
 }

@@ -285,6 +285,10 @@ public partial class GameScene : MyScene {
 			chooseModelDlg.hide(false);
 		}
 		base.showMonsterInfo(monster, aMode);
+		// the shop waits while the user picks his item (dialogDidHide resumes it, and the goblin starts the work)
+		if (monsterInfoDlg.isForOperating()) {
+			pause();
+		}
 	}
 
 	public override void showItemInfo(Item it, ItemInfoDialog.Mode mode=ItemInfoDialog.Mode.Unknown) {

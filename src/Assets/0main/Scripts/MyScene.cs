@@ -487,7 +487,11 @@ public class MyScene : MonoBehaviour {
 	}
 
 	public void showMonsterEquipmentDlg(Monster m, ItemInfoDialog.Mode mode) {
-		if (monsterEqDlg != null && m != null) {
+		// at an enchanter or a repairer: his weapon and armours listed, the one picked opens in that mode
+		if (m != null && monsterInfoDlg != null && monsterInfoDlg.isForOperating()) {
+			monsterInfoDlg.chosenItemsDlg.show("", m.getAllWeaponAndArmors(), mode);
+		}
+		else if (monsterEqDlg != null && m != null) {
 			monsterEqDlg.show(this, m.weapon, m);
 		}
 	}
