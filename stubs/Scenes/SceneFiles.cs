@@ -120,7 +120,7 @@ static class SceneFiles
 		// the map's lands, eleven a row, each taking the touch
 		on<MapScene>(s => {
 			for (int i = 1; i <= Land.TOTAL; i++) {
-				GameObject land = addChild(s.map, "land " + i);
+				GameObject land = childOf(s.map, "land " + i);
 				land.transform.position = new Vector2((i - 1) % 11 * 2 - 10, (i - 1) / 11 * 2 - 3);
 				land.AddComponent<BoxCollider2D>();
 				land.AddComponent<LandSprite>().index = i;
@@ -143,12 +143,6 @@ static class SceneFiles
 		SceneContent.prefab["tile_dirt"] = go => go.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
 	}
 
-	static GameObject addChild(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform);
-		return go;
-	}
 	#endregion
 
 	#region the market's slot machine, the skill tree and the strategy board
@@ -170,21 +164,21 @@ static class SceneFiles
 			GameObject row = null;
 			foreach (PlayerSkill.Type type in Enum.GetValues(typeof(PlayerSkill.Type))) {
 				if (type == PlayerSkill.Type.Unknown) continue;
-				if (row == null || row.name != "Row " + (int)type / 100) row = addChild(d.displayPanel, "Row " + (int)type / 100);
-				GameObject block = addChild(row, type.ToString());
+				if (row == null || row.name != "Row " + (int)type / 100) row = childOf(d.displayPanel, "Row " + (int)type / 100);
+				GameObject block = childOf(row, type.ToString());
 				block.AddComponent<UnityEngine.UI.Image>();
 				block.AddComponent<SkillBlock>().skillType = type;
 			}
 		});
 		on<StrategyDialog>(d => {
-			addChild(d.displayPanel, "Promotion Block").AddComponent<MyCustValue>().num1 = (int)Strategy.Type.Promotion;
-			addChild(d.displayPanel, "Hire Block").AddComponent<MyCustValue>().num1 = (int)Strategy.Type.HireEmployee;
+			childOf(d.displayPanel, "Promotion Block").AddComponent<MyCustValue>().num1 = (int)Strategy.Type.Promotion;
+			childOf(d.displayPanel, "Hire Block").AddComponent<MyCustValue>().num1 = (int)Strategy.Type.HireEmployee;
 		});
 	}
 
 	static GameObject valued(GameObject parent, string name, int value)
 	{
-		GameObject go = addChild(parent, name);
+		GameObject go = childOf(parent, name);
 		go.AddComponent<MyObject>().custValue = value;
 		return go;
 	}
@@ -254,9 +248,7 @@ static class SceneFiles
 	{
 		Transform panel = abilityPanel.Find("Point Sample Panel");
 		foreach (Color c in new[] { Color.red, Color.yellow, Color.green, Color.cyan, Color.blue, Color.magenta }) {
-			GameObject sample = new GameObject("Sample");
-			sample.AddComponent<UnityEngine.UI.Image>().color = c;
-			sample.transform.SetParent(panel, false);
+			childOf(panel.gameObject, "Sample").AddComponent<UnityEngine.UI.Image>().color = c;
 		}
 	}
 
