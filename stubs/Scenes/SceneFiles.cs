@@ -142,7 +142,6 @@ static class SceneFiles
 		// TestingScene's ground tile
 		SceneContent.prefab["tile_dirt"] = go => go.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
 	}
-
 	#endregion
 
 	#region the market's slot machine, the skill tree and the strategy board
