@@ -112,8 +112,8 @@ public static class Program
 	static void Call(string typeName, string methodName, string[] args)
 	{
 		Type type = game.GetType(typeName) ?? throw new Exception("no class " + typeName);
-		// a component of that very class before one of a subclass (ItemListDialog, not ItemMakerDialog), one on the screen
-		// before one in a hidden dialog
+		// a component of that very class before one of a subclass (ItemListDialog, not ItemMakerDialog; DrawBoardDialog, not
+		// DrawTshirtDialog), one on the screen before one in a hidden dialog
 		Component target = Live(type).OrderBy(c => c.GetType() != type).ThenBy(c => InHiddenDialog(c.transform)).FirstOrDefault() ?? throw new Exception("no live " + typeName);
 		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
 			.Where(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
@@ -144,8 +144,7 @@ public static class Program
 
 	static IEnumerable<Component> Live(Type type)
 	{
-		// of that class itself before its subclasses' (DrawBoardDialog before DrawTshirtDialog)
-		return Engine.ActiveObjects().SelectMany(go => go.GetComponents<Component>()).Where(c => type.IsInstanceOfType(c)).OrderBy(c => c.GetType() != type);
+		return Engine.ActiveObjects().SelectMany(go => go.GetComponents<Component>()).Where(c => type.IsInstanceOfType(c));
 	}
 
 	// What the screen shows: the active scene, the open dialogs and the text of each active Text and TextMesh.
