@@ -127,7 +127,7 @@ namespace UnityEngine
 			Vector3 from = Input.mousePosition;
 			for (int i = 1; i <= 10; i++)
 			{
-				if (EventSystem.current.pointerOverUI) Input.mousePosition = world; else mouseAt(world);
+				mouseAt(world);
 				Input.mousePosition = Vector3.Lerp(from, Input.mousePosition, i / 10f);
 				mouse(go, "OnMouseDrag");
 				Step();
@@ -152,8 +152,7 @@ namespace UnityEngine
 			for (Transform t = go.transform; t != null && !go.components.Any(world) && !ui; t = t._parent)
 				ui = t.go.components.Any(c => c is Canvas || c is UIBehaviour);
 			EventSystem.current.pointerOverUI = ui;
-			// a UI object stands in screen pixels, a world object is seen through the camera
-			if (ui) Input.mousePosition = go.transform.position; else mouseAt(go.transform.position);
+			mouseAt(go.transform.position);
 			pressed = new PointerEventData(EventSystem.current) { position = Input.mousePosition, pointerPress = go };
 			pointer<IPointerDownHandler>(go, h => h.OnPointerDown(pressed));
 			mouse(go, "OnMouseDown");
@@ -178,10 +177,11 @@ namespace UnityEngine
 			foreach (Component c in go.components.ToArray()) if (c is MonoBehaviour mb && mb.isActiveAndEnabled) call(mb, m);
 		}
 
-		static void mouseAt(Vector3 world)
+		// over UI the point stands in screen pixels, in the world it is seen through the camera
+		static void mouseAt(Vector3 point)
 		{
 			Camera cam = Object.FindObjectOfType<Camera>();
-			Input.mousePosition = cam != null ? cam.WorldToScreenPoint(world) : world;
+			Input.mousePosition = cam != null && !EventSystem.current.pointerOverUI ? cam.WorldToScreenPoint(point) : point;
 		}
 		// as Unity's event system: the first object up the parents that handles the event gets it
 		static void pointer<T>(GameObject go, Action<T> send)
