@@ -55,10 +55,12 @@ public class Job08_MaterialsTest : MarketTest
 		click("alertDlg/btnOkay");
 
 		gd.increaseGem(p.gems);
+		market.showPlayerInfo();
 		clickBlock("Product 1", market.exMatDlg);
 		confirmOkay();
 		Assert.Equal(had + p.amount, gd.getMaterialNumber(p.type));
 		Assert.Equal(0, gd.getGem());
+		Assert.Equal("0", MyUtils.getTextFromComponent(market.playerInfoPanel.lblGem.transform));	// the panel shows the gems left
 		Assert.Equal(count - 1, gd.getMaterialProducts().Count);
 	}
 }

@@ -316,6 +316,7 @@ public class ExchangeMaterialDialog : MyDialog {
 
                     //decrease gem
                     GameData.instance.decreaseGem(requiredGems);
+                    scene.showPlayerInfo();
 
                     //purchase
                     GameData.instance.increaseMaterial(selectedProduct.type, selectedProduct.amount);
