@@ -27,4 +27,14 @@ public class Job04_StoryTest : GameTest
 		run(3f);
 		Assert.True(GameScene.instance.isShowingTutorial(), "a new game starts the tutorial");
 	}
+
+	// the tutorial is never saved, by the autosave neither: a new game quit in it starts again from the beginning
+	[Fact]
+	public void autosaveSkipsTheTutorial()
+	{
+		GameScene gs = startShop(true);
+		run(200f);
+		Assert.True(gs.isShowingTutorial());
+		Assert.Null(GameData.getFileList());
+	}
 }

@@ -1217,7 +1217,8 @@ public class MyScene : MonoBehaviour {
 		td.autoSaveRemain--;
 		if (td.autoSaveRemain <= 0) {
 			td.autoSaveRemain = AUTO_SAVE_INTERVAL;
-			if (isAbleToSaveData()) {
+			// as the scene's own saves: none in tutorial mode
+			if (isAbleToSaveData() && !bTutorialEnabled) {
 				GameData.save();
 				showSavingMask(true);
 			}
