@@ -71,4 +71,22 @@ public class Job09_ItemsTest : GameTest
 		run(1f);
 		Assert.False(gs.isPaused());
 	}
+
+	// a customer's equipment opened from his info alone (not from the customers' list) closes with his info
+	[Fact]
+	public void customersEquipmentClosesWithHisInfo()
+	{
+		GameScene gs = startShop();
+		run(2f);
+		Monster m = Monster.getInstance(Monster.Type.Unknown, 1);
+		m.feedItem(Weapon.getInstance(Weapon.Type.Axe, 1, Item.Quality.Unknown, true));
+		gs.showMonsterInfo(m);
+		run(1f);
+		gs.monsterInfoDlg.doShowEquipmentsDialog();
+		run(1f);
+		Assert.True(gs.monsterEqDlg.isVisible());
+		gs.monsterInfoDlg.doClose();
+		run(1f);
+		Assert.False(gs.monsterEqDlg.isVisible());
+	}
 }

@@ -295,6 +295,10 @@ public class MyScene : MonoBehaviour {
 	}
 
 	protected virtual void dialogWillHide(MyDialog dlg) {
+		// the equipment dialog opened from the info has no close button of its own: it closes with the info
+		if (dlg == monsterInfoDlg && monsterEqDlg != null && monsterEqDlg.isVisible()) {
+			monsterEqDlg.hide(false);
+		}
 	}
 
 	protected virtual void dialogDidHide(MyDialog dlg) {
