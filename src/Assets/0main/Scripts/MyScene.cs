@@ -295,6 +295,10 @@ public class MyScene : MonoBehaviour {
 	}
 
 	protected virtual void dialogWillHide(MyDialog dlg) {
+		// the equipment dialog opened from the info has no close button of its own: it closes with the info
+		if (dlg == monsterInfoDlg && monsterEqDlg != null && monsterEqDlg.isVisible()) {
+			monsterEqDlg.hide(false);
+		}
 	}
 
 	protected virtual void dialogDidHide(MyDialog dlg) {
@@ -1217,7 +1221,8 @@ public class MyScene : MonoBehaviour {
 		td.autoSaveRemain--;
 		if (td.autoSaveRemain <= 0) {
 			td.autoSaveRemain = AUTO_SAVE_INTERVAL;
-			if (isAbleToSaveData()) {
+			// as the scene's own saves: none in tutorial mode
+			if (isAbleToSaveData() && !bTutorialEnabled) {
 				GameData.save();
 				showSavingMask(true);
 			}
