@@ -48,6 +48,19 @@ static class SceneFiles
 			// the stash shown in edit mode: its panels are stretched to the screen's width as it opens
 			blankSprite(childOf(gs.stashArea, "Background"), 1, 1, 1, new Vector2(1, 1.5f));
 			blankSprite(childOf(gs.stashArea, "Display Panel"), 1, 1, 1, new Vector2(1, 1.5f)).AddComponent<Scrollable>();
+			// the lands for sale left of the shop (Panel 1 the lower, Panel 2 the upper), each board clicked with its land's index
+			for (int i = 1; i <= 2; i++) {
+				GameObject board = blankSprite(childOf(childOf(gs.wildLandPanel, "Panel " + i), "board"), 1, 1, 1, Vector2.one);
+				board.transform.position = new Vector3(-3.5f, i == 1 ? -1 : 1.5f, 0);
+				board.AddComponent<MyObject>().custValue = i;
+				if (i == 1) gs.extraLandBoard1 = board; else gs.extraLandBoard2 = board;
+			}
+			// the hay and the carriages on the lower land, pressed long where the mouse is
+			foreach (string n in new[] { "Hay 1", "Hay 2", "Carriage 1", "Carriage 2" }) {
+				GameObject go = blankSprite(childOf(gs.carriagePanel, n), 1, 1, 1, Vector2.one);
+				go.transform.position = new Vector3(n.StartsWith("Hay") ? -4.5f : -3, n.EndsWith("1") ? -2 : -0.5f, 0);
+				go.AddComponent<MyObject>();
+			}
 		});
 		// the equipment list's tabs and the maker's upgrade blocks say which they are
 		on<EquipmentListDialog>(d => {

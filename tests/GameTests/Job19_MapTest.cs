@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 public abstract class MapTest : GameTest
@@ -32,11 +33,28 @@ public class Job19_MapTest : MapTest
 		map.doBack();
 		runUntil(() => GameScene.instance != null, 5f);
 
-		// the shop's travel dialog picks the pioneers, the map takes them to a land
+		// the lower land bought at its board, a carriage at its hay; the carriage held opens the travel dialog, which picks
+		// the pioneers, the map takes them to a land
 		GameScene gs = GameScene.instance;
-		gs.showTravelDialog();
 		run(1f);
-		gs.travelDlg.didLeftClickMonsterBlock(gs.travelDlg.GetComponentsInChildren<MonsterBlock>().Single(b => b.dataobj == orc).transform);
+		GameData.instance.playerData.level = 25;
+		GameData.instance.increaseMoney(300000);
+		foreach (int tip in new[] { 1300, 1500, 1600, 1700 }) {
+			GameData.instance.increaseTipCount(Tutorial.getTipKey(tip), 99);	// the level's tips seen
+		}
+		click("Panel 1/board");
+		run(1f);
+		click("confirmDlg/btnOkay");
+		run(1f);
+		Assert.True(GameData.instance.isShopLandUnlocked(1));
+		Engine.Hold(Engine.FindActive("Hay 1"), 1f);
+		run(1f);
+		click("confirmDlg/btnOkay");
+		run(1f);
+		Engine.Hold(Engine.FindActive("Carriage 1"), 1f);
+		run(1f);
+		Assert.True(gs.travelDlg.isVisible());
+		Engine.Click(gs.travelDlg.getBlockByData(orc));
 		gs.travelDlg.doOkay();
 		runUntil(() => MapScene.instance != null, 5f);
 		int money = GameData.instance.playerData.money;
