@@ -244,6 +244,15 @@ static class SceneFiles
 			d.templateBlock.AddComponent<MonsterBlock>();
 			clicks(d.templateBlock, d.didLeftClickMonsterBlock, d.didRightClickMonsterBlock, d.didLongPressMonsterBlock);
 		});
+		on<MonsterListDialog>(monsterBlock);
+		on<CompanionListDialog>(monsterBlock);
+		on<EquipmentSettingsDialog>(monsterBlock);
+	}
+
+	static void monsterBlock(MonsterListDialog d)
+	{
+		d.templateBlock.AddComponent<MonsterBlock>();
+		clicks(d.templateBlock, d.didLeftClickMonsterBlock, d.didRightClickMonsterBlock, d.didLongPressMonsterBlock);
 	}
 
 	static void drawingArea(DrawBoardDialog d, int scale)

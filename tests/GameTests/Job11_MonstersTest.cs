@@ -45,7 +45,7 @@ public class Job11_MonstersTest : GameTest
 		run(2f);
 		GameObject block = gs.monsterListDlg.getBlockByData(m);
 		Assert.NotNull(block);
-		gs.monsterListDlg.didLeftClickMonsterBlock(block.transform);
+		Engine.Click(block);
 		run(1.5f);
 		Assert.True(gs.monsterInfoDlg.isVisible());
 		Assert.Equal(m.name, text(gs.monsterInfoDlg.lblName));

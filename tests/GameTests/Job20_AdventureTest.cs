@@ -13,7 +13,7 @@ public class Job20_AdventureTest : MapTest
 		run(1f);
 		map.landInfoDlg.doPickCompanions();
 		run(1f);
-		map.companionListDlg.didLeftClickMonsterBlock(map.companionListDlg.GetComponentsInChildren<MonsterBlock>().Single(b => b.dataobj == orc).transform);
+		Engine.Click(map.companionListDlg.getBlockByData(orc));
 		map.companionListDlg.doOkay();
 		run(1f);
 		map.landInfoDlg.doAdventure();
