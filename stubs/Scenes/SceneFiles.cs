@@ -241,6 +241,11 @@ static class SceneFiles
 			rt.sizeDelta = size;
 			rt.pivot = Vector2.zero;	// at its lower left corner, where getDrawPoint counts from
 		}
+		// the colour drawn with, black at first as selectedColor, and the panel's eight buttons a colour is saved to
+		d.colorIndicator.gameObject.AddComponent<UnityEngine.UI.Image>().color = Color.black;
+		for (int i = 1; i <= 8; i++) {
+			childOf(d.colorPanel, "Color " + i).AddComponent<UnityEngine.UI.Image>();
+		}
 	}
 
 	static void pointSamples(Transform abilityPanel)

@@ -27,23 +27,33 @@ public class Job18_DrawTest : GameTest
 		shop.showDrawBoardDialog();
 		run(1f);
 		DrawBoardDialog board = shop.drawBoardDlg;
+		drawAt(board, 1, 1);	// in the indicator's first colour
 		board.colorIndicator.setColor(Color.red);
 		board.doSelectColor(board.colorIndicator.gameObject);
 		drawAt(board, 5, 6);
+		// green saved to the panel's third button
+		board.doSelectColor(board.getColorButtonByIndex(2));
+		board.colorIndicator.setColor(Color.green);
+		board.doSaveColor();
 		board.doOkay();
 		run(1f);
 		Texture2D tex = png(GameManager.getStaticDrawingBoardFilePath());
 		Assert.Equal(96, tex.width);
+		Assert.Equal(Color.black, tex.GetPixel(1, 1));
 		Assert.Equal(Color.red, tex.GetPixel(5, 6));
 		Assert.Equal(0f, tex.GetPixel(6, 6).a);
 		Assert.Equal(1, shop.drawingBoard.transform.childCount);
 
+		// the saved colour is restored to the T-shirt's panel and picked from it
 		shop.showDrawTshirtDialog();
 		run(1f);
+		shop.drawTshirtDlg.doSelectColor(shop.drawTshirtDlg.getColorButtonByIndex(2));
 		drawAt(shop.drawTshirtDlg, 1, 2);
 		shop.drawTshirtDlg.doOkay();
 		run(1f);
-		Assert.Equal(21, png(GameManager.getStaticDrawingTshirtFilePath()).width);
+		Texture2D shirt = png(GameManager.getStaticDrawingTshirtFilePath());
+		Assert.Equal(21, shirt.width);
+		Assert.Equal(Color.green, shirt.GetPixel(1, 2));
 
 		// cleared and confirmed: no drawing left, the file goes
 		shop.showDrawBoardDialog();
