@@ -74,6 +74,8 @@ static class SceneFiles
 			SceneContent.prefab[rack] = go => go.AddComponent<RackSprite>();
 		}
 		SceneContent.prefab["eq_transformer"] = go => go.AddComponent<EquipmentSprite>();
+		// its dialog's additive blocks: two, the fewest its list's title allows ("Choose" + additives, no "a": GameScene.showAllItemListDlg)
+		SceneContent.count["TransformDialog.additiveBlocks"] = 2;
 		// garbage on the shop's floor is picked up by walking onto it
 		SceneContent.prefab["Garbage"] = go => go.AddComponent<BoxCollider2D>().isTrigger = true;
 		SceneContent.prefab["eq_trashcan"] = go => go.AddComponent<EquipmentSprite>();

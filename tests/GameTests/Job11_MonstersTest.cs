@@ -26,6 +26,19 @@ public class Job11_MonstersTest : GameTest
 		return go.GetComponent<Text>().text;
 	}
 
+	// a block of the transformer's dialog clicked, then the first item of the list it opens chosen
+	static void pick(GameScene gs, GameObject block, System.Action setItem)
+	{
+		Engine.Click(block);
+		setItem();
+		run(1f);
+		Engine.Click(Engine.FindActive("Item Block#0"));
+		gs.itemListDlg.doSelectItem();
+		run(1f);
+		gs.itemInfoDlg.doChoose();
+		run(1f);
+	}
+
 	[Fact]
 	public void invitedMonsterIsACustomerWithItsInfoAndHandbookPage()
 	{
@@ -57,6 +70,48 @@ public class Job11_MonstersTest : GameTest
 		run(1.5f);
 		Assert.True(gs.monsterHandbookDlg.isVisible());
 		Assert.Equal(gd.isUnlockedCreatureType(m.type) ? m.name : "???", text(gs.monsterHandbookDlg.lblName));
+	}
+
+	// the Transformer starts only with a target and both its additives alike; then it transforms the target
+	[Fact]
+	public void transformerStartsOnlyWithItsAdditives()
+	{
+		GameScene gs = startShop();
+		run(2f);
+		GameData gd = GameData.instance;
+		Equipment transformer = Equipment.getInstance(Equipment.Type.Transformer);
+		transformer.bStashed = true;
+		gd.addEquipment(transformer);
+		Rack rack = Rack.getInstance(Equipment.Type.WeaponRack);
+		gd.addEquipment(rack);
+		Item[] axes = { Weapon.getInstance(Weapon.Type.Axe, 1), Weapon.getInstance(Weapon.Type.Axe, 1), Weapon.getInstance(Weapon.Type.Axe, 1) };
+		foreach (Item axe in axes) {
+			rack.addItem(axe);
+		}
+		rack.makeAllItemsAppeared();
+		gs.doSwitchEditMode();
+		run(1f);
+		Engine.Drag(gs.getStashEquipment(0).gameObject, new Vector2(1.5f, -1.5f));
+		run(1f);
+		gs.doSwitchEditMode();
+		run(1f);
+
+		// held, as the player opens it
+		TransformDialog dlg = gs.transformDlg;
+		Engine.Hold(gs.getTargetEquipmentSprite(Equipment.Type.Transformer).gameObject, 1f);
+		runUntil(() => dlg.isVisible(), 10f);
+		dlg.doStart();
+		Assert.Equal("S_ALERT_TRANSFORMER_START_FAILED", gs.alertDlg.getMessage());
+		gs.alertDlg.hide();
+		pick(gs, dlg.targetBlock, dlg.doSetTarget);
+		pick(gs, dlg.additiveBlocks[0], dlg.doSetAdditive);
+		dlg.doStart();
+		Assert.True(dlg.isVisible());
+		gs.alertDlg.hide();
+		pick(gs, dlg.additiveBlocks[1], dlg.doSetAdditive);
+		dlg.doStart();
+		runUntil(() => axes[0].bTransformed, 10f);
+		Assert.Empty(rack.getItems());	// the additives used up, the target dropped on the floor
 	}
 
 	[Fact]
