@@ -87,6 +87,8 @@ static class SceneFiles
 			SceneContent.prefab[rack] = go => go.AddComponent<RackSprite>();
 		}
 		SceneContent.prefab["eq_transformer"] = go => go.AddComponent<EquipmentSprite>();
+		// its dialog's additive blocks: two, the fewest its list's title allows ("Choose" + additives, no "a": GameScene.showAllItemListDlg)
+		SceneContent.count["TransformDialog.additiveBlocks"] = 2;
 		// garbage on the shop's floor is picked up by walking onto it
 		SceneContent.prefab["Garbage"] = go => go.AddComponent<BoxCollider2D>().isTrigger = true;
 		SceneContent.prefab["eq_trashcan"] = go => go.AddComponent<EquipmentSprite>();
@@ -262,6 +264,11 @@ static class SceneFiles
 			RectTransform rt = panel.GetComponent<RectTransform>();
 			rt.sizeDelta = size;
 			rt.pivot = Vector2.zero;	// at its lower left corner, where getDrawPoint counts from
+		}
+		// the colour drawn with, black at first as selectedColor, and the panel's eight buttons a colour is saved to
+		d.colorIndicator.gameObject.AddComponent<UnityEngine.UI.Image>().color = Color.black;
+		for (int i = 1; i <= 8; i++) {
+			childOf(d.colorPanel, "Color " + i).AddComponent<UnityEngine.UI.Image>();
 		}
 	}
 
