@@ -80,6 +80,39 @@ public class Job20_AdventureTest : MapTest
 		runUntil(() => MapScene.instance != null, 5f);
 	}
 
+	// the first boss land's boss stands among its enemies at the land's level
+	[Fact]
+	public void aBossLandsBossStandsAtItsLevelUntilItIsKilled()
+	{
+		MapScene map = openMap();
+		Land land = Land.getInstance(GameManager.getLandIndexByBossType(Monster.Type.Swordman));
+		land.enemyCount = 0;
+		map.goToAdventure(land);
+		runUntil(() => AdventureScene.instance != null, 5f);
+		run(0.1f);
+		AdventureScene adv = AdventureScene.instance;
+		MonsterSprite boss = adv.getEnemies().Single(e => e.dataobj.isBoss());
+		Assert.Equal(Monster.Type.Swordman, boss.dataobj.type);
+		Assert.InRange(boss.dataobj.level, land.minMonsterLv, land.maxMonsterLv);
+
+		// killed, it is recorded with its story told, and the land has it no more
+		boss.hurt(boss.dataobj.hp + 100000, 0, adv.getPlayer());
+		runUntil(() => GameData.instance.isBossKilled(Monster.Type.Swordman), 10f);
+		Assert.Equal("S_STORY_BOSS_1001", adv.alertDlg.lblMessage.text);
+		run(1f);
+		click("alertDlg/btnOkay");
+		run(1f);
+		adv.getPlayer().hurt(adv.getPlayer().dataobj.hp + 1000, 0, boss);
+		runUntil(() => adv.resultDlg.isVisible(), 5f);
+		run(1f);
+		adv.resultDlg.hide();
+		runUntil(() => MapScene.instance != null, 5f);
+		MapScene.instance.goToAdventure(land);
+		runUntil(() => AdventureScene.instance != null, 5f);
+		run(0.1f);
+		Assert.Empty(AdventureScene.instance.getEnemies());
+	}
+
 	[Fact]
 	public void deadEnemyIsRemovedAndADefeatedPartyKeepsPartOfItsPicks()
 	{

@@ -214,8 +214,8 @@ public class AdventureScene : MyScene {
 
 		// the territory's boss, until it is killed
 		Monster.Type bossType = GameManager.getBossTypeByIndex(land.index);
-		if (land.bossCount > 0 && bossType != Monster.Type.Unknown && !GameData.instance.isBossKilled(bossType)) {
-			Monster boss = Monster.getInstance(bossType);
+		if (bossType != Monster.Type.Unknown && !GameData.instance.isBossKilled(bossType)) {
+			Monster boss = Monster.getInstance(bossType, land.getRandomMonsterLevel());
 			boss.setAsBoss();
 			createMonsterSprite(boss, true, MyUtils.getRandomPosWithin(map));
 		}
