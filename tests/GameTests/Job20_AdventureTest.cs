@@ -88,6 +88,7 @@ public class Job20_AdventureTest : MapTest
 		enemy.hurt(enemy.dataobj.hp + 1000, 0, adv.getPlayer());
 		Assert.False(enemy.isAlive(false));
 		runUntil(() => !adv.getEnemies().Contains(enemy), 10f);	// the corpse goes after a while
+		Assert.Equal(1, GameData.instance.totalKilledEnemies);	// counted once
 
 		ItemMaterial.Type ore = adv.getLand().oreTypes[0];
 		int had = GameData.instance.getMaterialNumber(ore);

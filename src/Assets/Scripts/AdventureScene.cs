@@ -862,7 +862,6 @@ public class AdventureScene : MyScene {
 			});
 		} else if (ms.bEnemy) {
 			if (ms.bSummoned || ms.bFake) return;
-			GameData.instance.increaseTotalKilledEnemies();
 			Job job = GameData.instance.checkAcceptedJobsWithEnemy(ms.dataobj);
 			if (job != null) job.increaseFinishedNumber(1);
 			if (ms.dataobj.isBoss(false)) {
