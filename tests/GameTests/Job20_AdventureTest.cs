@@ -81,6 +81,15 @@ public class Job20_AdventureTest : MapTest
 	}
 
 	[Fact]
+	public void adventureTutorialPointsTheDragAtACompanion()
+	{
+		AdventureScene adv = startAdventure(2);
+		adv.tutorial.start(156);
+		run(1.5f);
+		Assert.Contains(adv.getMonsters(), ms => ms.gameObject == adv.indicatedTarget);
+	}
+
+	[Fact]
 	public void deadEnemyIsRemovedAndADefeatedPartyKeepsPartOfItsPicks()
 	{
 		AdventureScene adv = startAdventure(1);

@@ -474,7 +474,7 @@ public class AdventureScene : MyScene {
 	}
 
 	public MonsterSprite getRandomMonster() {
-		List<MonsterSprite> alive = MonsterSprite.getTargetsAliveFromList(enemies);
+		List<MonsterSprite> alive = MonsterSprite.getTargetsAliveFromList(monsters);
 		return alive.Count > 0 ? alive[MyUtils.randomInt(alive.Count)] : null;
 	}
 
