@@ -114,6 +114,15 @@ public class Job20_AdventureTest : MapTest
 	}
 
 	[Fact]
+	public void adventureTutorialPointsTheDragAtACompanion()
+	{
+		AdventureScene adv = startAdventure(2);
+		adv.tutorial.start(156);
+		run(1.5f);
+		Assert.Contains(adv.getMonsters(), ms => ms.gameObject == adv.indicatedTarget);
+	}
+
+	[Fact]
 	public void deadEnemyIsRemovedAndADefeatedPartyKeepsPartOfItsPicks()
 	{
 		AdventureScene adv = startAdventure(1);
@@ -121,6 +130,7 @@ public class Job20_AdventureTest : MapTest
 		enemy.hurt(enemy.dataobj.hp + 1000, 0, adv.getPlayer());
 		Assert.False(enemy.isAlive(false));
 		runUntil(() => !adv.getEnemies().Contains(enemy), 10f);	// the corpse goes after a while
+		Assert.Equal(1, GameData.instance.totalKilledEnemies);	// counted once
 
 		ItemMaterial.Type ore = adv.getLand().oreTypes[0];
 		int had = GameData.instance.getMaterialNumber(ore);

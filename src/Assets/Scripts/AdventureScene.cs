@@ -474,7 +474,7 @@ public class AdventureScene : MyScene {
 	}
 
 	public MonsterSprite getRandomMonster() {
-		List<MonsterSprite> alive = MonsterSprite.getTargetsAliveFromList(enemies);
+		List<MonsterSprite> alive = MonsterSprite.getTargetsAliveFromList(monsters);
 		return alive.Count > 0 ? alive[MyUtils.randomInt(alive.Count)] : null;
 	}
 
@@ -862,7 +862,6 @@ public class AdventureScene : MyScene {
 			});
 		} else if (ms.bEnemy) {
 			if (ms.bSummoned || ms.bFake) return;
-			GameData.instance.increaseTotalKilledEnemies();
 			Job job = GameData.instance.checkAcceptedJobsWithEnemy(ms.dataobj);
 			if (job != null) job.increaseFinishedNumber(1);
 			if (ms.dataobj.isBoss(false)) {
