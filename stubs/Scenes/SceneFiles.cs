@@ -136,6 +136,14 @@ static class SceneFiles
 			s.portal.transform.position = new Vector2(0, 4);
 			s.portal.GetComponent<BoxCollider2D>().isTrigger = true;
 		});
+		// a rune stone is a button of the rune stone panel (AdventureScene.doClickRuneStone)
+		on<RuneStone>(rs => rs.gameObject.AddComponent<UnityEngine.UI.Button>());
+		// an arrow's shooter and target are the scene's, set as it is shot: the prefab holds none
+		SceneContent.empty.Add("Bullet.shooter");
+		SceneContent.empty.Add("Bullet.target");
+		// the bomb's spark, at the burning end of its fuse (0.2 high, MAX_MASK_SIZE_Y): six points down to the bomb's top,
+		// one a sixth of its time (getSparkPosition)
+		on<Bomb>(b => b.sparkAxis = new[] { new Vector2(0, 0.7f), new Vector2(0, 0.66f), new Vector2(0, 0.62f), new Vector2(0, 0.58f), new Vector2(0, 0.54f), new Vector2(0, 0.5f) });
 		// a herb on the ground is picked up by walking onto it
 		SceneContent.prefab["ItemMaterial"] = go => go.AddComponent<BoxCollider2D>().isTrigger = true;
 		SceneContent.prefab["ChallengeToken"] = go => go.AddComponent<BoxCollider2D>().isTrigger = true;

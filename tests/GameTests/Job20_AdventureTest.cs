@@ -7,7 +7,7 @@ public class Job20_AdventureTest : MapTest
 	// land 1's info dialog, the orc picked as companion, off to the adventure
 	AdventureScene startAdventure(int enemies)
 	{
-		UnityEngine.Random.InitState(7);
+		UnityEngine.Random.InitState(32);
 		MapScene map = openMap();
 		click("land 1");
 		run(1f);
@@ -41,17 +41,23 @@ public class Job20_AdventureTest : MapTest
 		adv.totemInfoDlg.doClose();
 		click("alertDlg/btnOkay");
 
-		// three rune stones of one kind, clicked on the rune stone panel, raise its totem
+		// three rune stones told by their picture (the Shooting totem's "rune_algiz"), clicked on the rune stone panel, raise
+		// that totem
 		adv.doSwitchRuneStones();
-		var kind = Object.FindObjectsOfType<RuneStone>().GroupBy(r => r.type).First(g => g.Count() >= 3);
-		foreach (RuneStone rs in kind.Take(3)) {
-			Engine.Click(rs.gameObject);
-			adv.doClickRuneStone();
+		RuneStone[] stones = adv.runeStonePanel.GetComponentsInChildren<RuneStone>();	// in the order RuneStone#N counts them
+		for (int n = 0, clicked = 0; clicked < 3; n++) {
+			if (stones[n].runeImg.GetComponent<UnityEngine.UI.Image>().sprite.name == "rune_algiz") {
+				click("RuneStone#" + n);
+				adv.doClickRuneStone();
+				clicked++;
+			}
 		}
-		Assert.NotNull(Engine.FindActive("Totem " + (Totem.Type)(int)kind.Key));
+		Assert.NotNull(Engine.FindActive("Totem Shooting"));
 
-		// the party meets the enemies: they fight
+		// the party meets the enemies: they fight, the totem's arrows fly at them (no made-up monster with them)
 		runUntil(() => adv.getEnemies().Any(e => e.dataobj.hp < e.dataobj.maxHp), 10f);
+		runUntil(() => Object.FindObjectsOfType<Bullet>().Length > 0, 5f);
+		Assert.DoesNotContain(Object.FindObjectsOfType<MonsterSprite>(), ms => ms.dataobj == null);
 
 		// the player clicks on the ground at a herb and walks onto it, then onto the exit and confirms: the herb is brought
 		// home
@@ -85,6 +91,9 @@ public class Job20_AdventureTest : MapTest
 	{
 		AdventureScene adv = startAdventure(1);
 		MonsterSprite enemy = adv.getEnemies()[0];
+		// a bomber's bomb burns its fuse and goes off
+		Bomb bomb = enemy.createBomb();
+		runUntil(() => bomb == null, 5f);
 		enemy.hurt(enemy.dataobj.hp + 1000, 0, adv.getPlayer());
 		Assert.False(enemy.isAlive(false));
 		runUntil(() => !adv.getEnemies().Contains(enemy), 10f);	// the corpse goes after a while
