@@ -163,19 +163,11 @@ public static class Program
 		foreach (TextMesh tm in Live(typeof(TextMesh)).Cast<TextMesh>().Where(t => !string.IsNullOrEmpty(t.text)))
 			Console.WriteLine("text: " + Path(tm.transform) + ": " + tm.text.Replace("\n", " / "));
 		// what a user can click that shows a picture (a Button, a world object taking the click): the sprite's name
-		foreach (GameObject go in Engine.ActiveObjects().Where(g => g.GetComponents<Component>().Any(c => c is Button || Clicked(c)) && !InHiddenDialog(g.transform)))
+		foreach (GameObject go in Engine.ActiveObjects().Where(g => g.GetComponents<Component>().Any(c => c is Button || Engine.IsWorld(c)) && !InHiddenDialog(g.transform)))
 		{
 			Sprite sprite = go.GetComponentsInChildren<Component>().Select(c => (c as Image)?.sprite ?? (c as SpriteRenderer)?.sprite).FirstOrDefault(sp => sp != null && !string.IsNullOrEmpty(sp.name));
 			if (sprite != null) Console.WriteLine("sprite: " + Path(go.transform) + ": " + sprite.name);
 		}
-	}
-
-	// a world object takes a click on its collider, or where its behaviour handles OnMouseUpAsButton (as the engine sends it)
-	static bool Clicked(Component c)
-	{
-		for (Type t = c.GetType(); c is MonoBehaviour && t != typeof(MonoBehaviour); t = t.BaseType)
-			if (t.GetMethod("OnMouseUpAsButton", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null) return true;
-		return c is Collider2D || c is Collider;
 	}
 
 	// a hidden dialog stays active, shrunk to nothing

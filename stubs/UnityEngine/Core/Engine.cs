@@ -146,10 +146,10 @@ namespace UnityEngine
 		{
 			if (go == null || !go.activeInHierarchy) return null;
 			for (Transform t = go.transform; t != null; t = t._parent)
-				if (t.go.components.Any(c => (c is IPointerClickHandler || c is IPointerDownHandler) && (!(c is Behaviour b) || b.isActiveAndEnabled) || world(c))) { go = t.go; break; }
+				if (t.go.components.Any(c => (c is IPointerClickHandler || c is IPointerDownHandler) && (!(c is Behaviour b) || b.isActiveAndEnabled) || IsWorld(c))) { go = t.go; break; }
 			EventSystem.current.SetSelectedGameObject(go);
 			bool ui = false;
-			for (Transform t = go.transform; t != null && !go.components.Any(world) && !ui; t = t._parent)
+			for (Transform t = go.transform; t != null && !go.components.Any(IsWorld) && !ui; t = t._parent)
 				ui = t.go.components.Any(c => c is Canvas || c is UIBehaviour);
 			EventSystem.current.pointerOverUI = ui;
 			mouseAt(go.transform.position);
@@ -159,7 +159,7 @@ namespace UnityEngine
 			return go;
 		}
 		// OnMouse* reach a world object: one with a collider (a behaviour handling a click stands on one in the world)
-		static bool world(Component c) => c is Collider2D || c is Collider || (c is MonoBehaviour && find(c.GetType(), "OnMouseUpAsButton") != null);
+		public static bool IsWorld(Component c) => c is Collider2D || c is Collider || (c is MonoBehaviour && find(c.GetType(), "OnMouseUpAsButton") != null);
 
 		// released: OnMouseUp; still over the object, OnMouseUpAsButton and a pointer click
 		static void release(GameObject go, bool over)
