@@ -23,6 +23,20 @@ public class Job20_AdventureTest : MapTest
 		return AdventureScene.instance;
 	}
 
+	static void raiseShootingTotem(AdventureScene adv)
+	{
+		adv.doSwitchRuneStones();
+		RuneStone[] stones = adv.runeStonePanel.GetComponentsInChildren<RuneStone>();	// in the order RuneStone#N counts them
+		for (int n = 0, clicked = 0; clicked < 3; n++) {
+			if (stones[n].runeImg.GetComponent<UnityEngine.UI.Image>().sprite.name == "rune_algiz") {
+				click("RuneStone#" + n);
+				adv.doClickRuneStone();
+				clicked++;
+			}
+		}
+		Assert.NotNull(Engine.FindActive("Totem Shooting"));
+	}
+
 	[Fact]
 	public void adventureFromTheMapFightsAndComesBackWithWhatWasPicked()
 	{
@@ -43,16 +57,7 @@ public class Job20_AdventureTest : MapTest
 
 		// three rune stones told by their picture (the Shooting totem's "rune_algiz"), clicked on the rune stone panel, raise
 		// that totem
-		adv.doSwitchRuneStones();
-		RuneStone[] stones = adv.runeStonePanel.GetComponentsInChildren<RuneStone>();	// in the order RuneStone#N counts them
-		for (int n = 0, clicked = 0; clicked < 3; n++) {
-			if (stones[n].runeImg.GetComponent<UnityEngine.UI.Image>().sprite.name == "rune_algiz") {
-				click("RuneStone#" + n);
-				adv.doClickRuneStone();
-				clicked++;
-			}
-		}
-		Assert.NotNull(Engine.FindActive("Totem Shooting"));
+		raiseShootingTotem(adv);
 
 		// the party meets the enemies: they fight, the totem's arrows fly at them (no made-up monster with them)
 		runUntil(() => adv.getEnemies().Any(e => e.dataobj.hp < e.dataobj.maxHp), 10f);
@@ -117,6 +122,25 @@ public class Job20_AdventureTest : MapTest
 		runUntil(() => AdventureScene.instance != null, 5f);
 		run(0.1f);
 		Assert.Empty(AdventureScene.instance.getEnemies());
+	}
+
+	// the adventure paused (the flight asked), its totem shoots no more; resumed, it shoots again
+	[Fact]
+	public void aPausedAdventuresTotemWaitsForItsResume()
+	{
+		AdventureScene adv = startAdventure(2);
+		raiseShootingTotem(adv);
+		runUntil(() => Object.FindObjectsOfType<Bullet>().Length > 0, 10f);
+		adv.doFlee();
+		runUntil(() => Object.FindObjectsOfType<Bullet>().Length == 0, 2f);	// the arrow in flight lands
+		int[] hps = adv.getEnemies().Select(e => e.dataobj.hp).ToArray();
+		for (float t = 0f; t < 3f; t += Time.deltaTime) {
+			Engine.Step();
+			Assert.Empty(Object.FindObjectsOfType<Bullet>());
+		}
+		Assert.Equal(hps, adv.getEnemies().Select(e => e.dataobj.hp).ToArray());
+		click("confirmDlg/btnCancel");
+		runUntil(() => Object.FindObjectsOfType<Bullet>().Length > 0, 5f);
 	}
 
 	[Fact]

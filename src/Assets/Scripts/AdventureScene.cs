@@ -826,6 +826,9 @@ public class AdventureScene : MyScene {
 				ms.stop();
 				ms.deactivate();
 			}
+			foreach (Totem totem in totems) {
+				totem.pause();
+			}
 			bPaused = true;
 			return true;
 		}
@@ -838,6 +841,9 @@ public class AdventureScene : MyScene {
 			player.activate();
 			foreach (MonsterSprite ms in monsters) {
 				ms.activate();
+			}
+			foreach (Totem totem in totems) {
+				totem.resume();
 			}
 			triggerEnemies();
 			return true;
