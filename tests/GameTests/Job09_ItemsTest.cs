@@ -49,17 +49,24 @@ public class Job09_ItemsTest : GameTest
 		Assert.Empty(sword.attrList);
 	}
 
+	// the shop, and the info of a customer who carries an axe, shown in that mode
+	GameScene showAxeCustomersInfo(ItemInfoDialog.Mode mode)
+	{
+		GameScene gs = startShop();
+		run(2f);
+		Monster m = Monster.getInstance(Monster.Type.Unknown, 1);
+		m.feedItem(Weapon.getInstance(Weapon.Type.Axe, 1, Item.Quality.Unknown, true));
+		gs.showMonsterInfo(m, mode);
+		run(1f);
+		return gs;
+	}
+
 	// a customer waiting at the enchanter: his info pauses the shop and lists his weapon and armours, the one picked
 	// opens in enchant mode; closing his info resumes the shop (the goblin then starts the work)
 	[Fact]
 	public void customerAtEnchanterPicksHisItem()
 	{
-		GameScene gs = startShop();
-		run(2f);
-		Monster owner = Monster.getInstance(Monster.Type.Unknown, 1);
-		owner.feedItem(Weapon.getInstance(Weapon.Type.Axe, 1, Item.Quality.Unknown, true));
-		gs.showMonsterInfo(owner, ItemInfoDialog.Mode.Enchant);
-		run(1f);
+		GameScene gs = showAxeCustomersInfo(ItemInfoDialog.Mode.Enchant);
 		Assert.True(gs.isPaused());
 		gs.monsterInfoDlg.doShowEquipmentsDialog();
 		run(1f);
@@ -76,12 +83,7 @@ public class Job09_ItemsTest : GameTest
 	[Fact]
 	public void customersEquipmentClosesWithHisInfo()
 	{
-		GameScene gs = startShop();
-		run(2f);
-		Monster m = Monster.getInstance(Monster.Type.Unknown, 1);
-		m.feedItem(Weapon.getInstance(Weapon.Type.Axe, 1, Item.Quality.Unknown, true));
-		gs.showMonsterInfo(m);
-		run(1f);
+		GameScene gs = showAxeCustomersInfo(ItemInfoDialog.Mode.Unknown);
 		gs.monsterInfoDlg.doShowEquipmentsDialog();
 		run(1f);
 		Assert.True(gs.monsterEqDlg.isVisible());
