@@ -1232,7 +1232,7 @@ public class Player : MonsterSprite {
     }
 
     public override int increaseExp(int val, bool bSaveNonUsedExp = false) {
-        int res = base.increaseExp(val);
+        int res = base.increaseExp(val, bSaveNonUsedExp);
 
         if (adventureScene != null) {
             adventureScene.showPlayerInfo(true);
