@@ -24,7 +24,7 @@ public class MyDrawUILine : MonoBehaviour {
 	float zOffsetAngle = Mathf.Atan2 (deltaVec.y, deltaVec.x) * Mathf.Rad2Deg; //Quaternion.LookRotation: forward is z-axis, up is the y-axis
 	rt.rotation = Quaternion.Euler (0, 0, zOffsetAngle);
     dotImgObj.transform.SetParent (transform);
-    dotImgObj.transform.localPosition = Vector2.zero;
+    dotImgObj.transform.position = pointA;
   } //start
 	
   
