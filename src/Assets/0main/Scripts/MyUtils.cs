@@ -628,8 +628,17 @@ public static class MyUtils {
 		getRunner().StartCoroutine(scaleRoutine(go.transform, 1.3f, 0.3f));
 	}
 
+	private static Dictionary<Transform, Vector3> popScales = new Dictionary<Transform, Vector3>();
+	private static Dictionary<Transform, int> popCounts = new Dictionary<Transform, int>();
+
 	private static IEnumerator scaleRoutine(Transform t, float scale, float duration) {
-		Vector3 org = t.localScale;
+		Vector3 org;
+		if (!popScales.TryGetValue(t, out org)) {
+			org = t.localScale;
+			popScales[t] = org;
+			popCounts[t] = 0;
+		}
+		popCounts[t]++;
 		float time = 0f;
 		while (time < duration && t != null) {
 			float f = 1f + (scale - 1f) * Mathf.Sin(time / duration * Mathf.PI);
@@ -640,13 +649,17 @@ public static class MyUtils {
 		if (t != null) {
 			t.localScale = org;
 		}
+		if (--popCounts[t] == 0) {
+			popScales.Remove(t);
+			popCounts.Remove(t);
+		}
 	}
 
 	// the sprite of its SpriteRenderer, else of its (UI) Image; an object with neither is a sprite in the world unless it is in the UI
 	public static void changeSprite(GameObject go, Sprite sprite) {
 		SpriteRenderer sr;
 		Image img;
-		if (go.TryGetComponent(out sr) || (!go.TryGetComponent(out img) && !isInUI(go) && (sr = go.GetComponent<SpriteRenderer>()) != null)) {
+		if (go.TryGetComponent(out sr) || (!go.TryGetComponent(out img) && !isInUI(go) && (sr = go.AddComponent<SpriteRenderer>()) != null)) {
 			sr.sprite = sprite;
 			return;
 		}
