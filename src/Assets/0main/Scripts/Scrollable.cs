@@ -65,6 +65,7 @@ public class Scrollable : MonoBehaviour
 		Vector2 moved = target - overallDiffPos;
 		overallDiffPos = target;
 
+		transform.DOKill(true);
 		Vector3 pos = transform.localPosition + (Vector3)moved;
 		if (bAnimated) {
 			bAnimating = true;
