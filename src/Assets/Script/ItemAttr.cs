@@ -1206,7 +1206,7 @@ public class ItemAttr : MyJsonObject
         try
         {
             this.type = (Type)obj["type"].AsInt;
-            this.factor = (float)obj["factor"].AsInt;
+            this.factor = obj["factor"].AsFloat;
             this.value = (int)obj["value"].AsInt;
             return true;
         }
