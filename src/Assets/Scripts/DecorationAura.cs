@@ -59,7 +59,7 @@ public class DecorationAura : MonoBehaviour {
 			if (isPointInside(overlap.center) == false) {
 				return null;
 			}
-
+			return aura;
 		}
 		return null;
 	}
