@@ -290,7 +290,7 @@ public class MyObject : MonoBehaviour
         if (this != null && transform != null)
         {
             pos = (Vector2)transform.position;
-            float y1 = MyUtils.getSpriteActualSize(this).y;
+            float y1 = getSize().y;
             float y2 = MyUtils.getSpriteActualSize(this).y;
             pos.y += -y1 / 2.0f + y2 / 2.0f;
         }
