@@ -76,7 +76,7 @@ public class MyParallax : MonoBehaviour
 
             currPos = transform.position;
             currentSize = getSize();
-            halfWidthOfMe = currentSize.x / 2 + marginX + offset.x;
+            halfWidthOfMe = currentSize.x / 2 + marginX - offset.x;
             currPos.x = -halfWidthOfMe;
         }
 
