@@ -51,7 +51,7 @@ public class MyRotater : MonoBehaviour
 
             if (anchorPoint.x > -9999f && anchorPoint.y > -9999f)
             {
-                transform.RotateAround(anchorPoint, Vector3.forward, speed);
+                transform.RotateAround(anchorPoint, Vector3.forward, bClockwise ? -speed : speed);
 
                 Vector3 ea = transform.eulerAngles;
                 angle = ea.z;
@@ -77,5 +77,6 @@ public class MyRotater : MonoBehaviour
     public void resume()
     {
         bStopped = false;
+        begin();
     }
 }
