@@ -3,6 +3,8 @@ using UnityEngine;
 //an utility to make a game object fluctuating in one of the directions: vertical, horizontal
 public class MyShaker : MonoBehaviour
 {
+    private const float FRAME_RATE = 60f;   // distance is the step of a frame at this rate
+
     public enum Direction
     {
         Horizontal,
@@ -36,7 +38,7 @@ public class MyShaker : MonoBehaviour
 
         float axis = 1f;
 
-        float f = Mathf.Sin((elapsedTime + delay) * speed);
+        float f = Mathf.Sin((elapsedTime + delay) * speed) * Time.deltaTime * FRAME_RATE;
         float x = transform.position.x;
         float y = transform.position.y;
 
