@@ -16,6 +16,8 @@ public class MyShrinker : MonoBehaviour
 
     private bool bStopped;
 
+    private Coroutine routine;
+
     Vector2 scale = Vector2.one;
 
     float speedX = 1f;
@@ -24,7 +26,7 @@ public class MyShrinker : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        StartCoroutine(process());
+        routine = StartCoroutine(process());
 
         scale = transform.localScale;
 
@@ -56,6 +58,7 @@ public class MyShrinker : MonoBehaviour
                 onUpdateCB(scale);
             }
         }
+        routine = null;
     }
 
     public void stop()
@@ -66,5 +69,9 @@ public class MyShrinker : MonoBehaviour
     public void resume()
     {
         bStopped = false;
+        if (routine == null)
+        {
+            routine = StartCoroutine(process());
+        }
     }
 }
