@@ -25,6 +25,7 @@ public class ArenaOpponentDialog : MyDialog {
     ArenaChallenge.Category category;
 
     float blockHeight;
+    float contentOffset;
     float orgDlgHeight;
 
     protected override void Awake() {
@@ -49,6 +50,7 @@ public class ArenaOpponentDialog : MyDialog {
             category = aCategory;
             MyUtils.removeAllChildren(displayPanel);
             currIndex = 0;
+            contentOffset = 0;
 
             if (dataList.Count > 0) {
                 StartCoroutine(showNextData());
@@ -73,12 +75,12 @@ public class ArenaOpponentDialog : MyDialog {
         if (currIndex < dataList.Count) {
             var data = dataList[currIndex];
             blockHeight = createBlock(currIndex, data, gap);
+            if (blockHeight > 0) contentOffset += blockHeight + gap;
             currIndex++;
             yield return new WaitForSeconds(0f);
             StartCoroutine(showNextData());
         } else {
-            int total = dataList.Count;
-            float totalHeight = total * blockHeight + (total - 1) * gap;
+            float totalHeight = Mathf.Max(0, contentOffset - gap);
             setContentHeight(totalHeight);
         }
     }
@@ -101,7 +103,7 @@ public class ArenaOpponentDialog : MyDialog {
         var blockSize = block.GetSize();
         float blockHeight = blockSize.y;
         float px = 0;
-        float py = index * -(blockHeight + gap);
+        float py = -contentOffset;
         block.transform.localPosition = new Vector2(px, py);
         block.SetActive(true);
 
