@@ -47,6 +47,7 @@ public class ArenaRankingDialog : MyDialog {
 
     int currIndex;
     int page;
+    int shownPage;
     float totalHeight;
     ArenaChallenge.Category currCategory;
 
@@ -444,9 +445,16 @@ public class ArenaRankingDialog : MyDialog {
                         }
                     } else {
                         logWarning("no data!");
+                        if (page > shownPage) {
+                            TempData.instance.maxArenaRankPage = shownPage;
+                        }
+                        page = shownPage;
+                        updatePrevNextButton();
                     }
                 } else {
                     logWarning("retrieve data failed! respCode: " + respCode);
+                    page = shownPage;
+                    updatePrevNextButton();
                     if (respCode == 3) {
                         scene.alert("S_NO_DATA");
                     }
@@ -477,6 +485,7 @@ public class ArenaRankingDialog : MyDialog {
     }
 
     void updateDisplay() {
+        shownPage = page;
         MyUtils.removeAllChildren(displayPanel);
         remainList.Clear();
         totalHeight = 0;
