@@ -26,7 +26,7 @@ public class ExitArea : TriggerableObject {
         adventureScene.processShowResult();
         if (TempData.instance.currLand != null) {
             int idx = TempData.instance.currLand.index;
-            if (idx > 0 && adventureScene.isAllEnemiesDead()) {
+            if (idx > 0 && adventureScene.isAllEnemiesDead() && idx + 1 > GameData.instance.unlockedLandIndex) {
                 GameData.instance.unlockedLandIndex = idx + 1;
                 log("unlock next territory: " + (idx + 1));
             }
