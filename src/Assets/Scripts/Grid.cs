@@ -67,6 +67,7 @@ public class Grid : Droppable
 				changeColorAsWarning ();
 			} else {
 				MyUtils.setColor (gameObject, MyColor.orange);
+				gameObject.SetActive (true);
 			}
 		} else if (occupiedEQ != null || occupiedEQ2 != null) {
 			if (bEdge) {
