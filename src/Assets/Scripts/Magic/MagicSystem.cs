@@ -71,7 +71,11 @@ public class MagicSystem : MonoBehaviour {
 		if (target != null) {
 			list.Add(target);
 		}
-		list.AddRange(master.getFriendlyTargetsWithin(Mathf.Max(magic.range, 1f), false));
+		foreach (MonsterSprite friend in master.getFriendlyTargetsWithin(Mathf.Max(magic.range, 1f), false)) {
+			if (friend != target) {
+				list.Add(friend);
+			}
+		}
 		foreach (MonsterSprite ms in pickTargets(list, magic.targetNumber)) {
 			ms.increaseHp(val);
 		}
