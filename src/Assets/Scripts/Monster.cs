@@ -1845,7 +1845,7 @@ public class Monster : MyJsonObject {
 
     public void removeArmor(Armor.Type type)
     {
-        this.setArmor(type, null);
+        this.armors.Remove(type);
     }
 
     public void clearArmors()
