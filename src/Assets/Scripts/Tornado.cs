@@ -66,11 +66,12 @@ public class Tornado : NatureObject {
             ms.jump(xOffset, yOffset, duration);
 
             // hurt
-            if (damage <= 0) {
+            int dmg = damage;
+            if (dmg <= 0) {
                 float factor = MyUtils.randomWithin(MIN_DMG_FACTOR, MAX_DMG_FACTOR);
-                damage = Mathf.RoundToInt(ms.dataobj.maxHp * factor);
+                dmg = Mathf.RoundToInt(ms.dataobj.maxHp * factor);
             }
-            ms.hurtByNature(damage, duration);
+            ms.hurtByNature(dmg, duration);
             SoundManager.play("hit2", 0f, true);
         }
     }
