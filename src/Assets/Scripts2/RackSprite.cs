@@ -64,7 +64,7 @@ public class RackSprite : EquipmentSprite
     public List<ItemSprite> getItemSprites()
     {
 		List<ItemSprite> ret = new List<ItemSprite>();
-		foreach(Transform tr in transform) {
+		foreach(Transform tr in itemsPanel.transform) {
 			ItemSprite weaponSp = tr.GetComponent<ItemSprite>();
 			if (weaponSp != null) {
 				ret.Add(weaponSp);
