@@ -43,6 +43,7 @@ public class Bomb : MyObject
 			obj.name = "Bomb";
 			Bomb bomb = obj.GetComponent<Bomb>();
 			bomb.scene = AdventureScene.instance;
+			bomb.sizeFactor = sizeFactor;
 			bomb.transform.localScale = new Vector2(sizeFactor, sizeFactor);
 			bomb.transform.SetParent(bomb.scene.getObjectLayer());
 			bomb.transform.position = startPos;
