@@ -291,6 +291,7 @@ public abstract class Building : MyObject {
 			});
 			return true;
 		} else {
+			consumedMatDic.Clear ();
 			showGrowlMessage ();
 			return false;
 		}
