@@ -673,7 +673,12 @@ public class EmployeeSprite : MonoBehaviour
             bool bIneffective = false;
             if (gameScene.onFinishRepairingItem(self, craftingItem, operatingEqs, bEnd, false, out bIneffective)) {
                 if (!bIneffective && targetReparingItems.Count > 0) {
-                    startRepairingAll();
+                    if (!startRepairingAll()) {
+                        MonsterSprite owner = gameScene.findMonsterSpriteByData(craftingItem.owner);
+                        stopCraftingItem();
+                        if (owner != null)
+                            owner.notifyEquipmentActionDone(false);
+                    }
                 }
                 else
                     stopCraftingItem();
@@ -757,7 +762,7 @@ public class EmployeeSprite : MonoBehaviour
                 self.delayProcess(2, clearCurrWorkingRoutine);
             }
         }
-        else {
+        else if (!isMadeAction) {
             clearCurrWorkingRoutine();
         }
         
