@@ -199,7 +199,7 @@ public class EmployeeListDialog : MyDialog {
 		if(total % numberPerRow > 0) {
 			rows ++;
 		}
-		float totalHeight = rows * width;
+		float totalHeight = rows * height;
 		setContentHeight(totalHeight);
 	}
 	
