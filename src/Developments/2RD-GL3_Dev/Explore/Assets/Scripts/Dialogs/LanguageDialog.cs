@@ -200,6 +200,7 @@ public class LanguageDialog : MyDialog {
         scene.showLoadingAnim(1f, true);
         scene.showAlertMask();
         Singleton<ConnManager>.Instance.getLanguageData(selectedLocale, (result, respCode, data) => {
+            bool ret = false;
             if(result) {
                 if(data != null) {
                     IDictionary<string, LitJson.JsonData> respObj = data.AsObject;
@@ -210,6 +211,7 @@ public class LanguageDialog : MyDialog {
                     PersistentData.instance.setLanguageVersion(locale, version);
                     UserPref.setLanguageCode(locale, true);
                     this.hide(AnimationMode.Unknown, true);
+                    ret = true;
 
                     const float waitDuration = 0.7f;
                     MyUtils.delayProcess(waitDuration, () => {
@@ -223,6 +225,13 @@ public class LanguageDialog : MyDialog {
                         }
                     });
                 }
+            }
+
+            if(!ret) {
+                scene.hideLoadingAnim();
+                scene.hideAlertMask();
+                logWarning("download language failed! respCode: " + respCode);
+                scene.alert("S_ALERT_CONNECTION_ERROR");
             }
         });
     }
