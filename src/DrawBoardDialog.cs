@@ -486,7 +486,7 @@ public class DrawBoardDialog : MyDialog
         
         // detect brush size
         int offBegin = (brushSize > 1) ? -(brushSize / 2) : 0;
-        int offEnd = (brushSize > 1) ? (brushSize / 2) : 1;
+        int offEnd = (brushSize > 1) ? (brushSize / 2) + 1 : 1;
         for (int i = offBegin; i < offEnd; i++)
         {
             for (int j = offBegin; j < offEnd; j++)
@@ -668,7 +668,7 @@ public class DrawBoardDialog : MyDialog
         FileInfo[] fileInfos = dir.GetFiles();
         if (fileInfos.Length > MAX_STEPS)
         {
-            filePath = dirPath + "/" + (steps - 5) + ".png"; // we still need to keep some temp maps before the original one to prevent 'Prev button' up exceed updating
+            filePath = dirPath + "/" + (steps - MAX_STEPS) + ".png"; // only remove the step that the 'Prev button' can no longer reach
             MyUtils.deleteFile(filePath);
         }
 
