@@ -681,7 +681,13 @@ public class GameData : MyJsonObject
 
                     string key = "<SAVE_DATA_ENCRYPTION_KEY>";
                     string jsonStr = Common.Cryptography.AES.Decrypt(content, key);
-                    GameData.parseJsonString(jsonStr);
+                    GameData prevInstance = GameData.instance;
+                    if (!GameData.parseJsonString(jsonStr))
+                    {
+                        MyUtils.logWarning("failed to parse the game data file!");
+                        GameData.instance = prevInstance;
+                        return null;
+                    }
                 }
                 else
                 {
@@ -1128,7 +1134,7 @@ public class GameData : MyJsonObject
         }
         else
         {
-            lastGenerateGarbageTime = MyUtils.getNowDate();
+            lastGenerateQuestTime = MyUtils.getNowDate();
         }
     }
 
