@@ -808,8 +808,8 @@ public partial class GameScene : MyScene
 
 			MyUtils.delayProcess(duration, ()=> {
 				this.bDoorAnimating = false;
-				this.doorLeft.GetComponent<PolyNavObstacle>().enabled = true;
-				this.doorRight.GetComponent<PolyNavObstacle>().enabled = true;
+				this.doorLeft.GetComponent<PolyNavObstacle>().enabled = bDoorClosed;
+				this.doorRight.GetComponent<PolyNavObstacle>().enabled = bDoorClosed;
 			});
 		}
 		else {
