@@ -20,6 +20,7 @@ public class ExchangeMaterialDialog : MyDialog {
     //For animation
     private int total = 0;
     private bool bUpdatingBlocks = false;
+    private List<Coroutine> blockCoroutines = new List<Coroutine>();
 
     protected override void Awake() {
 
@@ -94,6 +95,15 @@ public class ExchangeMaterialDialog : MyDialog {
 
         int index = 0;
 
+        //stop the pending block creations
+        foreach (Coroutine co in blockCoroutines) {
+            if (co != null) StopCoroutine(co);
+        }
+        blockCoroutines.Clear();
+        if (bUpdatingBlocks) {
+            didFinishUpdateBlocks();
+        }
+
         //remove the old blocks
         MyUtils.removeAllChildren(displayPanel);
 
@@ -163,7 +173,7 @@ public class ExchangeMaterialDialog : MyDialog {
 
     public void createProductBlock(MaterialProduct product, float delay, int index, bool bProcessEffect = false) {
 
-        StartCoroutine(_createProductBlock(product, delay, index, bProcessEffect));
+        blockCoroutines.Add(StartCoroutine(_createProductBlock(product, delay, index, bProcessEffect)));
     }
 
     IEnumerator _createProductBlock(MaterialProduct product, float delay, int index, bool bProcessEffect = false) {
