@@ -667,6 +667,7 @@ public class ItemListDialog : MyDialog {
         }
 
         UserPref.setItemListSortingMode((int)sortingMode);
+        selectedItems.Clear();
         updateDisplay();
         updateSortingSymbol();
     }
