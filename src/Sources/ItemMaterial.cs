@@ -187,7 +187,7 @@ public class ItemMaterial : CollectableObject {
 	public static List<Type> getSpecialMaterialTypeList()
 	{
 		List<Type> list = new List<Type>();
-		for (int i = (int)Type.CrystalRed; i <= (int)Type.RuneStoneBerkana; i++)
+		for (int i = (int)Type.CrystalRed; i <= (int)Type.MagicalStoneLeo; i++)
 		{
 			Type type = (Type)i;
 			list.Add(type);
