@@ -236,6 +236,10 @@ public class LandInfoDialog : MyDialog
                 uydateCompanionsInfo(true);
             }
         }
+        else
+        {
+            uydateCompanionsInfo(true);
+        }
 
         didPickCompanions(list, payment);
 
