@@ -137,6 +137,12 @@ public class StashEquipmentListDialog : MyDialog
 			{
 				// can not get sprite
 				logWarning("cannot get sprite!");
+				Destroy(block);
+				total++;
+				remainList.RemoveAt(0);
+
+				yield return new WaitForSeconds(0f);
+				StartCoroutine(showNextData());
 			}
 		}
 		else
@@ -144,7 +150,7 @@ public class StashEquipmentListDialog : MyDialog
 			didFinishShowData();
 		}
 		
-		totalHeight = ((totalRows + 1) * (BLOCK_HEIGHT) + TOTAL_HEIGHT_OFFSET);
+		totalHeight = (totalRows * (BLOCK_HEIGHT + BLOCK_PADDING) + BLOCK_HEIGHT + TOTAL_HEIGHT_OFFSET);
 		
 		setContentHeight(totalHeight);
 	}
