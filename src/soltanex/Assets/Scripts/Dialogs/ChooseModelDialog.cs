@@ -82,6 +82,7 @@ public class ChooseModelDialog : MyDialog
 
         blocks.Clear();
 
+        total = 0;
         createBlock(null, 0, 0);
         if (dataList != null && dataList.Count > 0)
         {
@@ -108,7 +109,8 @@ public class ChooseModelDialog : MyDialog
 
     private void didFinishUpdateBlocks(float blockH, float gap)
     {
-        int row = total / NUMBER_PER_ROW + (total % NUMBER_PER_ROW > 0 ? 1 : 0);
+        int count = total + 1;
+        int row = count / NUMBER_PER_ROW + (count % NUMBER_PER_ROW > 0 ? 1 : 0);
         float cHeight = row * blockH + (row-1) * gap;
         setContentHeight(cHeight);
     }
@@ -220,7 +222,7 @@ public class ChooseModelDialog : MyDialog
         cprt.sizeDelta = new Vector2(cprt.sizeDelta.x, descH);
         cprt.SetLeftTopPosition(new Vector2(0, -3f));
 
-        if (index == (total-1))
+        if (index == total)
         {
             didFinishUpdateBlocks(blockSize.y, padding);
         }
