@@ -943,6 +943,7 @@ public class Tutorial : MonoBehaviour {
 				break;
 			case OPERATING_TABLE_TUTORIAL_STATE + 6:
 				hideAllUIs();
+				resumeGame();
 				resetStateAsFinish();
 				break;
 			#endregion
