@@ -229,16 +229,16 @@ public class LandInfoDialog : MyDialog
                 list.Clear();
                 payment = 0;
 
-                uydateCompanionsInfo(false);
+                updateCompanionsInfo(false);
             }
             else
             {
-                uydateCompanionsInfo(true);
+                updateCompanionsInfo(true);
             }
         }
         else
         {
-            uydateCompanionsInfo(true);
+            updateCompanionsInfo(true);
         }
 
         didPickCompanions(list, payment);
@@ -386,7 +386,7 @@ public class LandInfoDialog : MyDialog
         }
     }
 
-    private void uydateCompanionsInfo(bool bVisible)
+    private void updateCompanionsInfo(bool bVisible)
     {
         companionsPanel.SetActive(bVisible);
         lblCompanions.SetActive(bVisible);
