@@ -52,8 +52,8 @@ public class RollingRock : NatureObject
         if (base.moveTo(endPos)) {
             // start rotating
             Vector3 curPos = transform.position;
-            bool bClockwsie = endPos.x > curPos.x;
-            startRotating(bClockwsie);
+            bool bClockwise = endPos.x > curPos.x;
+            startRotating(bClockwise);
             
             // play sound
             SoundManager.play("rolling_rock2");
@@ -90,10 +90,10 @@ public class RollingRock : NatureObject
         delayProcess(0.5f, fadeOut);
     }
 
-    public void startRotating(bool bClockwsie) {
+    public void startRotating(bool bClockwise) {
         if (isValid && body != null && body.gameObject != null) {
             var rotater = body.GetComponent<MyRotater>();
-            rotater.bClockwise = bClockwsie;
+            rotater.bClockwise = bClockwise;
             rotater.resume();
         }
     }
