@@ -456,8 +456,8 @@ public partial class MonsterSprite : MyObject {
 
 			float distToWorker = getDistance(worker.gameObject);
 
-			float result__maxTalkingDist = MAX_TALKING_DISTANCE; // 判定距離
-			Vector2 result__targetPos = new Vector2(-9999f, -9999f); // 目的地
+			float maxTalkingDist = MAX_TALKING_DISTANCE; // 判定距離
+			Vector2 targetPos = new Vector2(-9999f, -9999f); // 目的地
 
 			if (targetEquipment != null) { // 指定了目標設備
 				if (targetEquipment.workingEmployee != null && targetEquipment.workingEmployee != worker.employee) {
@@ -474,18 +474,18 @@ public partial class MonsterSprite : MyObject {
 			if (bCanResponse) {
 				if (targetEquipment != null) {
 					worker.employee.setOperatingEquipment(targetEquipment);
-					result__targetPos = targetEquipment.getOperatePos();
-					distToWorker = MyUtils.getDistance(worker.transform.position, result__targetPos);
-					result__maxTalkingDist = 0.5f;
+					targetPos = targetEquipment.getOperatePos();
+					distToWorker = MyUtils.getDistance(worker.transform.position, targetPos);
+					maxTalkingDist = 0.5f;
 				}
 
-				if (distToWorker < result__maxTalkingDist) {
+				if (distToWorker < maxTalkingDist) {
 					worker.stop();
 					worker.idle();
 					processResponse(worker);
 					result = 1; // processing
 				} else {
-					if (worker.moveToTalk(this, result__targetPos)) {
+					if (worker.moveToTalk(this, targetPos)) {
 						result = 2; // move-to-talk
 					}
 				}
