@@ -35,7 +35,7 @@ public class ServerBackupData : MyJsonObject
             this.userId = obj["uid"].AsString;
             this.token = obj["token"].AsString;
             this.timestamp = obj["timestamp"].AsString;
-            this.data = (string)obj["data"].AsString;
+            this.data = obj["data"].AsString;
             
             return true;
             

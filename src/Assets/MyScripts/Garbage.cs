@@ -95,8 +95,8 @@ public class Garbage : MyJsonObject {
 		try {
 			this.type = (Type) obj["type"].AsInt;
 			this.value = obj["value"].AsInt;
-			this.x = (float) obj["x"].AsFloat;
-			this.y = (float) obj["y"].AsFloat;
+			this.x = obj["x"].AsFloat;
+			this.y = obj["y"].AsFloat;
 			return true;
 		} catch (Exception e) {
 			MyUtils.logError("get exception: " + e);

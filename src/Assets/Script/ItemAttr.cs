@@ -1207,7 +1207,7 @@ public class ItemAttr : MyJsonObject
         {
             this.type = (Type)obj["type"].AsInt;
             this.factor = obj["factor"].AsFloat;
-            this.value = (int)obj["value"].AsInt;
+            this.value = obj["value"].AsInt;
             return true;
         }
         catch (System.Exception ex)

@@ -369,7 +369,7 @@ public class Land{
 
     public bool loadPrototypeData(JsonData jsonobj) {
         try {
-            type = (Land.Type)(int)jsonobj["type"].AsInt;
+            type = (Land.Type)jsonobj["type"].AsInt;
             
             return true;
         }

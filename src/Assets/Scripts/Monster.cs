@@ -3948,10 +3948,10 @@ public class Monster : MyJsonObject {
                 this.custAttrPoints = dataMap["custAttrPoints"].AsInt;
             }
             this.exp = dataMap["exp"].AsInt;
-            this.growCon = (float)dataMap["growCon"].AsFloat;
-            this.growStr = (float)dataMap["growStr"].AsFloat;
-            this.growDex = (float)dataMap["growDex"].AsFloat;
-            this.growInte = (float)dataMap["growInte"].AsFloat;
+            this.growCon = dataMap["growCon"].AsFloat;
+            this.growStr = dataMap["growStr"].AsFloat;
+            this.growDex = dataMap["growDex"].AsFloat;
+            this.growInte = dataMap["growInte"].AsFloat;
 
             // WHY: try to bypass assigning level (which may confict with special file param (monster -> summitLv > 1)
             this.baseCon = dataMap["baseCon"].AsInt;

@@ -273,51 +273,51 @@ public class Employee : MyJsonObject {
 			}
 
 			if (dict.ContainsKey("workedDays")) {
-				this.workedDays = (int)dict["workedDays"].AsInt;
+				this.workedDays = dict["workedDays"].AsInt;
 			}
 
 			if (dict.ContainsKey("paySalaryCount")) {
-				this.paySalaryCount = (int)dict["paySalaryCount"].AsInt;
+				this.paySalaryCount = dict["paySalaryCount"].AsInt;
 			}
 
 			if (dict.ContainsKey("abilityPts")) {
-				this.abilityPts = (int)dict["abilityPts"].AsInt;
+				this.abilityPts = dict["abilityPts"].AsInt;
 			}
 
 			if (dict.ContainsKey("job")) {
-				this.job = (int)dict["job"].AsInt;
+				this.job = dict["job"].AsInt;
 			}
 
 			if (dict.ContainsKey("earnedSalary")) {
-				this.earnedSalary = (int)dict["earnedSalary"].AsInt;
+				this.earnedSalary = dict["earnedSalary"].AsInt;
 			}
 
 			if (dict.ContainsKey("hasCustImage")) {
-				this.hasCustImage = (bool)dict["hasCustImage"].AsBool;
+				this.hasCustImage = dict["hasCustImage"].AsBool;
 			}
 
 			if (dict.ContainsKey("stamina")) {
-				this.stamina = (int)dict["stamina"].AsInt;
+				this.stamina = dict["stamina"].AsInt;
 			}
 
 			if (dict.ContainsKey("moveSpeed")) {
-				this.moveSpeed = (int)dict["moveSpeed"].AsInt;
+				this.moveSpeed = dict["moveSpeed"].AsInt;
 			}
 
 			if (dict.ContainsKey("cashier")) {
-				this.cashier = (int)dict["cashier"].AsInt;
+				this.cashier = dict["cashier"].AsInt;
 			}
 
 			if (dict.ContainsKey("craft")) {
-				this.craft = (int)dict["craft"].AsInt;
+				this.craft = dict["craft"].AsInt;
 			}
 
 			if (dict.ContainsKey("repair")) {
-				this.repair = (int)dict["repair"].AsInt;
+				this.repair = dict["repair"].AsInt;
 			}
 
 			if (dict.ContainsKey("solicit")) {
-				this.solicit = (int)dict["solicit"].AsInt;
+				this.solicit = dict["solicit"].AsInt;
 			}
 
 			if (this.abilityPts > MAX_REMAIN_ABILITY_POINTS) {
