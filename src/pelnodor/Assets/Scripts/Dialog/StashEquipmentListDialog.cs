@@ -112,7 +112,7 @@ public class StashEquipmentListDialog : MyDialog
 				if (lastBlockX + width > cw)
 				{
 					lastBlockX = 0;
-					lastBlockY -= (110f);
+					lastBlockY -= (BLOCK_HEIGHT + BLOCK_PADDING);
 					totalRows++;
 				}
 				
