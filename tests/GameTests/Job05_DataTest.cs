@@ -55,6 +55,41 @@ public class Job05_DataTest : GameTest
 	}
 
 	[Fact]
+	public void aSaveThatIsNotGameDataFailsToLoadAndKeepsTheGame()
+	{
+		// the newest record decrypts (written as GameData.save writes it) but holds no game data
+		scene = startGame();
+		MyUtils.writeFile(GameData.getFilePath(), Common.Cryptography.AES.Encrypt("{\"money\":1}", "<SAVE_DATA_ENCRYPTION_KEY>"));
+		GameData game = GameData.instance;
+		setMoney(4321);
+		scene.doShowDataDialog();
+		run(1f);
+		scene.dataDlg.doLoadFromLocal();
+		Assert.StartsWith("S_ALERT_LOAD_DATA_FAILED", loadNewestRecord());
+		Assert.Same(game, GameData.instance);
+		Assert.Equal(4321, GameData.instance.getMoney());
+	}
+
+	[Fact]
+	public void anItemAttributesFractionalFactorSurvivesSaveAndLoad()
+	{
+		// a sword waiting in front of the shop, enchanted with a factor of 1.75
+		scene = startGame();
+		Weapon sword = Weapon.getInstance(Weapon.Type.Sword, 1, Item.Quality.Normal, false);
+		sword.attrList.Add(ItemAttr.getInstance(ItemAttr.Type.ExtraStr, 1.75f));
+		GameData.instance.addLostItem(sword);
+		Assert.True(GameData.save());
+
+		scene.doShowDataDialog();
+		run(1f);
+		scene.dataDlg.doLoadFromLocal();
+		Assert.Equal("S_ALERT_LOAD_DATA_SUCCESS", loadNewestRecord());
+		ItemAttr attr = Assert.Single(Assert.Single(GameData.instance.getLostItems()).attrList);
+		Assert.Equal(ItemAttr.Type.ExtraStr, attr.type);
+		Assert.Equal(1.75f, attr.factor);
+	}
+
+	[Fact]
 	public void backUpToTheServerAndRestoreNeedAnAccount()
 	{
 		scene = startGame();
