@@ -63,4 +63,27 @@ public class Job08_MaterialsTest : MarketTest
 		Assert.Equal("0", MyUtils.getTextFromComponent(market.playerInfoPanel.lblGem.transform));	// the panel shows the gems left
 		Assert.Equal(count - 1, gd.getMaterialProducts().Count);
 	}
+
+	// a product bought while the shop's new list is still appearing: the list then holds each product once
+	[Fact]
+	public void materialShopListHasNoDuplicatesAfterBuyingWhileAppearing()
+	{
+		MarketScene market = openMarket();
+		GameData gd = GameData.instance;
+		gd.increaseGem(1000);
+		gd.lastGenerateMaterialProductTime = System.DateTime.Now.AddHours(-2.5);	// the shop's refresh time passed
+		click("materialShop/area");	// new products, one appearing each 0.5 s
+		run(0.1f);
+		click("Product 1");
+		market.exMatDlg.doClickBlock();
+		run(0.2f);
+		Assert.Null(Engine.FindActive("Product 3"));	// still to appear
+		click("confirmDlg/btnOkay");
+		run(3f);
+
+		int count = gd.getMaterialProducts().Count;
+		Assert.Equal(2, count);
+		string[] blocks = market.exMatDlg.displayPanel.transform.Cast<Transform>().Select(t => t.name).Where(n => n.StartsWith("Product ")).OrderBy(n => n).ToArray();
+		Assert.Equal(Enumerable.Range(1, count).Select(i => "Product " + i).ToArray(), blocks);
+	}
 }

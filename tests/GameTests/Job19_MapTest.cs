@@ -80,4 +80,44 @@ public class Job19_MapTest : MapTest
 		Assert.False(orc.bTraveling);
 		Assert.True(GameData.instance.getMaterials().Values.Sum() > before);
 	}
+
+	// the companions can be picked again on an ordinary land after the info of a tree-cutting or mining quest's land
+	[Fact]
+	public void ordinaryLandShowsCompanionsAfterQuestLand()
+	{
+		MapScene map = openMap();
+		map.doBack();
+		runUntil(() => GameScene.instance != null, 5f);
+		run(1f);
+
+		// lands won, a level that brings tree and mine quests, and a day away: the map places new quests as it opens (one
+		// each 3 hours, 6 at most)
+		GameData gd = GameData.instance;
+		for (int i = 2; i <= 10; i++) {
+			gd.addUnlockedLandIndex(i);
+		}
+		gd.playerData.level = 20;
+		gd.lastGenerateQuestTime = DateTime.Now.AddHours(-24);
+		GameScene.instance.doMap();
+		runUntil(() => MapScene.instance != null, 5f);
+		map = MapScene.instance;
+		run(1f);
+		Quest quest = gd.getQuests().First(q => q.type == Quest.Type.Cut_Tree || q.type == Quest.Type.Dig_Mine);
+		int plain = Enumerable.Range(1, 10).First(i => !gd.getQuests().Any(q => q.belongLandIndex == i));
+
+		click("land " + quest.belongLandIndex);
+		run(1f);
+		Assert.True(map.landInfoDlg.isVisible());
+		Assert.False(map.landInfoDlg.btnPick.activeSelf);	// no companions on a quest of trees or rocks
+		map.landInfoDlg.doClose();
+		run(1f);
+
+		Assert.False(map.landInfoDlg.isVisible());
+		click("land " + plain);
+		run(1f);
+		Assert.True(map.landInfoDlg.isVisible());
+		Assert.True(map.landInfoDlg.btnPick.activeSelf);
+		Assert.True(map.landInfoDlg.companionsPanel.activeSelf);
+		Assert.True(map.landInfoDlg.lblCompanions.activeSelf);
+	}
 }
