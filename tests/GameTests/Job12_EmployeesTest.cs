@@ -84,4 +84,43 @@ public class Job12_EmployeesTest : GameTest
 		Assert.Equal(10, GameData.instance.getMoney());
 		Assert.Equal("S_ALERT_MONEY_IS_NOT_ENOUGH", Engine.FindActive("alertDlg/lblMessage")?.GetComponent<UnityEngine.UI.Text>().text);
 	}
+
+	// the goblin works as an employee too: he walks up to a customer who by then waits at the repairer and takes the
+	// order where he stands, too far to start; walked to the repairer (a click on the floor), he starts there and the job
+	// finishes: the item repaired, the customer charged, the goblin free again
+	[Fact]
+	public void goblinWalkedToTheRepairerFinishesTheRepair()
+	{
+		MainScene main = startGame();
+		GameData gd = GameData.instance;
+		gd.setStoryTriggered(StoryView.Index.Begin);
+		GameManager.setAsNonNewbie(true);
+		gd.addEquipment(Equipment.getInstance(Equipment.Type.Repairer));
+		main.doPlay();
+		runUntil(() => GameScene.instance != null, 10f);
+		GameScene gs = GameScene.instance;
+		runUntil(() => gs.getAWaitingForRepairMonster() != null, 300f);
+		MonsterSprite customer = gs.getAWaitingForRepairMonster();
+		Item item = customer.dataobj.getDamagedItems()[0];
+		int money = gd.getMoney();
+
+		gs.player.moveToTalk(customer);
+		runUntil(() => gs.monsterInfoDlg.isVisible(), 10f);
+		gs.monsterInfoDlg.doShowEquipmentsDialog();
+		run(1f);
+		Engine.Click(Engine.ActiveObjects().First(g => g.name == "Item Block" && g.GetComponent<ItemBlock>().dataobj == item));
+		Engine.Step();
+		gs.monsterInfoDlg.chosenItemsDlg.doSelectItem();
+		run(1f);
+		gs.itemInfoDlg.doRepair();
+		run(2f);
+		EmployeeSprite goblin = gs.player.employee;
+		Assert.False(goblin.isBusy());	// too far from the repairer
+
+		gs.player.moveTo(customer.getTargetEquipment().getOperatePos());
+		runUntil(() => goblin.isBusy(), 10f);
+		runUntil(() => !goblin.isBusy(), 30f);
+		Assert.Equal(item.maxDurability, item.durability);
+		Assert.True(gd.getMoney() > money, "the repair is paid");
+	}
 }
