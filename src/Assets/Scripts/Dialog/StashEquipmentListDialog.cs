@@ -124,26 +124,21 @@ public class StashEquipmentListDialog : MyDialog
 				
 				// update positions
 				lastBlockX += (width + BLOCK_PADDING);
-				
-				total++;
-				
-				remainList.RemoveAt(0);
-
-				// recursive call next
-				yield return new WaitForSeconds(0f);
-				StartCoroutine(showNextData());
 			}
 			else
 			{
 				// can not get sprite
 				logWarning("cannot get sprite!");
 				Destroy(block);
-				total++;
-				remainList.RemoveAt(0);
-
-				yield return new WaitForSeconds(0f);
-				StartCoroutine(showNextData());
 			}
+
+			total++;
+			
+			remainList.RemoveAt(0);
+
+			// recursive call next
+			yield return new WaitForSeconds(0f);
+			StartCoroutine(showNextData());
 		}
 		else
 		{
